@@ -1,0 +1,9 @@
+namespace Zalvimex.Business.Shared.Interfaces;
+
+public interface IConfigurationsBusiness
+{
+    /// <summary>
+    /// Loads the user's settings without taking a device identifier.
+    /// </summary>
+    Task LoadUserConfigurationAsync();
+}

@@ -1,0 +1,16 @@
+using Zalvimex.Business.Shared.Models.Event;
+
+namespace Zalvimex.Business.Shared.Interfaces;
+
+public interface IZalvimexManager
+{
+    /// <summary>
+    /// Errors and warnings share one argument type; only the event raised tells their severity
+    /// apart.
+    /// </summary>
+    event EventHandler<ZalvimexUpdateRequestedEventArgs> OnZalvimexUpdateRequested;
+    event EventHandler<ZalvimexCompatibilityCheckEventArgs> OnZalvimexCompatibilityError;
+    event EventHandler<ZalvimexCompatibilityCheckEventArgs> OnZalvimexCompatibilityWarning;
+
+    void ZalvimexUpdateRequested();
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Zalvimex.Authentication.Helpers
+{
+    internal static class AuthenticationHelpers
+    {
+        
+        public static string GetAuthorityDomainFromAbsoluteUri(string uri)
+        {
+            Uri theUri =  new Uri(uri, UriKind.Absolute);
+            
+            string authorityAbsoluteUri = theUri.AbsolutePath == "/" ? theUri.AbsoluteUri.TrimEnd('/') : theUri.AbsoluteUri.Replace(theUri.AbsolutePath, "");
+
+            return authorityAbsoluteUri;
+        }
+    }
+}

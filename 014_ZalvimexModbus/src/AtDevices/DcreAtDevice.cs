@@ -1,0 +1,29 @@
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+
+using Zalvimex.Common.Shared;
+using Zalvimex.Common.Shared.Configuration;
+using Zalvimex.Modbus.Interfaces.AtInterfaces;
+using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
+using Zalvimex.Modbus.Shared.Models;
+
+namespace Zalvimex.Modbus.AtDevices
+{
+    /// <summary>
+    /// Device model that keeps every base behaviour and only declares its database as compatible.
+    /// </summary>
+    public class DcreAtDevice : BaseAtDevice, IAtDevice
+    {
+        public override bool IsCompatibleDatabase => true;
+
+        public DcreAtDevice(
+            ILogger<DcreAtDevice> logger,
+            IEnumerable<IAtInterface> interfaces,
+            IStringLocalizer<Resources> stringLocalizer,
+            IOptionsMonitor<UserSettings> zalvimexSettings,
+            IOptionsMonitor<ToolsSettings> toolSettings) : base(logger, interfaces, stringLocalizer, zalvimexSettings, toolSettings)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zalvimex.Authentication.Shared.Interfaces;
+
+public interface IUsersManager
+{
+    /// <summary>
+    /// Returns a non-nullable name.
+    /// </summary>
+    Task<string> GetConnectedUserNameAsync();
+}
