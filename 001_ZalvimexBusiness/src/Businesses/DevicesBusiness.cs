@@ -191,12 +191,12 @@ public class DevicesBusiness : IDevicesBusiness
                 {
                     new DeviceStatistics()
                     {
-                        AuditDataKind = AuditDataKind.TrueMeteringDuration,
+                        AuditDataKind = AuditDataKind.IN_CHARGE_DURATION,
                         DataValue = device.AtDevice.DeviceStatistics.fOnDuration,
                     },
                     new DeviceStatistics()
                     {
-                        AuditDataKind = AuditDataKind.UptimeDuration,
+                        AuditDataKind = AuditDataKind.UPTIME,
                         DataValue = device.AtDevice.DeviceStatistics.fUptime,
                     }
                 }

@@ -426,7 +426,7 @@ namespace Zalvimex.ViewModels
 			// port's protocol id sent in the serial number field.
 			if (!e.IsSuccess || string.IsNullOrEmpty(e.SerialNumber))
 			{
-				await _devicesSignalRClient.DeviceConnected(new DeviceDTO { SerialNumber = e.ProtocolId }, DeviceConnectionModes.COM);
+				await _devicesSignalRClient.DeviceConnected(new DeviceDTO { SerialNumber = e.ProtocolId }, DeviceConnectionModes.Zalvimex);
 				return;
 			}
 
@@ -466,7 +466,7 @@ namespace Zalvimex.ViewModels
 			}
 
 			// Notify the backend API and check the need for an update
-			await _devicesSignalRClient.DeviceConnected(new DeviceDTO { SerialNumber = e.SerialNumber }, DeviceConnectionModes.COM);
+			await _devicesSignalRClient.DeviceConnected(new DeviceDTO { SerialNumber = e.SerialNumber }, DeviceConnectionModes.Zalvimex);
 			await _devicesBusiness.CheckDeviceReadyAsync(e.SerialNumber!);
 		}
 
@@ -711,7 +711,7 @@ namespace Zalvimex.ViewModels
 			// reported as disconnected.
 			var identifier = string.IsNullOrEmpty(e.ProtocolId) ? e.OldSerialNumber : e.ProtocolId;
 
-			await _devicesSignalRClient.DeviceConnected(new DeviceDTO { SerialNumber = e.NewSerialNumber}, DeviceConnectionModes.COM);
+			await _devicesSignalRClient.DeviceConnected(new DeviceDTO { SerialNumber = e.NewSerialNumber}, DeviceConnectionModes.Zalvimex);
 			await _devicesSignalRClient.DeviceDisconnected(new DeviceDTO { SerialNumber = identifier });
 			await _devicesBusiness.SynchronizeDeviceAsync(e.NewSerialNumber);
 		}

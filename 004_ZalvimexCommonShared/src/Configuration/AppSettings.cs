@@ -7,3 +7,11 @@ public class AppSettings
 {
     public required string Environment { get; set; }
 }
+
+/// <summary>
+/// The user configuration file's shape: the settings under the section the program binds them from.
+/// </summary>
+public class AppSettings<T>(T zalvimexSettings)
+{
+    public T ZalvimexSettings { get; set; } = zalvimexSettings;
+}

@@ -685,6 +685,42 @@ namespace Zalvimex.Common.Shared.Cultures {
         }
         
         /// <summary>
+        ///   Recherche une chaîne localisée semblable à executing raw Modbus command.
+        /// </summary>
+        public static string BackgroundTaskType_ExecuteRawModbusCommand {
+            get {
+                return ResourceManager.GetString("BackgroundTaskType_ExecuteRawModbusCommand", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à restarting in application mode.
+        /// </summary>
+        public static string BackgroundTaskType_RestartInApplicationMode {
+            get {
+                return ResourceManager.GetString("BackgroundTaskType_RestartInApplicationMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à restarting in boot mode.
+        /// </summary>
+        public static string BackgroundTaskType_RestartInBootMode {
+            get {
+                return ResourceManager.GetString("BackgroundTaskType_RestartInBootMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à synchronizing graphs.
+        /// </summary>
+        public static string BackgroundTaskType_SynchronizeGraphs {
+            get {
+                return ResourceManager.GetString("BackgroundTaskType_SynchronizeGraphs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Recherche une chaîne localisée semblable à updating device.
         /// </summary>
         public static string BackgroundTaskType_UpdateDevice {

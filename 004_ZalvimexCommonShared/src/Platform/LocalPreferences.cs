@@ -85,10 +85,10 @@ public class LocalPreferences {
 
     /// <summary>
     /// The devices view this machine falls back to when it hasn't chosen one:
-    /// cards on Android, Detailed everywhere else.
+    /// cards on Android, the synthetic list everywhere else.
     /// </summary>
     public static DevicesDisplayMode DefaultDevicesDisplayMode
-        => OperatingSystem.IsAndroid() ? DevicesDisplayMode.Cards : DevicesDisplayMode.Detailed;
+        => OperatingSystem.IsAndroid() ? DevicesDisplayMode.Cards : DevicesDisplayMode.Synthetic;
 
     /// <summary>
     /// The devices display the operator picked on this machine,

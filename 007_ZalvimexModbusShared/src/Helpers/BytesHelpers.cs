@@ -35,7 +35,7 @@ namespace Zalvimex.Modbus.Shared.Helpers
             return stuff;
         }
 
-        public static byte[] RawSerialize(object anything)
+        public static byte[] RawSerialize(this object anything)
         {
             // Size comes from the marshalled layout, so Pack and MarshalAs attributes decide the
             // byte count.

@@ -66,7 +66,7 @@ namespace Zalvimex.Modbus.Shared.Models
         /// The callback receives the serial number and an optional handler for available updates
         /// and validity dates, returning whether sending succeeded with a message.
         /// </summary>
-        Task SynchronizeToolAsync(Func<string, Action<UpdatesAvailableDto?, DateValidityDto?>?, Task<(bool sent, string message)>> sendConnectedAsync);
+        Task SynchronizeToolAsync(Func<string, Action<UpdatesAvailableDto?, DateValidityDto?>?, Task<(bool success, string error)>> sendConnectedAsync);
 
         /// <summary>
         /// Sender callbacks get a name and an optional progress reporter of percent and text.
@@ -79,7 +79,7 @@ namespace Zalvimex.Modbus.Shared.Models
         /// The downloader returns which update files were processed; the history sender records
         /// each result line; a specific file narrows the update to that one.
         /// </summary>
-        Task UpdateDeviceAsync(Func<IAtDevice, Action<int, string, bool>?, UpdateFile, Task<(bool ok, List<UpdateFile> processed)>> updatesDownloader, Func<UpdateFile, string, bool, string, Task<bool>> updateHistoryLineSender, UpdateFile? specificUpdateFile = null);
+        Task UpdateDeviceAsync(Func<IAtDevice, Action<int, string, bool>?, UpdateFile, Task<(bool Success, List<UpdateFile> updateFilesDownloaded)>> updatesDownloader, Func<UpdateFile, string, bool, string, Task<bool>> updateHistoryLineSender, UpdateFile? specificUpdateFile = null);
 
         bool SetWifiSettings(WifiSettingsDTO wifiSettings);
 

@@ -1,3 +1,5 @@
+using Zalvimex.Common.Shared.Configuration;
+
 namespace Zalvimex.Business.Shared.Interfaces;
 
 public interface IConfigurationsBusiness
@@ -6,4 +8,6 @@ public interface IConfigurationsBusiness
     /// Loads the user's settings without taking a device identifier.
     /// </summary>
     Task LoadUserConfigurationAsync();
+
+    Task SaveUserConfigurationAsync(UserSettings userSettings);
 }

@@ -1,5 +1,8 @@
 using Zalvimex.Business.Shared.Models;
 using Zalvimex.Business.Shared.Models.Event;
+using Zalvimex.Modbus.Shared.Models.Events;
+using Zalvimex.Services.Shared.Models.Requests.SeriesService;
+using UpdateAPI.Domain.Models.DTOs;
 
 namespace Zalvimex.Business.Shared.Interfaces;
 
@@ -14,6 +17,10 @@ public interface IDevicesManager
     event EventHandler<UpdateAttachedToDeviceEventArgs> OnUpdatesAttachedToDevice;
     event EventHandler<DeviceValidityAttachedToDeviceEventArgs> OnDeviceValidityAttachedToDevice;
     event EventHandler<DeviceEjectedEventArgs> OnDeviceEjected;
+    event EventHandler<BackgroundTaskProgressDataEventArgs> OnBackgroundTaskStarted;
+    event EventHandler<BackgroundTaskProgressDataEventArgs> OnBackgroundTaskProgress;
+    event EventHandler<BackgroundTaskProgressDataEventArgs> OnBackgroundTaskCompleted;
+    event EventHandler<DeviceSerialNumberChangedEventArgs> OnDeviceSerialNumberChanged;
 
     void DeviceEjected(string protocolIdOrSerialNumber);
 
@@ -41,4 +48,10 @@ public interface IDevicesManager
     /// Returns only serial numbers, so devices not yet identified by serial are not listed.
     /// </summary>
     IEnumerable<string> GetConnectedSerialNumbersAndComplete();
+
+    void AttachSerieToDevice(string serialNumber, Serie serie);
+
+    void AttachUpdatesToDevice(string serialNumber, List<DeviceUpdateDTO> updates);
+
+    void AttachDeviceValidityToDevice(string serialNumber, OwnedDeviceValidityDTO deviceValidity);
 }

@@ -1,3 +1,5 @@
+using UpdateAPI.Domain.Models.DTOs;
+
 namespace Zalvimex.Business.Shared.Interfaces;
 
 public interface IUpdatesBusiness
@@ -10,4 +12,6 @@ public interface IUpdatesBusiness
     /// Same update available by protocol id before identification or by serial number after.
     /// </summary>
     Task UpdateDeviceBySnAsync(string serialNumber);
+
+    Task UpdateDeviceBySnAsync(string serialNumber, DeviceUpdateDTO update);
 }

@@ -1,4 +1,5 @@
 using Zalvimex.Business.Shared.Models.Event;
+using Zalvimex.Services.Shared.Models.Requests.Compatibility;
 
 namespace Zalvimex.Business.Shared.Interfaces;
 
@@ -13,4 +14,6 @@ public interface IZalvimexManager
     event EventHandler<ZalvimexCompatibilityCheckEventArgs> OnZalvimexCompatibilityWarning;
 
     void ZalvimexUpdateRequested();
+
+    void ZalvimexCompatibilityFetched(CompatibilityResponse response);
 }

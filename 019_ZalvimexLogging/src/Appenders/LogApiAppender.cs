@@ -209,7 +209,7 @@ public sealed class LogApiAppender : AppenderSkeleton
   {
     var body = new LogEntriesPost
     {
-      Source = LogSource.Desktop,
+      Source = LogSource.ZalvimexLW,
       AppVersion = _settings.AppVersion,
       Environment = _settings.Environment,
       InstallationId = _settings.InstallationId,
@@ -320,10 +320,10 @@ public sealed class LogApiAppender : AppenderSkeleton
   internal static ClientLogLevel ToSeverity(Level level) => level switch
   {
     _ when level == null => ClientLogLevel.Debug,
-    _ when level >= Level.Fatal => ClientLogLevel.Fatal,
+    _ when level >= Level.Fatal => ClientLogLevel.Critical,
     _ when level >= Level.Error => ClientLogLevel.Error,
     _ when level >= Level.Warn => ClientLogLevel.Warning,
-    _ when level >= Level.Info => ClientLogLevel.Information,
+    _ when level >= Level.Info => ClientLogLevel.Info,
     _ => ClientLogLevel.Debug
   };
 

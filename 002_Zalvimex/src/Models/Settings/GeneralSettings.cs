@@ -40,8 +40,8 @@ public partial class GeneralSettings : ObservableObject
         // Fields are set directly so that construction neither raises change events nor triggers
         // the change hooks.
         language = DefaultCulture();
-        Themes = [Theme.System, Theme.Light, Theme.Dark];
-        theme = Theme.System;
+        Themes = [Theme.Mirelor, Theme.Light, Theme.Dark];
+        theme = Theme.Mirelor;
         startWithWindows = _autoStartService.IsEnabled;
     }
 

@@ -1,3 +1,5 @@
+using Zalvimex.Services.Shared.Models.Requests.SeriesService;
+
 namespace Zalvimex.Business.Shared.Models.Event;
 
 public class DeviceValidityAttachedToDeviceEventArgs : EventArgs
@@ -7,4 +9,5 @@ public class DeviceValidityAttachedToDeviceEventArgs : EventArgs
     /// </summary>
     public required string SerialNumber{ get; set; }
     public int DaysBeforeInvalidCalibration { get; set; }
+    public CalibrationStatus Status { get; set; }
 }

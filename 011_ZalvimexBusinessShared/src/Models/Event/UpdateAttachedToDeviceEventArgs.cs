@@ -1,3 +1,5 @@
+using UpdateAPI.Domain.Models.DTOs;
+
 namespace Zalvimex.Business.Shared.Models.Event;
 
 public class UpdateAttachedToDeviceEventArgs : EventArgs
@@ -6,4 +8,5 @@ public class UpdateAttachedToDeviceEventArgs : EventArgs
     /// Required serial number of the device whose updates were attached.
     /// </summary>
     public required string SerialNumber { get; set; }
+    public List<DeviceUpdateDTO> Updates { get; set; }
 }

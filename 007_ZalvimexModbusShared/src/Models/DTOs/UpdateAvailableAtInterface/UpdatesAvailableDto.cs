@@ -1,7 +1,18 @@
+using System.Runtime.InteropServices;
+
 namespace Zalvimex.Modbus.Shared.Models.DTOs.UpdateAvailableAtInterface
 {
     /// <summary>
-    /// Each memory entry pairs an id with a shift value used for that memory.
+    /// Pack = 1 removes padding, so the struct is exactly 8 bytes: two 4-byte unsigned values back
+    /// to back.
     /// </summary>
-    public readonly record struct UpdatesAvailableDto(bool IncludeApplicationUpdate, IReadOnlyCollection<(uint id, byte parShiftRight)> Memories);
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct UpdatesAvailableDto
+    {
+        [MarshalAs(UnmanagedType.U4)]
+        public uint lastSwVersion;
+
+        [MarshalAs(UnmanagedType.U4)]
+        public uint lastDbVersion;
+    }
 }
