@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Zalvimex.Common.Shared.Constants;
 using Zalvimex.Modbus.Shared.Interfaces.AtProtocol;
 using Zalvimex.Modbus.Shared.Models;
 using Zalvimex.Business.Shared.Interfaces;
@@ -11,7 +10,6 @@ using Zalvimex.Modbus.Shared.Models.DTOs.UpdateAvailableAtInterface;
 using Zalvimex.Services.Shared.Interfaces;
 using Zalvimex.Services.Shared.Models.Requests.SeriesService;
 using Zalvimex.Business.Shared.Models;
-using Zalvimex.Business.Shared.Services.SeriesService;
 using Zalvimex.Services.Shared.Models.BaseService;
 using UpdateAPI.Domain.Models.DTOs;
 using WebSocketAPI.Client.Shared.Interfaces.Clients;

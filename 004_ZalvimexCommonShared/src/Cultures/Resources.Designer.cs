@@ -1327,6 +1327,18 @@ namespace Zalvimex.Common.Shared.Cultures {
             }
         }
 
+        public static string Nav_my_series {
+            get {
+                return ResourceManager.GetString("Nav_my_series", resourceCulture);
+            }
+        }
+
+        public static string Nav_authenticate {
+            get {
+                return ResourceManager.GetString("Nav_authenticate", resourceCulture);
+            }
+        }
+
         public static string Navigation_settings {
             get {
                 return ResourceManager.GetString("Navigation_settings", resourceCulture);
@@ -1655,6 +1667,195 @@ namespace Zalvimex.Common.Shared.Cultures {
         public static string AlertUser_NewZalvimexVersionWaitForDevice {
             get {
                 return ResourceManager.GetString("AlertUser_NewZalvimexVersionWaitForDevice", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à File system interface is not found on the device.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalFSInterfaceNotFound {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalFSInterfaceNotFound", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Failed while transmitting graphs.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalFailedSendingToServer {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalFailedSendingToServer", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Failed while reading graph data files.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalFailedToReadGraphData {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalFailedToReadGraphData", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Failed while obtaining graph information.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalFailedToRetrieveGraphInfo {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalFailedToRetrieveGraphInfo", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Failed while trying to select graph folder.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalFailedToSelectGraph {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalFailedToSelectGraph", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à {0} graph(s) recorded by another device were kept on the device..
+        /// </summary>
+        public static string AlertUser_GraphRetrievalForeignSerialNumber {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalForeignSerialNumber", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Unexpected error occurred while retrieving graphs.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalGeneralException {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalGeneralException", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Graph folder could not be selected on the device.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalGraphGroupNotSelected {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalGraphGroupNotSelected", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à The device does not record graphs.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalGraphInterfaceNotFound {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalGraphInterfaceNotFound", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Couldn't find any graph on the device.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalNoGraph {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalNoGraph", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Graph counter was not found on the device.
+        /// </summary>
+        public static string AlertUser_GraphRetrievalNoGraphCounter {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalNoGraphCounter", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à {0} graph(s) sent to cloud, {1} could not be sent..
+        /// </summary>
+        public static string AlertUser_GraphRetrievalPartial {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalPartial", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à New graphs found on the device are all correctly sent to cloud..
+        /// </summary>
+        public static string AlertUser_GraphRetrievalSuccess {
+            get {
+                return ResourceManager.GetString("AlertUser_GraphRetrievalSuccess", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Device cleanup.
+        /// </summary>
+        public static string GraphRetrieval_DeviceCleanup {
+            get {
+                return ResourceManager.GetString("GraphRetrieval_DeviceCleanup", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Device partial cleanup.
+        /// </summary>
+        public static string GraphRetrieval_DevicePartialCleanup {
+            get {
+                return ResourceManager.GetString("GraphRetrieval_DevicePartialCleanup", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Local graph files directory cleanup.
+        /// </summary>
+        public static string GraphRetrieval_LocalGraphFilesDirectoryCleanup {
+            get {
+                return ResourceManager.GetString("GraphRetrieval_LocalGraphFilesDirectoryCleanup", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Retrieve graph file completed.
+        /// </summary>
+        public static string GraphRetrieval_RetrieveGraphFileCompleted {
+            get {
+                return ResourceManager.GetString("GraphRetrieval_RetrieveGraphFileCompleted", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Retrieve graph file progress.
+        /// </summary>
+        public static string GraphRetrieval_RetrieveGraphFileProgress {
+            get {
+                return ResourceManager.GetString("GraphRetrieval_RetrieveGraphFileProgress", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Retrieve graph file start.
+        /// </summary>
+        public static string GraphRetrieval_RetrieveGraphFileStart {
+            get {
+                return ResourceManager.GetString("GraphRetrieval_RetrieveGraphFileStart", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Retrieve graph files count.
+        /// </summary>
+        public static string GraphRetrieval_RetrieveGraphFilesCount {
+            get {
+                return ResourceManager.GetString("GraphRetrieval_RetrieveGraphFilesCount", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Recherche une chaîne localisée semblable à Start graph retrieval process.
+        /// </summary>
+        public static string GraphRetrieval_StartGraphRetrievalProcess {
+            get {
+                return ResourceManager.GetString("GraphRetrieval_StartGraphRetrievalProcess", resourceCulture);
             }
         }
     }

@@ -1,6 +1,5 @@
 using Zalvimex.Modbus.Constants;
 using Zalvimex.Modbus.Helpers;
-using Zalvimex.Modbus.Shared.AtProtocol;
 using Zalvimex.Modbus.Shared.Helpers;
 using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Models;
@@ -16,7 +15,6 @@ using log4net;
 using Zalvimex.Common.Shared.Configuration;
 using Zalvimex.Modbus.FileSync;
 using Zalvimex.Modbus.Services;
-using Zalvimex.Modbus.Shared.Models.Interfaces;
 
 namespace Zalvimex.Modbus.AtDevices;
 

@@ -9,7 +9,6 @@ using Zalvimex.Modbus.Shared.Models.Enums;
 using Zalvimex.Modbus.Shared.Models.Enums.JobFileManagement;
 using Zalvimex.Modbus.Shared.Models.Files;
 using log4net;
-using Zalvimex.Modbus.Shared.Models.Interfaces;
 using Zalvimex.Common.Shared.Configuration;
 using Zalvimex.Modbus.FileSync;
 using Zalvimex.Modbus.Services;

@@ -1,9 +1,6 @@
 using System.ComponentModel;
 using log4net;
-using Zalvimex.Modbus.DTOs;
 using Zalvimex.Modbus.Helpers;
-using Zalvimex.Modbus.Interfaces.AtInterfaces;
-using Zalvimex.Modbus.Shared.Constants;
 using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Models;
 using Zalvimex.Modbus.Shared.Models.DTOs.DeviceValidityAtInterface;
@@ -26,7 +23,7 @@ public abstract partial class BaseAtDevice
 
         Logger.LogDebug($"Device '{SerialNumber}' current mode is: {deviceZalvimexModeSuccess}/{deviceZalvimexMode}");
 
-        if (deviceZalvimexModeSuccess == false || deviceZalvimexMode != ToolModes.ZALVIMEX)
+        if (deviceZalvimexModeSuccess == false || deviceZalvimexMode != ToolModes.Zalvimex)
         {
             return false;
         }
@@ -38,7 +35,7 @@ public abstract partial class BaseAtDevice
     {
         Logger.LogDebug("Device '" + SerialNumber + "' attempt to switch to Zalvimex mode");
 
-        bool toolModeSet = zalvimexModeITF.SetToolMode(ToolModes.ZALVIMEX);
+        bool toolModeSet = zalvimexModeITF.SetToolMode(ToolModes.Zalvimex);
 
         if (!toolModeSet)
         {
@@ -75,7 +72,7 @@ public abstract partial class BaseAtDevice
                         // No interface, consider the device already in application mode
                         e.Result = new CompletedBackgroundTaskResult()
                         {
-                            BackgroundTaskType = BackgroundTaskType.CheckReadyDevice
+                            BackgroundTaskType = BackgroundTaskType.CheckReadyStatus
                         };
                         return;
                     }
@@ -91,7 +88,7 @@ public abstract partial class BaseAtDevice
                         {
                             nbCheckingLoop++;
                             // Send progress for info
-                            this.BackgroundTaskProgress(BackgroundTaskType.CheckReadyDevice, 0, (string)StringLocalizer["CheckReadyDevice_AttemptZalvimexModeCount", nbCheckingLoop], false);
+                            this.BackgroundTaskProgress(BackgroundTaskType.CheckReadyStatus, 0, (string)StringLocalizer["CheckReadyDevice_AttemptZalvimexModeCount", nbCheckingLoop], false);
                             Thread.Sleep(waitingMillis);
                             continue; // Start back from the first step
                         }
@@ -102,14 +99,14 @@ public abstract partial class BaseAtDevice
                 Logger.LogInformation("Device is getting ready & synchronized");
                 e.Result = new CompletedBackgroundTaskResult()
                 {
-                    BackgroundTaskType = BackgroundTaskType.CheckReadyDevice
+                    BackgroundTaskType = BackgroundTaskType.CheckReadyStatus
                 };
             }
             catch (Exception)
             {
                 e.Result = new CompletedBackgroundTaskResult()
                 {
-                    BackgroundTaskType = BackgroundTaskType.CheckReadyDevice,
+                    BackgroundTaskType = BackgroundTaskType.CheckReadyStatus,
                     Error = "General exception during readiness checker on '" + this.SerialNumber + "'"
                 };
             }
@@ -127,10 +124,10 @@ public abstract partial class BaseAtDevice
         }
         if(this.IsInBoot == true)
         {
-            this.NotifyBackgroundTaskStarted(BackgroundTaskType.CheckReadyDevice, true);
+            this.NotifyBackgroundTaskStarted(BackgroundTaskType.CheckReadyStatus, true);
             this.NotifyBackgroundTaskCompleted(new CompletedBackgroundTaskResult()
             {
-                BackgroundTaskType = BackgroundTaskType.CheckReadyDevice,
+                BackgroundTaskType = BackgroundTaskType.CheckReadyStatus,
                 Error = "Device not requirering synchronisation in boot mode"
             });
             return Task.CompletedTask;
@@ -142,7 +139,7 @@ public abstract partial class BaseAtDevice
         this.BackgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted);
         this.BackgroundWorker.ProgressChanged += new ProgressChangedEventHandler(WorkerProgressChanged);
 
-        this.NotifyBackgroundTaskStarted(BackgroundTaskType.CheckReadyDevice, true);
+        this.NotifyBackgroundTaskStarted(BackgroundTaskType.CheckReadyStatus, true);
 
         this.BackgroundWorker.RunWorkerAsync();
 

@@ -1,13 +1,11 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using log4net;
-using Zalvimex.Modbus.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Models;
 using Zalvimex.Modbus.Shared.Models.DTOs.UpdateAtInterface;
 using Zalvimex.Modbus.Shared.Models.Enums;
 using Zalvimex.Modbus.Shared.Models.Events;
-using Zalvimex.Modbus.Shared.Models.Interfaces;
 using Zalvimex.Modbus.Shared.Models.Updates;
 
 namespace Zalvimex.Modbus.AtDevices;

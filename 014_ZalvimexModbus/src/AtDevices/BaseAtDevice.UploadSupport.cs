@@ -3,7 +3,6 @@ using Zalvimex.Modbus.FileSync;
 using Zalvimex.Modbus.Shared.Models;
 using Zalvimex.Modbus.Shared.Models.Enums;
 using Zalvimex.Modbus.Shared.Models.Files;
-using Zalvimex.Modbus.Shared.Models.Interfaces;
 
 namespace Zalvimex.Modbus.AtDevices;
 

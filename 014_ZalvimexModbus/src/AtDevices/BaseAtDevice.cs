@@ -7,10 +7,7 @@ using log4net;
 using log4net.Util;
 using Zalvimex.Common.Shared.Configuration;
 using Zalvimex.Modbus.Constants;
-using Zalvimex.Modbus.DTOs;
-using Zalvimex.Modbus.Extensions;
 using Zalvimex.Modbus.Helpers;
-using Zalvimex.Modbus.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Interfaces.AtProtocol;
 using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Models;
@@ -20,7 +17,6 @@ using Zalvimex.Modbus.Shared.Models.DTOs.ExtendedIdentificationAtInterface;
 using Zalvimex.Modbus.Shared.Models.DTOs.FileSystemAtInterface;
 using Zalvimex.Modbus.Shared.Models.DTOs.GraphAtInterface;
 using Zalvimex.Modbus.Shared.Models.DTOs.IdentificationAtInterface;
-using Zalvimex.Modbus.Shared.Models.DTOs.Interfaces;
 using Zalvimex.Modbus.Shared.Models.DTOs.JobFileManagementAtInterface;
 using Zalvimex.Modbus.Shared.Models.DTOs.UpdateAtInterface;
 using Zalvimex.Modbus.Shared.Models.DTOs.UpdateAvailableAtInterface;
@@ -78,8 +74,8 @@ public abstract partial class BaseAtDevice: IAtDevice
         return true;
     } // Dynamic on some device (can change over time - ufV2/gsm only)
 
-    private DeviceStatisticsDTO? _deviceStatistics;
-    public DeviceStatisticsDTO? DeviceStatistics => _deviceStatistics; // Dynamic on some device (can change over time - ufV2/gsm only)
+    private DeviceStatisticsDTO _deviceStatistics;
+    public DeviceStatisticsDTO DeviceStatistics => _deviceStatistics; // Dynamic on some device (can change over time - ufV2/gsm only)
     public WifiSettingsDTO? WifiSettings => null; // Dynamic on some device (can change over time - ufV2 only)
 
     /// <summary>
@@ -92,7 +88,7 @@ public abstract partial class BaseAtDevice: IAtDevice
 
     #region Protected properties 
     
-    protected DeviceInformationDTO? DeviceInformation;
+    protected DeviceInformationDTO DeviceInformation;
 
     /// <summary>
     /// Filled by RetrieveDatabaseVersions with entries that do not start with the hardware version;
@@ -234,7 +230,7 @@ public abstract partial class BaseAtDevice: IAtDevice
             return true; // Assume tool is not supported
         }
 
-        bool modeSet = zalvimexModeItf.SetToolMode(ToolModes.NORMAL);
+        bool modeSet = zalvimexModeItf.SetToolMode(ToolModes.Standby);
 
         if (!modeSet)
         {
@@ -493,7 +489,7 @@ public abstract partial class BaseAtDevice: IAtDevice
         var now = DateTime.Now;
         var date = new DateDTO
         {
-            fCode = Convert.ToUInt16(ENUM_ITF_DATE.ITF_DATE_SYNCHRO),
+            fCode = Convert.ToUInt16(ENUM_ITF_DATE.ITF_SYNCHRO_DATE),
             fYear = Convert.ToUInt16(now.Year),
             fMonth = Convert.ToByte(now.Month),
             fDay = Convert.ToByte(now.Day),

@@ -4,7 +4,6 @@ using Microsoft.Extensions.Options;
 
 using Zalvimex.Common.Shared;
 using Zalvimex.Common.Shared.Configuration;
-using Zalvimex.Modbus.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Models;
 using Zalvimex.Modbus.Shared.Models.DTOs.ExtendedIdentificationAtInterface;
@@ -76,7 +75,7 @@ namespace Zalvimex.Modbus.AtDevices
             return false;
         }
 
-        public override async Task SynchronizeToolAsync(Func<string, Action<Zalvimex.Modbus.Shared.Models.DTOs.UpdateAvailableAtInterface.UpdatesAvailableDto?, Zalvimex.Modbus.Shared.Models.DTOs.DeviceValidityAtInterface.DateValidityDto?>, Task<(bool doSynchronization, string localUserName)>> sendConnectedAsync)
+        public override async Task SynchronizeToolAsync(Func<string, Action<Zalvimex.Modbus.Shared.Models.DTOs.UpdateAvailableAtInterface.UpdatesAvailableDto?, Zalvimex.Modbus.Shared.Models.DTOs.DeviceValidityAtInterface.DateValidityDto?>, Task<(bool success, string error)>> sendConnectedAsync)
         {
             // Wifi settings are read only after the base synchronisation has finished.
             await base.SynchronizeToolAsync(sendConnectedAsync);

@@ -4,7 +4,6 @@ using Microsoft.Extensions.Options;
 
 using Zalvimex.Common.Shared;
 using Zalvimex.Common.Shared.Configuration;
-using Zalvimex.Modbus.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Models;
 

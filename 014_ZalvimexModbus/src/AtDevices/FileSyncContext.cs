@@ -27,7 +27,7 @@ internal sealed record FileSyncContext(
     /// </summary>
     internal static FileSyncContext ForJobs(string serialNumber) => new(
         ModbusConstants.GROUP_HISTORY,
-        BackgroundTaskType.REVIEWER_JOBS,
+        BackgroundTaskType.SynchronizeJobs,
         new JobFile(serialNumber),
         new FileSyncResources(
             "JobRetrieval_RetrieveJobFIleStart",
@@ -46,7 +46,7 @@ internal sealed record FileSyncContext(
     /// </summary>
     internal static FileSyncContext ForGraphs(string serialNumber) => new(
         ModbusConstants.GROUP_GRAPHS,
-        BackgroundTaskType.REVIEWER_GRAPHS,
+        BackgroundTaskType.SynchronizeGraphs,
         new GraphFile(serialNumber),
         new FileSyncResources(
             "GraphRetrieval_RetrieveGraphFileStart",

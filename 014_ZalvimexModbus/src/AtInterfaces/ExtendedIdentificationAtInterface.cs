@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using Microsoft.Extensions.Logging;
 using Zalvimex.Modbus.AtExceptions;
 using Zalvimex.Modbus.AtInterfaces.Helpers;
-using Zalvimex.Modbus.AtRegisters.Models;
 using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Models.DTOs.ExtendedIdentificationAtInterface;
 

@@ -2,11 +2,9 @@ using System;
 using Microsoft.Extensions.Logging;
 using Zalvimex.Modbus.AtExceptions;
 using Zalvimex.Modbus.AtInterfaces.Helpers;
-using Zalvimex.Modbus.AtRegisters.Models;
 using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Models.DTOs.FileSystemAtInterface;
 using Zalvimex.Modbus.Shared.Models.DTOs.GraphAtInterface;
-using Zalvimex.Modbus.Shared.Models.Structs;
 
 namespace Zalvimex.Modbus.AtInterfaces;
 

@@ -4,10 +4,8 @@ using Microsoft.Extensions.Logging;
 using Zalvimex.Common.Shared.Helpers;
 using Zalvimex.Modbus.AtExceptions;
 using Zalvimex.Modbus.AtInterfaces.Helpers;
-using Zalvimex.Modbus.AtRegisters.Models;
 using Zalvimex.Modbus.Shared.Interfaces.AtInterfaces;
 using Zalvimex.Modbus.Shared.Models.DTOs.JobFileManagementAtInterface;
-using Zalvimex.Modbus.Shared.Models.Structs;
 
 namespace Zalvimex.Modbus.AtInterfaces;
 

@@ -70,14 +70,14 @@ namespace Zalvimex.Modbus.AtProtocol
         public void ModbusMessageSent(byte[] txBuffer, int count)
         {
             // Get the current date and time
-            OnModbusMessageSent?.Invoke(this, new ModbusRtuMessageEventArgs(GetSocketDeviceID(), DateTime.UtcNow, ModbusRtuMessageEventArgs.MessageTypes.Tx, txBuffer, count));
+            OnModbusMessageSent?.Invoke(this, new ModbusRtuMessageEventArgs(GetSocketDeviceID(), DateTime.UtcNow, ModbusRtuMessageEventArgs.MessageTypes.Write, txBuffer, count));
         }
 
         public void ModbusMessageReceived(byte[] rxBuffer, int count)
         {
-            // Received frames are reported with the Tx message type as well, so listeners cannot
+            // Received frames are reported with the Write message type as well, so listeners cannot
             // tell direction from the type alone.
-            OnModbusMessageReceived?.Invoke(this, new ModbusRtuMessageEventArgs(GetSocketDeviceID(), DateTime.UtcNow, ModbusRtuMessageEventArgs.MessageTypes.Tx, rxBuffer, count));
+            OnModbusMessageReceived?.Invoke(this, new ModbusRtuMessageEventArgs(GetSocketDeviceID(), DateTime.UtcNow, ModbusRtuMessageEventArgs.MessageTypes.Write, rxBuffer, count));
         }
 
         public string GetSocketDeviceID()

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using Zalvimex.Common.Shared.Constants;
 using Zalvimex.Common.Shared.Helpers;
 using Zalvimex.Modbus.AtDevices;
 using Zalvimex.Modbus.AtInterfaces;

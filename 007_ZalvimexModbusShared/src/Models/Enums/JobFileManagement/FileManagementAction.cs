@@ -1,7 +1,7 @@
 namespace Zalvimex.Modbus.Shared.Models.Enums.JobFileManagement
 {
     /// <summary>
-    /// Members are numbered 0 to 3 in declaration order; reordering changes any stored or sent
+    /// Members are numbered from 0 in declaration order; reordering changes any stored or sent
     /// value.
     /// </summary>
     public enum FileManagementAction
@@ -9,6 +9,8 @@ namespace Zalvimex.Modbus.Shared.Models.Enums.JobFileManagement
         DELETE,
         CREATE,
         TO_SOB,
-        TO_CCV
+        TO_CCV,
+        DELETE_GRAPH,
+        SYNCED
     }
 }
