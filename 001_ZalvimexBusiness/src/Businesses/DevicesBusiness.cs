@@ -52,7 +52,7 @@ public class DevicesBusiness : IDevicesBusiness
     /// A serial number that is already known keeps its existing device entry and only gets the new
     /// protocol, so its attached updates and validity are kept.
     /// </summary>
-    private async Task CreateNewDeviceOrAttachProtocolToExistingOneAsync(string serialNumber, DeviceInformationDTO? deviceInformation, IModbusAtProtocol protocol)
+    private async Task CreateNewDeviceOrAttachProtocolToExistingOneAsync(string serialNumber, DeviceInformationDTO deviceInformation, IModbusAtProtocol protocol)
     {
         IDevice? device = _devicesManager.GetDeviceBySerialNumber(serialNumber);
 

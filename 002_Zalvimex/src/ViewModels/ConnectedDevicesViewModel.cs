@@ -576,10 +576,10 @@ namespace Zalvimex.ViewModels
 
 		public static bool HasNextTask(BackgroundTaskType type)
 		{
-			// Relies on the declared order of BackgroundTaskType: every value from Synchronization
-			// to PrinterRibbonUpdate, inclusive, counts as followed by another task. Reordering or
+			// Relies on the declared order of BackgroundTaskType: every value from CheckReadyStatus
+			// to ChangeSerialNumber, inclusive, counts as followed by another task. Reordering or
 			// inserting enum members changes which tasks keep the device busy after they complete.
-			return type >= BackgroundTaskType.Synchronization && type <= BackgroundTaskType.PrinterRibbonUpdate;
+			return type >= BackgroundTaskType.CheckReadyStatus && type <= BackgroundTaskType.ChangeSerialNumber;
 		}
 
 		private async Task ContinueAfterBackgroundTaskAsync(Device device, BackgroundTaskProgressDataEventArgs e)
@@ -604,12 +604,12 @@ namespace Zalvimex.ViewModels
 						true);
 				}
 
-				if (e.BackgroundTaskType == BackgroundTaskType.Synchronization)
+				if (e.BackgroundTaskType == BackgroundTaskType.CheckReadyStatus)
 				{
 					await _devicesBusiness.SynchronizeDeviceAsync(e.SerialNumber);
 				}
 
-				if (e.BackgroundTaskType == BackgroundTaskType.DatabaseUpdate)
+				if (e.BackgroundTaskType == BackgroundTaskType.SynchronizeDevice)
 				{
 					SetVersions(e.SerialNumber);
 					// The result of fetching the series is kept on the device, so the series link
@@ -619,22 +619,22 @@ namespace Zalvimex.ViewModels
 					await _jobsBusiness.SynchronizeJobsAsync(e.SerialNumber);
 				}
 
-				if (e.BackgroundTaskType == BackgroundTaskType.SeriesUpdate)
+				if (e.BackgroundTaskType == BackgroundTaskType.SynchronizeJobs)
 				{
 					await _graphsBusiness.SynchronizeGraphsAsync(e.SerialNumber);
 				}
 
-				if (e.BackgroundTaskType == BackgroundTaskType.GeolocationUpdate)
+				if (e.BackgroundTaskType == BackgroundTaskType.SynchronizeGraphs)
 				{
 					await SendDeviceGeolocationAsync(e.SerialNumber);
 				}
 
-				if (e.BackgroundTaskType == BackgroundTaskType.DateTimeUpdate)
+				if (e.BackgroundTaskType == BackgroundTaskType.UpdateDevice)
 				{
 					await _devicesBusiness.SynchronizeDeviceAsync(e.SerialNumber);
 				}
 
-				if (e.BackgroundTaskType == BackgroundTaskType.PrinterRibbonUpdate)
+				if (e.BackgroundTaskType == BackgroundTaskType.ChangeSerialNumber)
 				{
 					await _devicesBusiness.SynchronizeDeviceAsync(e.SerialNumber);
 					await _devicesBusiness.SendConnectedDevicesAsync();
@@ -655,7 +655,7 @@ namespace Zalvimex.ViewModels
 					RemoveDeviceFromList(device.ProtocolId);
 					await _devicesBusiness.RemoveDeviceBySerialNumberAsync(device.SerialNumber);
 				}
-				else if (e.BackgroundTaskType == BackgroundTaskType.GeolocationUpdate)
+				else if (e.BackgroundTaskType == BackgroundTaskType.SynchronizeGraphs)
 				{
 					await SendDeviceGeolocationAsync(e.SerialNumber);
 				}

@@ -86,7 +86,7 @@ public partial class InWindowNotificationViewModel : ObservableObject
 
     public void OnBackgroundTaskStarted(object? sender, BackgroundTaskProgressDataEventArgs e) {
         switch (e.BackgroundTaskType) {
-            case BackgroundTaskType.Update:
+            case BackgroundTaskType.UpdateDevice:
                 // The name is keyed on the serial number so the completion handler can find and
                 // remove this banner. It is not closable, so it stays until the update completes.
                 Notifications.Add(new InWindowNotification { Closable = false, Name = "update_" + e.SerialNumber, Message = _stringLocalizer["AlertUser_UpdateInProgressMessage", e.SerialNumber!], Level = InWindowNotification.InWindowNotificationLevel.Warning });
@@ -98,7 +98,7 @@ public partial class InWindowNotificationViewModel : ObservableObject
     }
     public void OnBackgroundTaskCompletedAsync(object? sender, BackgroundTaskProgressDataEventArgs e) {
         switch (e.BackgroundTaskType) {
-            case BackgroundTaskType.Update:
+            case BackgroundTaskType.UpdateDevice:
                 RemoveNotificationByName("update_" + e.SerialNumber);
                 break;
         }
@@ -116,7 +116,7 @@ public partial class InWindowNotificationViewModel : ObservableObject
         NotificationHelpers.ShowNotification(NotificationHelpers.NotificationTypes.Warning, _stringLocalizer["AlertUser_CompatibilityWarning"], e.Message, false);
     }
     public void OnRootLevelChanged(object? sender, RootLevelEventArgs e) {
-        if (e.LogLevel == LogHelpers.LogLevels.Debug) {
+        if (e.LogLevel == LogHelpers.LogLevels.DEBUG) {
             // Guarded so that setting Debug again does not stack a second banner.
             if (Notifications.Any(n => n.Name == "log_debug") == false) {
                 Notifications.Add(new InWindowNotification { Closable = false, Name = "log_debug", Message = _stringLocalizer["AlertUser_DebugModeMessage"], Level = InWindowNotification.InWindowNotificationLevel.Warning });
@@ -124,7 +124,7 @@ public partial class InWindowNotificationViewModel : ObservableObject
         }
         
         // Only a switch to Information removes the debug banner; other levels leave it in place.
-        if (e.LogLevel == LogHelpers.LogLevels.Information) {
+        if (e.LogLevel == LogHelpers.LogLevels.INFO) {
             RemoveNotificationByName("log_debug");
         }
     }

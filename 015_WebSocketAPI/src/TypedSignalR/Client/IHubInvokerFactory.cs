@@ -2,6 +2,10 @@ using Microsoft.AspNetCore.SignalR.Client;
 
 namespace TypedSignalR.Client
 {
+    interface IHubInvokerFactory
+    {
+    }
+
     // The interface to create a hub proxy from the SignalR client.
     interface IHubInvokerFactory<out T> : IHubInvokerFactory
     {

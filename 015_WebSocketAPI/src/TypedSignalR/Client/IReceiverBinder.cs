@@ -2,6 +2,10 @@ using Microsoft.AspNetCore.SignalR.Client;
 
 namespace TypedSignalR.Client
 {
+    interface IReceiverBinder
+    {
+    }
+
     // The interface to bind receiver methods as handlers to the given SignalR client.
     interface IReceiverBinder<in T> : IReceiverBinder
     {

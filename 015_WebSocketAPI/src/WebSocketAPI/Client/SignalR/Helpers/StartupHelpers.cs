@@ -10,7 +10,7 @@ namespace WebSocketAPI.Client.SignalR.Helpers
 {
     /// <summary>
     /// Extension methods that wire the SignalR hub clients into dependency injection; all
-    /// registrations are scoped, so each scope gets its own client and receiver.
+    /// registrations are singletons, as the view models and businesses that share them are.
     /// </summary>
     public static class StartupHelpers
     {
@@ -25,21 +25,21 @@ namespace WebSocketAPI.Client.SignalR.Helpers
             // hub URL null.
             services.Configure<SignalRSettings>(configuration.GetSection("SignalRSettings"));
 
-            services.AddScoped<ITokenProvider, TTokenProvider>();
+            services.AddSingleton<ITokenProvider, TTokenProvider>();
         }
 
         public static void RegisterDevicesSignalRClient<TReceiver>(this IServiceCollection services)
             where TReceiver : class, IDevicesReceiver
         {
-            services.AddScoped<IDevicesReceiver, TReceiver>();
-            services.AddScoped<IDevicesClient, DevicesSignalRClient>();
+            services.AddSingleton<IDevicesReceiver, TReceiver>();
+            services.AddSingleton<IDevicesClient, DevicesSignalRClient>();
         }
 
         public static void RegisterZalvimexSignalRClient<TReceiver>(this IServiceCollection services)
             where TReceiver : class, IZalvimexReceiver
         {
-            services.AddScoped<IZalvimexReceiver, TReceiver>();
-            services.AddScoped<IZalvimexClient, ZalvimexSignalRClient>();
+            services.AddSingleton<IZalvimexReceiver, TReceiver>();
+            services.AddSingleton<IZalvimexClient, ZalvimexSignalRClient>();
         }
     }
 }
