@@ -193,7 +193,7 @@ namespace Zalvimex.Authentication.Services
                     ClientCredentialStyle = ClientCredentialStyle.PostBody,
 
                     Token = refreshToken,
-                    TokenTypeHint = TokenTypeHints.RefreshToken
+                    TokenTypeHint = OidcConstants.TokenTypes.RefreshToken
                 });
 
                 if (response.IsError)

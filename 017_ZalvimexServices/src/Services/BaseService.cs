@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Zalvimex.Authentication.Shared.Interfaces;
+using Zalvimex.Common.Shared.Exceptions;
 using Zalvimex.Common.Shared.Interfaces;
 using Zalvimex.Services.Shared.Models.BaseService;
 using System;
@@ -87,15 +88,15 @@ public class BaseService
     /// </summary>
     protected virtual async Task<GenericCallResult<T>> SendAsync<T>(HttpMethod method, Uri uri, HttpContent? payload, DeserializeObject<T> deserializer, bool mustBeAuthenticated = true) where T : new()
     {
-        GenericCallResult<T> result = new GenericCallResult<T>(typeof(T));
+        GenericCallResult<T> result = new GenericCallResult<T>();
 
         string token = string.Empty;
         if (mustBeAuthenticated)
-            token = TokensManager.ManagedAuthenticationToken().AccessToken;
+            token = await TokensManager.GetAccessTokenAsync();
 
         HttpRequestMessage message = GenerateMessageToSend(method, uri, token, payload);
 
-        HttpClient client = _proxyClient.HttpClient;
+        using HttpClient client = _proxyClient.CreateHttpClientArgs();
 
         HttpResponseMessage? response = null;
 
@@ -114,8 +115,9 @@ public class BaseService
             {
                 Content = new StringContent("Service unavailable: " + ex.Message),
             };
+            result.ResponseStatus.Exception = ex;
             // The synthetic error response goes through the same path, so the exception text ends
-            // up in JSONResult and is passed to the deserializer when deserialization is expected.
+            // up in JSONResult; only a successful answer is deserialized.
             HandleReceivedPayload(deserializer, errResponse, result);
             return result;
         }
@@ -126,6 +128,7 @@ public class BaseService
             {
                 Content = new StringContent(ex.Message),
             };
+            result.ResponseStatus.Exception = ex;
             HandleReceivedPayload(deserializer, errResponse, result);
             return result;
         }
@@ -136,6 +139,11 @@ public class BaseService
 
     private void HandleReceivedPayload<T>(DeserializeObject<T> deserializer, HttpResponseMessage response, GenericCallResult<T> result) where T : new()
     {
+        result.ResponseStatus.ResponseCode = response.StatusCode;
+        result.ResponseStatus.ResponseReasonPhrase = response.ReasonPhrase;
+        if (response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+            result.ResponseStatus.Exception = new ProxyAuthenticationRequiredException();
+
         if (result.IsRawByteArrayDataExpected())
         {
             // Blocking .Result on the content read inside an async flow.
@@ -147,8 +155,8 @@ public class BaseService
         }
 
         // 204 responses are skipped because an empty body would not deserialize; data keeps its
-        // default.
-        if (result.HasDeserializationExpected() && response.StatusCode != HttpStatusCode.NoContent)
+        // default, as it does for a failed call.
+        if (result.HasDeserializationExpected() && result.ResponseStatus.IsSuccess() && response.StatusCode != HttpStatusCode.NoContent)
             result.data = deserializer(result.JSONResult);
     }
 

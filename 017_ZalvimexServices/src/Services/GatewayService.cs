@@ -57,7 +57,7 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
     {
         var endpoint = CreateUri(_servicesSettings.CurrentValue.GatewayApiUrl, $"{_configurationsBaseUrl}/users");
         // The second argument asks for an authenticated call, the same as the named
-        // isAuthenticationRequired argument elsewhere.
+        // mustBeAuthenticated argument elsewhere.
         return await GetAsync<LocalConfigurationDTO>(endpoint, true);
     }
 
@@ -93,7 +93,7 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
     {
         var endpoint = GetHealthUri();
         // Health is probed without a token, so it can be checked before any sign-in.
-        return await GetAsync<NoOutputService>(endpoint, isAuthenticationRequired: false);
+        return await GetAsync<NoOutputService>(endpoint, mustBeAuthenticated: false);
     }
     public async Task<GenericCallResult<CompatibilityResponse>> GetCompatibility(CompatibilityRequest requestData)
     {
@@ -116,12 +116,12 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
     {
         var endpoint = CreateUri(_servicesSettings.CurrentValue.GatewayApiUrl, $"{_geolocationsBaseUrl}");
         return await PostAsync<NoOutputService>(
-            endpoint: endpoint,
-            stringContent: new StringContent(
+            uri: endpoint,
+            payload: new StringContent(
                 JsonSerializer.Serialize(deviceGeolocationFormPost),
                 Encoding.UTF8,
                 "application/json"),
-            isAuthenticationRequired: true);
+            mustBeAuthenticated: true);
     }
 
     public async Task<GenericCallResult<NoOutputService>> PostJobGraphsAsync(string serialNumber, DateTime jobBeginDate, Dictionary<string, byte[]> graphsBytesPerFilename, string delimiter)
@@ -142,18 +142,18 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
             content.Add(new ByteArrayContent(file.Value), "GraphsFiles", file.Key);
         }        
          
-        return await PostAsync<NoOutputService>(endpoint, content, isAuthenticationRequired: true);
+        return await PostAsync<NoOutputService>(endpoint, content, mustBeAuthenticated: true);
     }
 
     public async Task<GenericCallResult<NoOutputService>> PostHeartbeatAsync(HeartBeatAPI.Domain.Models.DTOs.BaseHeartBeatDTO heartbeat)
     {
         var endpoint = CreateUri(_servicesSettings.CurrentValue.GatewayApiUrl, $"{_heartbeatsBaseUrl}");
         return await PostAsync<NoOutputService>(
-            endpoint: endpoint,
-            stringContent: new StringContent(JsonSerializer.Serialize(heartbeat),
+            uri: endpoint,
+            payload: new StringContent(JsonSerializer.Serialize(heartbeat),
             Encoding.UTF8,
             "application/json"),
-            isAuthenticationRequired: true);
+            mustBeAuthenticated: true);
     }
 
     public async Task<GenericCallResult<JobFilesPostResult>> PostJobsFilesAsync(string serialNumber, Dictionary<string, byte[]> jobsBytesPerFilename)
@@ -171,7 +171,7 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
             content.Add(new ByteArrayContent(file.Value), "JobsFiles", file.Key);
         }
 
-        return await PostAsync<JobFilesPostResult>(endpoint, content, isAuthenticationRequired: true);
+        return await PostAsync<JobFilesPostResult>(endpoint, content, mustBeAuthenticated: true);
     }
 
     public async Task<GenericCallResult<NoOutputService>> PostLogsArchiveAsync(string logsArchivePath)
@@ -191,7 +191,7 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
         // Only the file name is sent, never the local directory path.
         content.Add(new ByteArrayContent(bytes), "LogsArchiveFile", Path.GetFileName(logsArchivePath));
 
-        return await PostAsync<NoOutputService>(endpoint, content, isAuthenticationRequired: true);
+        return await PostAsync<NoOutputService>(endpoint, content, mustBeAuthenticated: true);
     }
 
     public async Task<GenericCallResult<SeriesConnectedOutputData>> PostConnectDeviceAsync(SeriesConnectedPostData seriesConnectedPostData)
@@ -203,7 +203,7 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
                 JsonSerializer.Serialize(seriesConnectedPostData),
                 Encoding.UTF8,
                 "application/json"),
-            isAuthenticationRequired: true);
+            mustBeAuthenticated: true);
     }
 
     public async Task<GenericCallResult<Serie>> GetSerieAsync(string serialNumber)
@@ -232,7 +232,7 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
                 JsonSerializer.Serialize(
                     query), Encoding.UTF8,
                     "application/json"),
-            isAuthenticationRequired: true);
+            mustBeAuthenticated: true);
     }
 
     public async Task<GenericCallResult<NoOutputService>> PostUpdateHistoryLineAsync(UpdateHistoryDTO historyLine)
@@ -242,7 +242,7 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
             new StringContent(JsonSerializer.Serialize(historyLine),
             Encoding.UTF8,
             "application/json"),
-            isAuthenticationRequired: true);
+            mustBeAuthenticated: true);
     }
     #endregion IGatewayService
 }
