@@ -152,7 +152,7 @@ namespace Zalvimex
                     // while all others get the defaults.
                     services.AddTransient<Models.DeviceSettings.DeviceSettingsResolver>((serviceProvider) =>
                     {
-                        Func<string, Models.DeviceSettings.IDeviceSettings> resolver = (serialNumber) =>
+                        Func<string, Models.DeviceSettings.IDeviceSettingsModel> resolver = (serialNumber) =>
                         {
                             if (DevicesHelpers.IsDCBSTrolleyDevice(serialNumber))
                             {
@@ -206,7 +206,7 @@ namespace Zalvimex
                     // development; a null name counts as not local.
                     bool isLocalDevelopment = environmentName == "local" || environmentName == "development";
                     LogHelpers.ConfigureLogger(serviceProvider, isLocalDevelopment);
-                    LogHelpers.SetGlobalContext(LogHelpers.GlobalContextKeys.InstallationId, FingerPrintHelpers.GetOuid());
+                    LogHelpers.SetGlobalContext(LogHelpers.GlobalContextKeys.OUID, FingerPrintHelpers.GetOuid());
                 }
             }
         }

@@ -88,7 +88,7 @@ public static class Gateway
         app.MapGet("/api/configurations/users", (HttpContext context) =>
         {
             var path = store.PathOf("users", UserOf(context), "configuration.json");
-            return Results.Json(new { Content = File.Exists(path) ? JsonDocument.Parse(File.ReadAllBytes(path)) : null });
+            return File.Exists(path) ? Results.Json(new { Content = JsonDocument.Parse(File.ReadAllBytes(path)) }) : Results.Json(new { });
         });
         app.MapMethods("/api/configurations/users", ["PATCH"], async (HttpContext context) =>
         {

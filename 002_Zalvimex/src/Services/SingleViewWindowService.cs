@@ -1,8 +1,6 @@
-using Zalvimex.Common.Shared.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Zalvimex.ViewModels;
 using System.Threading.Tasks;
-using WebSocketAPI.Client.Shared;
 using WebSocketAPI.Common;
 
 namespace Zalvimex.Services;
@@ -132,7 +130,7 @@ public class SingleViewWindowService : IWindowService
 
     public virtual async Task<bool> ConfirmThenAsync(string message, Func<Task> onConfirmed)
     {
-        var viewModel = new ConfirmationViewModel(message, keepOpenAfterConfirm: true);
+        var viewModel = new ConfirmationViewModel(message, keepOpenOnConfirm: true);
 
         var confirmed = await Show(viewModel);
         if (confirmed)

@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Zalvimex.Business.Shared.Interfaces;
 using Zalvimex.Business.Shared.Models.Event;
-using Zalvimex.Services.UiPlatform;
+using static Zalvimex.Services.UiPlatform;
 
 using System.Diagnostics.CodeAnalysis;
 

@@ -121,7 +121,7 @@ namespace Zalvimex.ViewModels
             _zalvimexManager = zalvimexManager;
 
             // Set global logging context
-            LogHelpers.SetGlobalContext(LogHelpers.GlobalContextKeys.Env, EnvHelpers.GetCompiledEnv() ?? string.Empty);
+            LogHelpers.SetGlobalContext(LogHelpers.GlobalContextKeys.ENV, EnvHelpers.GetCompiledEnv() ?? string.Empty);
 
             // Register events
             _tokenManager.OnLoginCompleted += OnLoginCompleted;
@@ -201,7 +201,7 @@ namespace Zalvimex.ViewModels
             if (e.IsSuccess)
             {
                 Username = UserHelpers.ExtractUsername(e.User);
-                LogHelpers.SetGlobalContext(LogHelpers.GlobalContextKeys.Username, Username);
+                LogHelpers.SetGlobalContext(LogHelpers.GlobalContextKeys.USER, Username);
                 NotificationHelpers.ShowNotification(NotificationHelpers.NotificationTypes.Information, _stringLocalizer["AlertUser_LoginSuccessTitle"], _stringLocalizer["AlertUser_LoginSuccessMessage", Username]);
 
                 // User configuration is loaded before either channel starts. The channels are
@@ -275,7 +275,7 @@ namespace Zalvimex.ViewModels
                 if (e.NeedProxy)
                 {
                     // Open settings window and navigate to proxy page
-                    _ = MainWindowHelpers.ShowSettingsWindow(_serviceProvider, SettingsSubPage.Proxy);
+                    MainWindowHelpers.ShowSettingsWindow(_serviceProvider, SettingsViewModel.ProxyTabIndex);
 
                     NotificationHelpers.ShowNotification(NotificationHelpers.NotificationTypes.Warning,
                                                     _stringLocalizer["AlertUser_MirelorConnectionTitle"],

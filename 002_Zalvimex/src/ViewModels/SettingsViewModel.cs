@@ -3,7 +3,6 @@ using Zalvimex.Authentication.Shared.Models.Events;
 using Zalvimex.Business.Shared.Interfaces;
 using Zalvimex.Common.Shared;
 using Zalvimex.Common.Shared.Configuration;
-using Zalvimex.Common.Shared.Constants;
 using Zalvimex.Common.Shared.Exceptions;
 using Zalvimex.Common.Shared.Helpers;
 using Zalvimex.Common.Shared.Interfaces;
@@ -15,7 +14,6 @@ using Zalvimex.Models.Settings;
 using Zalvimex.Services;
 using Zalvimex.Services.Shared.Interfaces;
 using Zalvimex.Services.Shared.Models.Events;
-using Zalvimex.Services.UiPlatform;
 using Zalvimex.ViewModels.Helpers;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -29,6 +27,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using GeneralSettings = Zalvimex.Models.Settings.GeneralSettings;
+using JobsSettings = Zalvimex.Models.Settings.JobsSettings;
 
 namespace Zalvimex.ViewModels;
 

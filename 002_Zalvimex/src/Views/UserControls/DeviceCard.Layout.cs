@@ -17,6 +17,7 @@ using Avalonia.Platform;
 using Avalonia.Styling;
 using Zalvimex.Cultures;
 using Zalvimex.Views.Converters;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Zalvimex.Views.UserControls;
 
@@ -73,8 +74,8 @@ public partial class DeviceCard : UserControl
         serialLink.Classes.Add("serialLink");
         // The serial link passes the same Port parameter as the action buttons, so its command
         // targets the device this card shows.
-        serialLink.Bind(Button.CommandProperty, ViewModelBinding("OpenInMirelorCommand"));
-        serialLink.Bind(Button.CommandParameterProperty, new ReflectionBinding("Port"));
+        serialLink.Bind(Button.CommandProperty, ViewModelBinding("OpenMirelorSeriesCommand"));
+        serialLink.Bind(Button.CommandParameterProperty, new ReflectionBinding("ProtocolId"));
         SetTranslated(serialLink, ToolTip.TipProperty, "Device_open_in_mirelor", serviceProvider);
         SetTranslated(serialLink, AutomationProperties.NameProperty, "Device_open_in_mirelor", serviceProvider);
         header.Children.Add(serialLink);
@@ -175,13 +176,13 @@ public partial class DeviceCard : UserControl
         // Row 4 holds both the actions and the progress grid. While busy, the "busy" class sets
         // the actions' opacity to 0 and turns off hit testing instead of collapsing them, so they
         // keep their space while the progress grid draws over them.
-        actions.BindClass("busy", new ReflectionBinding("Operation.IsBusy"), null);
+        actions.BindClass("busy", new ReflectionBinding("BackgroundTask.InProgress"), null);
         // Opacity and hit testing alone still let keyboard focus reach the buttons, so disabling
         // the panel also stops commands from running while an operation is busy.
-        actions.Bind(InputElement.IsEnabledProperty, new ReflectionBinding("!Operation.IsBusy"));
+        actions.Bind(InputElement.IsEnabledProperty, new ReflectionBinding("!BackgroundTask.InProgress"));
         cardGrid.Children.Add(actions);
 
-        var updateButton = CreateActionButton("UpdateCommand", new Path
+        var updateButton = CreateActionButton("UpdateDeviceCommand", new Path
         {
             Fill = Brushes.White,
             Stretch = Stretch.Uniform,
@@ -198,7 +199,7 @@ public partial class DeviceCard : UserControl
         updateAction.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsUpdateAvailable"));
         actions.Children.Add(updateAction);
 
-        var calibrationButton = CreateActionButton("CalibrateCommand", new Path
+        var calibrationButton = CreateActionButton("OpenMirelorCalibrationRequestCommand", new Path
         {
             Fill = Brushes.White,
             Stretch = Stretch.Uniform,
@@ -213,7 +214,7 @@ public partial class DeviceCard : UserControl
         calibrationAction.Bind(Visual.IsVisibleProperty, CalibrationVisibleBinding());
         actions.Children.Add(calibrationAction);
 
-        var settingsButton = CreateActionButton("OpenSettingsCommand", new SlidersIcon
+        var settingsButton = CreateActionButton("OpenDeviceSettingsCommand", new SlidersIcon
         {
             Width = 26,
             Height = 26,
@@ -225,7 +226,7 @@ public partial class DeviceCard : UserControl
         settingsAction.Bind(Visual.IsVisibleProperty, new ReflectionBinding("HasSettings"));
         actions.Children.Add(settingsAction);
 
-        var ejectButton = CreateActionButton("EjectCommand", new Path
+        var ejectButton = CreateActionButton("EjectDeviceCommand", new Path
         {
             Fill = Brush("#FFFF9AA2"),
             Stretch = Stretch.Uniform,
@@ -249,7 +250,7 @@ public partial class DeviceCard : UserControl
         Grid.SetRow(progressGrid, 4);
         // This uses the same flag as the actions' "busy" class, so exactly one of the two layers
         // in row 4 is visible at any time.
-        progressGrid.Bind(Visual.IsVisibleProperty, new ReflectionBinding("Operation.IsBusy"));
+        progressGrid.Bind(Visual.IsVisibleProperty, new ReflectionBinding("BackgroundTask.InProgress"));
         cardGrid.Children.Add(progressGrid);
 
         var progressText = new TextBlock
@@ -261,7 +262,7 @@ public partial class DeviceCard : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
         };
         Grid.SetColumnSpan(progressText, 2);
-        progressText.Bind(TextBlock.TextProperty, new ReflectionBinding("Operation.StatusText"));
+        progressText.Bind(TextBlock.TextProperty, new ReflectionBinding("BackgroundTask.AdditionalData"));
         progressGrid.Children.Add(progressText);
 
         // The range 0 to 100 means Operation.Progress is read as a percentage.
@@ -279,7 +280,7 @@ public partial class DeviceCard : UserControl
         };
         Grid.SetRow(progressBar, 1);
         Grid.SetColumn(progressBar, 0);
-        progressBar.Bind(RangeBase.ValueProperty, new ReflectionBinding("Operation.Progress"));
+        progressBar.Bind(RangeBase.ValueProperty, new ReflectionBinding("BackgroundTask.Percent"));
         progressGrid.Children.Add(progressBar);
 
         var progressValue = new TextBlock
@@ -295,7 +296,7 @@ public partial class DeviceCard : UserControl
         Grid.SetRow(progressValue, 1);
         Grid.SetColumn(progressValue, 1);
         // For example, a progress of 42 is shown as "42 %".
-        progressValue.Bind(TextBlock.TextProperty, new ReflectionBinding("Operation.Progress") { StringFormat = "{0} %" });
+        progressValue.Bind(TextBlock.TextProperty, new ReflectionBinding("BackgroundTask.Percent") { StringFormat = "{0} %" });
         progressGrid.Children.Add(progressValue);
 
         // The name scope is attached to the card and completed only after every Register call
@@ -503,8 +504,8 @@ public partial class DeviceCard : UserControl
         chip.Classes.Add("chip");
         // The two classes are bound to opposite values, so the chip always carries exactly one of
         // them.
-        chip.BindClass("ok", new ReflectionBinding("IsKnownInMirelor"), null);
-        chip.BindClass("grey", new ReflectionBinding("!IsKnownInMirelor"), null);
+        chip.BindClass("ok", new ReflectionBinding("IsSeriesFetched"), null);
+        chip.BindClass("grey", new ReflectionBinding("!IsSeriesFetched"), null);
 
         var icon = new Path
         {
@@ -513,11 +514,11 @@ public partial class DeviceCard : UserControl
         };
 
         var recognizedText = new TextBlock();
-        recognizedText.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsKnownInMirelor"));
+        recognizedText.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsSeriesFetched"));
         SetTranslated(recognizedText, TextBlock.TextProperty, "Device_status_mirelor_recognized", serviceProvider);
 
         var unknownText = new TextBlock();
-        unknownText.Bind(Visual.IsVisibleProperty, new ReflectionBinding("!IsKnownInMirelor"));
+        unknownText.Bind(Visual.IsVisibleProperty, new ReflectionBinding("!IsSeriesFetched"));
         SetTranslated(unknownText, TextBlock.TextProperty, "Device_status_mirelor_unknown", serviceProvider);
 
         chip.Child = new StackPanel
@@ -552,7 +553,7 @@ public partial class DeviceCard : UserControl
         var versionRun = new Run();
         // For example, version 2.1 is shown as "(2.1)". The run gets a space in front of it and
         // follows the translated "update available" text.
-        versionRun.Bind(Run.TextProperty, new ReflectionBinding("AvailableVersion")
+        versionRun.Bind(Run.TextProperty, new ReflectionBinding("AvailableUpdateVersion")
         {
             StringFormat = "({0})",
             Mode = BindingMode.OneWay,
@@ -633,7 +634,7 @@ public partial class DeviceCard : UserControl
                     // then gets the format as its first value and DaysLeft as its second.
                     Source = new TrSourceExtension("Card_calibration_days_left").ProvideValue(serviceProvider),
                 },
-                new ReflectionBinding("Calibration.DaysLeft") { Mode = BindingMode.OneWay },
+                new ReflectionBinding("DeviceValidity.DaysBeforeInvalidCalibration") { Mode = BindingMode.OneWay },
             },
         });
 
@@ -659,7 +660,7 @@ public partial class DeviceCard : UserControl
         };
         button.Classes.Add("cardAction");
         button.Bind(Button.CommandProperty, ViewModelBinding(command));
-        button.Bind(Button.CommandParameterProperty, new ReflectionBinding("Port"));
+        button.Bind(Button.CommandParameterProperty, new ReflectionBinding("ProtocolId"));
         return button;
     }
 
@@ -678,7 +679,7 @@ public partial class DeviceCard : UserControl
         new("SerialNumber") { Converter = (IValueConverter?)FindStaticResource("SerialNumberToImageConverter") };
 
     private static ReflectionBinding CalibrationStatusBinding(IValueConverter converter, string status) =>
-        new("Calibration.Status") { Converter = converter, ConverterParameter = status };
+        new("DeviceValidity.Status") { Converter = converter, ConverterParameter = status };
 
     /// <summary>
     /// Visible when the device has a calibration whose status is not "None".
@@ -689,7 +690,7 @@ public partial class DeviceCard : UserControl
         FallbackValue = false,
         Bindings =
         {
-            new ReflectionBinding("Calibration") { Converter = ObjectConverters.IsNotNull },
+            new ReflectionBinding("DeviceValidity") { Converter = ObjectConverters.IsNotNull },
             CalibrationStatusBinding(EnumEqualsConverter.NotEqual, "None"),
         },
     };
