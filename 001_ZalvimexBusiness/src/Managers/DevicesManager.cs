@@ -54,16 +54,15 @@ namespace Zalvimex.Business.Managers
         }
 
         /// <summary>
-        /// Forwards the device's own event handlers so subscribers of this manager receive
-        /// background task and serial number events from every device. Handlers are captured at the
-        /// time of adding, so subscribers attached later are not wired to devices already added.
+        /// Forwards the device's own events so subscribers of this manager receive background task
+        /// and serial number events from every device, including subscribers attached later.
         /// </summary>
         public void AddDevice(IDevice device)
         {
-            device.AtDevice.OnBackgroundTaskStarted += OnBackgroundTaskStarted;
-            device.AtDevice.OnBackgroundTaskProgress += OnBackgroundTaskProgress;
-            device.AtDevice.OnBackgroundTaskCompleted += OnBackgroundTaskCompleted;
-            device.AtDevice.OnDeviceSerialNumberChanged += OnDeviceSerialNumberChanged;
+            device.AtDevice.OnBackgroundTaskStarted += (sender, e) => OnBackgroundTaskStarted?.Invoke(sender, e);
+            device.AtDevice.OnBackgroundTaskProgress += (sender, e) => OnBackgroundTaskProgress?.Invoke(sender, e);
+            device.AtDevice.OnBackgroundTaskCompleted += (sender, e) => OnBackgroundTaskCompleted?.Invoke(sender, e);
+            device.AtDevice.OnDeviceSerialNumberChanged += (sender, e) => OnDeviceSerialNumberChanged?.Invoke(sender, e);
 
             lock (_devices)
             {

@@ -64,7 +64,18 @@ public sealed class SystemSerialLink : ISerialLink
         _port.Open();
     }
 
-    public void Close() => _port.Close();
+    public void Close()
+    {
+        // Closing flushes what is still to be sent, which never ends once the device is gone.
+        try
+        {
+            if (_port.IsOpen) _port.DiscardOutBuffer();
+        }
+        catch (IOException)
+        {
+        }
+        _port.Close();
+    }
 
     public void Write(byte[] buffer, int offset, int count) => _port.Write(buffer, offset, count);
 

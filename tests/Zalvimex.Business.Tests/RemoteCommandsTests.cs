@@ -1,0 +1,100 @@
+using System.Security.Cryptography;
+using Zalvimex.Business.Shared.Interfaces;
+using Zalvimex.Modbus.Shared.Models.Enums;
+
+namespace Zalvimex.Business.Tests;
+
+/// <summary>Each command the web application sends through the operator routes, run on a plugged device.</summary>
+[Collection(nameof(Desktop))]
+public class RemoteCommandsTests(Desktop desktop)
+{
+    [Theory]
+    [InlineData("DS02UPD00000011", "devices/OnUpdateDevice", "", BackgroundTaskType.UpdateDevice)]
+    [InlineData("DS02UPD00000012", "devices/OnSpecificUpdateDevice", "update", BackgroundTaskType.UpdateDevice)]
+    [InlineData("DS02UPD00000013", "devices/OnChangeSerialNumber", "\"DS02UPD00000099\"", BackgroundTaskType.ChangeSerialNumber)]
+    [InlineData("DS02UPD00000014", "devices/OnRawModbusCommandReceived", """{"rawCommand":"FF 03 40 0B 00 01 F5 D6","timeoutMs":1000}""", BackgroundTaskType.ExecuteRawModbusCommand)]
+    [InlineData("DS02UPD00000015", "devices/OnRestartInBootMode", """{"timeoutMs":20000}""", BackgroundTaskType.RestartInBootMode)]
+    [InlineData("DS02UPD00000016", "devices/OnRestartInApplicationMode", """{"timeoutMs":20000}""", BackgroundTaskType.RestartInApplicationMode)]
+    public async Task DeviceCommandRunsItsTaskOnTheDevice(string serial, string route, string argument, BackgroundTaskType task)
+    {
+        var link = await DeviceJobsTests.PublishUpdateAsync(desktop);
+        using var device = await desktop.PlugAsync(serial);
+        var mark = desktop.Mark;
+        if (argument == "update")
+            argument = $$"""{"mediaLink":"{{link["mediaLink"]}}","name":"{{link["updateInfos"]!["name"]}}","version":"2.6.0","hash":"{{link["updateInfos"]!["hash"]}}"}""";
+
+        await desktop.Server.OperatorAsync(HttpMethod.Post, "/operator/" + route, $$"""[{"serialNumber":"{{serial}}"}{{(argument == "" ? "" : "," + argument)}}]""");
+
+        var (error, success) = await desktop.CompletedAsync(task == BackgroundTaskType.ChangeSerialNumber ? "DS02UPD00000099" : serial, task, mark);
+        Assert.Null(error);
+        switch (task)
+        {
+            case BackgroundTaskType.UpdateDevice:
+                Assert.Equal(Convert.ToHexString(SHA1.HashData(DeviceJobsTests.Firmware)), device.State.FlashSha1);
+                await desktop.ReceivedAsync("update-history.jsonl", serial);
+                await desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeGraphs, mark);
+                break;
+            case BackgroundTaskType.ChangeSerialNumber:
+                Assert.Equal("DS02UPD00000099", device.State.SerialNumber);
+                await desktop.CompletedAsync("DS02UPD00000099", BackgroundTaskType.SynchronizeGraphs, mark);
+                await desktop.ReceivedAsync("series-connected.jsonl", "DS02UPD00000099");
+                Assert.NotNull((await desktop.HubStateAsync())["devices"]!["DS02UPD00000099"]);
+                break;
+            case BackgroundTaskType.ExecuteRawModbusCommand:
+                Assert.StartsWith("FF-03-02-0B-40-", success);
+                var reported = (await desktop.HubStateAsync())["tasks"]!.AsArray().Last(t => t!["serialNumber"]!.GetValue<string>() == serial)!;
+                Assert.Equal(success, reported["task"]!["success"]!.GetValue<string>());
+                break;
+            case BackgroundTaskType.RestartInBootMode:
+                Assert.True(device.State.InBoot);
+                break;
+            case BackgroundTaskType.RestartInApplicationMode:
+                Assert.Equal((1, false), (device.State.ApplicationJumps, device.State.InBoot));
+                break;
+        }
+    }
+
+    [Fact]
+    public async Task EjectReleasesTheToolAndReportsTheDeviceGone()
+    {
+        const string serial = "DS02EJE00000001";
+        using var device = await desktop.PlugAsync(serial);
+
+        await desktop.Server.OperatorAsync(HttpMethod.Post, "/operator/zalvimex/OnEjectDevice", $$"""[{"serialNumber":"{{serial}}"}]""");
+
+        // The hub hears of it once the port is closed; unplugging earlier would stall the close.
+        for (var i = 0; i < 100 && (await desktop.HubStateAsync())["devices"]![serial] != null; i++)
+            await Task.Delay(100);
+        Assert.Null((await desktop.HubStateAsync())["devices"]![serial]);
+        Assert.Null(desktop.Get<IDevicesManager>().GetDeviceBySerialNumber(serial));
+        Assert.Equal(0, device.State.ToolMode);
+    }
+
+    [Fact]
+    public async Task ProgramUpdateCommandIsPassedOnToItsListener()
+    {
+        var requested = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        desktop.Get<IZalvimexManager>().OnZalvimexUpdateRequested += (_, _) => requested.TrySetResult();
+
+        await desktop.Server.OperatorAsync(HttpMethod.Post, "/operator/zalvimex/OnUpdateZalvimex", "[]");
+
+        await requested.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task GetConnectedDevicesReplaysEachDeviceWithItsUpdates()
+    {
+        const string serial = "DS02UPD00000021";
+        await DeviceJobsTests.PublishUpdateAsync(desktop);
+        using var device = await desktop.PlugAsync(serial);
+        var before = DateTime.UtcNow;
+
+        await desktop.Server.OperatorAsync(HttpMethod.Post, "/operator/devices/OnGetConnectedDevices", "[]");
+
+        var replayed = (await desktop.HubStateAsync())["devices"]![serial]!;
+        for (var i = 0; i < 100 && (replayed["connected"]!.GetValue<DateTime>() < before || replayed["updates"]!.AsArray().Count == 0); i++, await Task.Delay(100))
+            replayed = (await desktop.HubStateAsync())["devices"]![serial]!;
+        Assert.True(replayed["connected"]!.GetValue<DateTime>() >= before);
+        Assert.Equal("2.6.0", replayed["updates"]![0]!["version"]!.GetValue<string>());
+    }
+}

@@ -1,0 +1,45 @@
+using Microsoft.Extensions.Options;
+using Zalvimex.Business.Businesses;
+using Zalvimex.Business.Shared.Interfaces;
+using Zalvimex.Business.Shared.Models.Event;
+using Zalvimex.Common.Shared.Configuration;
+using Zalvimex.Common.Shared.Platform;
+
+namespace Zalvimex.Business.Tests;
+
+/// <summary>The program's own jobs: the compatibility gate and the user configuration.</summary>
+[Collection(nameof(Desktop))]
+public class SessionTests(Desktop desktop)
+{
+    [Fact]
+    public async Task RefusedVersionIsReportedAsACompatibilityError()
+    {
+        await desktop.Server.OperatorAsync(HttpMethod.Put, "/operator/compatibility", """[{"Action":"Error","Versions":["0.9.0"]}]""");
+        ZalvimexCompatibilityCheckEventArgs? error = null;
+        desktop.Get<IZalvimexManager>().OnZalvimexCompatibilityError += (_, e) => error = e;
+
+        var response = await desktop.Get<IZalvimexBusiness>().CheckCompatibility(ZalvimexPlatform.SystemInformation.GetSystemDetails(), "0.9.0");
+
+        Assert.Equal("Error", response.Action);
+        Assert.Contains("0.9.0", error!.Message);
+        Assert.Equal(desktop.Server.BaseUrl + "/web/compatibility", error.MessageLink);
+    }
+
+    [Fact]
+    public async Task SavedConfigurationIsStoredByTheGatewayAndLoadedAgain()
+    {
+        var settings = desktop.Get<IOptionsMonitor<UserSettings>>();
+        var file = Path.Combine(ZalvimexPlatform.Paths.ConfigDirectory, ConfigurationsBusiness.UserConfigurationFile);
+        var business = desktop.Get<IConfigurationsBusiness>();
+
+        await business.SaveUserConfigurationAsync(new UserSettings { GeneralSettings = { Lang = "es-ES" }, Jobs = { ArchiveJobs = true } });
+
+        await desktop.ReceivedAsync(Path.Combine("users", desktop.Server.User, "configuration.json"), "\"Lang\":\"es-ES\"");
+        for (var i = 0; i < 50 && settings.CurrentValue.GeneralSettings.Lang != "es-ES"; i++)
+            await Task.Delay(100);
+        Assert.True(settings.CurrentValue.Jobs.ArchiveJobs);
+        File.Delete(file);
+        await business.LoadUserConfigurationAsync();
+        Assert.Contains("\"Lang\":\"es-ES\"", File.ReadAllText(file));
+    }
+}
