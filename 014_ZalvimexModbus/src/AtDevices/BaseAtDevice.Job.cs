@@ -87,7 +87,7 @@ public abstract partial class BaseAtDevice
                 if (fileSystemItf == null)
                 {
                     Logger.LogError("Interface 'ATFileSystemITF' not found");
-                    e.Result = CreateErrorJobTaskCompletedResult((string)StringLocalizer["AlertUser_JobRetrievalFSInterfaceNotFound"]);
+                    e.Result = CreateErrorJobTaskCompletedResult((string)StringLocalizer["AlertUser_JobRetrievalFSInterfaceNotFound", SerialNumber]);
                     return;
                 }
 
@@ -100,7 +100,7 @@ public abstract partial class BaseAtDevice
                 if (!getFilesCountSucceded)
                 {
                     Logger.LogError("Cannot retrieve job files count");
-                    e.Result = CreateErrorJobTaskCompletedResult((string)StringLocalizer["AlertUser_JobRetrievalNoJobCounter"]);
+                    e.Result = CreateErrorJobTaskCompletedResult((string)StringLocalizer["AlertUser_JobRetrievalNoJobCounter", SerialNumber]);
                     return;
                 }
                 Logger.LogInformation($"{fileCount} job files found on device");
@@ -108,7 +108,7 @@ public abstract partial class BaseAtDevice
                 if (fileCount == 0)
                 {
                     Logger.LogInformation("No jobs to be saved");
-                    e.Result = CreateSuccessJobTaskCompletedResult((string)StringLocalizer["AlertUser_JobRetrievalNoJob"]);
+                    e.Result = CreateSuccessJobTaskCompletedResult((string)StringLocalizer["AlertUser_JobRetrievalNoJob", SerialNumber]);
                     return;
                 }
 
@@ -159,7 +159,7 @@ public abstract partial class BaseAtDevice
                     Logger.LogError("No job grabbed from device");
                     string error = emptyFile > 0
                         ? string.Format((string)StringLocalizer["AlertUser_JobRetrievalEmptyJobRemainingOnDevice"], emptyFile.ToString())
-                        : (string)StringLocalizer["AlertUser_JobRetrievalNoJob"];
+                        : (string)StringLocalizer["AlertUser_JobRetrievalNoJob", SerialNumber];
                     e.Result = CreateErrorJobTaskCompletedResult(error);
                     return;
                 }
@@ -255,7 +255,7 @@ public abstract partial class BaseAtDevice
                 }
 
                 Logger.LogInformation("Jobs successfully retrieved / sent to server");
-                e.Result = CreateSuccessJobTaskCompletedResult((string)StringLocalizer["AlertUser_JobRetrievalSuccess"]);
+                e.Result = CreateSuccessJobTaskCompletedResult((string)StringLocalizer["AlertUser_JobRetrievalSuccess", SerialNumber]);
             }
             catch (Exception)
             {

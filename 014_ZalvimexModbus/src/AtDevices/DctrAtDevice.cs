@@ -75,10 +75,10 @@ namespace Zalvimex.Modbus.AtDevices
             return false;
         }
 
-        public override async Task SynchronizeToolAsync(Func<string, Action<Zalvimex.Modbus.Shared.Models.DTOs.UpdateAvailableAtInterface.UpdatesAvailableDto?, Zalvimex.Modbus.Shared.Models.DTOs.DeviceValidityAtInterface.DateValidityDto?>, Task<(bool success, string error)>> sendConnectedAsync)
+        protected override void SynchronizeDevice(object? sender, System.ComponentModel.DoWorkEventArgs e)
         {
             // Wifi settings are read only after the base synchronisation has finished.
-            await base.SynchronizeToolAsync(sendConnectedAsync);
+            base.SynchronizeDevice(sender, e);
 
             ReadWifiSettings();
         }
@@ -90,7 +90,7 @@ namespace Zalvimex.Modbus.AtDevices
         protected override void SynchronizeJobs(object? sender, System.ComponentModel.DoWorkEventArgs e)
         {
             Logger.LogInformation("Trolley: No jobs to be saved");
-            e.Result = CreateSuccessJobTaskCompletedResult(StringLocalizer["AlertUser_JobRetrievalNoJob"]);
+            e.Result = CreateSuccessJobTaskCompletedResult(StringLocalizer["AlertUser_JobRetrievalNoJob", SerialNumber]);
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Zalvimex.Modbus.AtDevices
         protected override void SynchronizeJobs(object? sender, System.ComponentModel.DoWorkEventArgs e)
         {
             Logger.LogInformation("Trolley: No jobs to be saved");
-            e.Result = CreateSuccessJobTaskCompletedResult(StringLocalizer["AlertUser_JobRetrievalNoJob"]);
+            e.Result = CreateSuccessJobTaskCompletedResult(StringLocalizer["AlertUser_JobRetrievalNoJob", SerialNumber]);
         }
 
         /// <summary>
