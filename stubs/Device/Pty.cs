@@ -24,6 +24,8 @@ public sealed class Pty : IDisposable
     [DllImport("libc")] private static extern int tcgetattr(int fd, byte[] termios);
     [DllImport("libc")] private static extern void cfmakeraw(byte[] termios);
     [DllImport("libc")] private static extern int tcsetattr(int fd, int when, byte[] termios);
+    [DllImport("libc")] private static extern int cfsetspeed(byte[] termios, uint speed);
+    private const uint B38400 = 15;
 
     private readonly int _master;
     private readonly int _slaveKeeper;
@@ -48,10 +50,27 @@ public sealed class Pty : IDisposable
     public byte[] Read(int timeoutMs)
     {
         var pollFd = new PollFd { Fd = _master, Events = POLLIN };
-        if (poll(ref pollFd, 1, timeoutMs) <= 0) return [];
+        if (poll(ref pollFd, 1, timeoutMs) <= 0)
+        {
+            ResetSpeed();
+            return [];
+        }
         var buffer = new byte[512];
         var count = read(_master, buffer, buffer.Length);
         return count > 0 ? buffer[..(int)count] : [];
+    }
+
+    /// <summary>
+    /// A pseudo-terminal keeps no parity, so System.IO.Ports, which refuses to open a port whose line
+    /// its settings leave unchanged, could open it only once: while idle the line gets its default
+    /// speed back, so each open changes it again.
+    /// </summary>
+    private void ResetSpeed()
+    {
+        var termios = new byte[256];
+        if (tcgetattr(_slaveKeeper, termios) != 0) return;
+        cfsetspeed(termios, B38400);
+        tcsetattr(_slaveKeeper, 0, termios);
     }
 
     public void Write(byte[] data) => write(_master, data, data.Length);

@@ -90,10 +90,14 @@ public partial class NotifyIconViewModel : ObservableObject
         if (e.IsSuccess)
         {
             // A compatibility error keeps login disabled even after a successful logout; otherwise
-            // logout would re-enable a login that was blocked.
-            this.CanExecuteLogin = !this.IsCompatibilityError;
-            this.CanExecuteLogout = false;
-            this.CanExecuteProfile = false;
+            // logout would re-enable a login that was blocked. An expired session is reported off
+            // the UI thread, so the flags are set on it.
+            UiPlatform.Invoke(() =>
+            {
+                this.CanExecuteLogin = !this.IsCompatibilityError;
+                this.CanExecuteLogout = false;
+                this.CanExecuteProfile = false;
+            });
         }
     }
 
