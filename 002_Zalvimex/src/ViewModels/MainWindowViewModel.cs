@@ -138,6 +138,8 @@ namespace Zalvimex.ViewModels
             _zalvimexSignalRClient.RegisterReceiver(zalvimexSignalRReceiver);
 
             _mirelorConnectionWatcher.OnConnectionStateChanged += OnMirelorConnectionsStateChanged;
+            // The overlay title is computed, so it is re-read when the language changes.
+            Localizer.Instance.PropertyChanged += (_, _) => OnPropertyChanged(nameof(OverlayTitle));
             // The watcher starts only after the handler is attached, so the first state change is
             // not missed.
             _mirelorConnectionWatcher.Start();

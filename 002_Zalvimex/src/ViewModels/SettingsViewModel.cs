@@ -320,6 +320,9 @@ public partial class SettingsViewModel : ObservableObject
         JobsSettings     = new JobsSettings();
         LoggingSettings  = new LoggingSettings();
         ProxySettings    = new ProxySettings { ProxyUri = "'NO PROXY NEEDED'" };
+        // The form starts from the user configuration in effect, not from the defaults.
+        GeneralSettings.Update(_zalvimexSettings.CurrentValue);
+        JobsSettings.Update(_zalvimexSettings.CurrentValue);
 
         // Baseline of the displayed values; the save bar is visible only while these differ (unsaved edits).
         _saved = CurrentSettings();
