@@ -34,7 +34,7 @@ public class SettingsTests
     [AvaloniaFact]
     public async Task Information_tab_shows_environment_installation_id_and_version_and_marks_an_enforced_environment()
     {
-        await Until(() => Application.Current is App { Services: not null });
+        await Until(() => Application.Current is App { Services: not null } app && app.Services.GetService<MainWindowViewModel>() is { CurrentViewModel: not null });
         var (window, view) = await OpenSettings("0");
 
         var values = view.GetVisualDescendants().OfType<InformationSettingsView>().Single()
@@ -58,7 +58,7 @@ public class SettingsTests
     [AvaloniaFact]
     public async Task General_tab_applies_the_language_at_once_and_sets_autostart_notifications_and_display()
     {
-        await Until(() => Application.Current is App { Services: not null });
+        await Until(() => Application.Current is App { Services: not null } app && app.Services.GetService<MainWindowViewModel>() is { CurrentViewModel: not null });
         var (window, view) = await OpenSettings("1");
         var general = view.GetVisualDescendants().OfType<GeneralSettingsView>().Single();
         var language = general.GetVisualDescendants().OfType<ComboBox>().Single();
@@ -95,7 +95,7 @@ public class SettingsTests
     [AvaloniaFact]
     public async Task Jobs_tab_edits_show_the_save_bar_and_cancel_reverts_them()
     {
-        await Until(() => Application.Current is App { Services: not null });
+        await Until(() => Application.Current is App { Services: not null } app && app.Services.GetService<MainWindowViewModel>() is { CurrentViewModel: not null });
         var (window, view) = await OpenSettings("2");
         var settings = Services.GetRequiredService<SettingsViewModel>();
         var jobs = view.GetVisualDescendants().OfType<JobsSettingsView>().Single();
@@ -120,7 +120,7 @@ public class SettingsTests
     [AvaloniaFact]
     public async Task Save_sends_the_configuration_and_the_server_one_is_loaded_at_the_next_login()
     {
-        await Until(() => Application.Current is App { Services: not null });
+        await Until(() => Application.Current is App { Services: not null } app && app.Services.GetService<MainWindowViewModel>() is { CurrentViewModel: not null });
         var settings = Services.GetRequiredService<SettingsViewModel>();
         var server = Path.Combine(TestApplication.Server.DataDirectory, "users", TestApplication.Server.User, "configuration.json");
         var local = Path.Combine(ZalvimexPlatform.Paths.ConfigDirectory, "appsettings.user.json");
@@ -152,7 +152,7 @@ public class SettingsTests
     [AvaloniaFact]
     public async Task Logging_tab_debug_switch_shows_the_banner_and_send_logs_posts_the_archive()
     {
-        await Until(() => Application.Current is App { Services: not null });
+        await Until(() => Application.Current is App { Services: not null } app && app.Services.GetService<MainWindowViewModel>() is { CurrentViewModel: not null });
         var (window, view) = await OpenSettings("3");
         var settings = Services.GetRequiredService<SettingsViewModel>();
         var banners = Services.GetRequiredService<InWindowNotificationViewModel>().Notifications;
@@ -180,7 +180,7 @@ public class SettingsTests
     [AvaloniaFact]
     public async Task Proxy_tab_connects_through_a_proxy_asking_for_credentials()
     {
-        await Until(() => Application.Current is App { Services: not null });
+        await Until(() => Application.Current is App { Services: not null } app && app.Services.GetService<MainWindowViewModel>() is { CurrentViewModel: not null });
         using var proxy = new TcpListener(IPAddress.Loopback, 0);
         proxy.Start();
         var port = ((IPEndPoint)proxy.LocalEndpoint).Port;
