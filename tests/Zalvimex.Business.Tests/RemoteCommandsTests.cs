@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using Zalvimex.Business.Shared.Interfaces;
+using Zalvimex.Modbus.Shared.Interfaces;
 using Zalvimex.Modbus.Shared.Models.Enums;
 
 namespace Zalvimex.Business.Tests;
@@ -68,6 +69,14 @@ public class RemoteCommandsTests(Desktop desktop)
         Assert.Null((await desktop.HubStateAsync())["devices"]![serial]);
         Assert.Null(desktop.Get<IDevicesManager>().GetDeviceBySerialNumber(serial));
         Assert.Equal(0, device.State.ToolMode);
+
+        // Logging in again finds the device still plugged and makes it ready once more.
+        var mark = desktop.Mark;
+        var discover = desktop.Get<IDevicesDiscoverService>();
+        discover.StopDiscover();
+        discover.StartDiscover();
+        Assert.Null((await desktop.CompletedAsync(serial, BackgroundTaskType.CheckReadyStatus, mark)).Error);
+        Assert.Equal(2, device.State.ToolMode);
     }
 
     [Fact]
