@@ -34,7 +34,7 @@ public sealed class DevicesScreenTests
 
     private static T Get<T>() where T : notnull => ((App)Application.Current!).Services!.GetRequiredService<T>();
 
-    private static async Task WaitAsync(Func<bool> condition, string what)
+    internal static async Task WaitAsync(Func<bool> condition, string what)
     {
         var deadline = DateTime.UtcNow.AddSeconds(60);
         while (!condition())

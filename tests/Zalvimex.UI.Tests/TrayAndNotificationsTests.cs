@@ -26,17 +26,7 @@ public sealed class TrayAndNotificationsTests
 {
     private static T Get<T>() where T : notnull => ((App)Application.Current!).Services.GetRequiredService<T>();
 
-    private static async Task Until(Func<bool> condition, string what)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(60);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > deadline)
-                throw new TimeoutException(what);
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(50);
-        }
-    }
+    private static Task Until(Func<bool> condition, string what) => DevicesScreenTests.WaitAsync(condition, what);
 
     private static async Task<MainWindow> ShowMainWindowAsync()
     {
