@@ -161,7 +161,7 @@ public sealed class DevicesScreenTests
                 // A trolley starts in boot mode: it synchronises once restarted in application mode.
                 await WaitAsync(() => devices.Devices.Any(d => d.SerialNumber == "DCTRUIS00000001" && d.HasSettings && !d.BackgroundTask.InProgress), "the trolley listed");
                 await Get<IDevicesBusiness>().RestartInApplicationModeAsync("DCTRUIS00000001", 30000);
-                await WaitAsync(() => device.State.ApplicationJumps == 1 && !devices.Devices.Single().BackgroundTask.InProgress, "the application mode");
+                await WaitAsync(() => device.State.ApplicationJumps == 1 && devices.Devices.Any(d => d.SerialNumber == "DCTRUIS00000001" && !d.BackgroundTask.InProgress), "the application mode");
                 await Get<IDevicesBusiness>().SynchronizeDeviceAsync("DCTRUIS00000001");
                 await WaitSynchronisedAsync(devices, "DCTRUIS00000001");
 
