@@ -204,7 +204,7 @@ public sealed class Desktop : IAsyncLifetime
     {
         Server.Dispose();
         // A close stalled on a port that went away must not hold the run.
-        await Services.DisposeAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(30));
+        await Task.Run(() => Services.DisposeAsync().AsTask()).WaitAsync(TimeSpan.FromSeconds(30));
         try { Directory.Delete(_root, true); } catch (IOException) { }
     }
 }

@@ -66,7 +66,8 @@ public sealed class SystemSerialLink : ISerialLink
 
     public void Close()
     {
-        // Closing flushes what is still to be sent, which never ends once the device is gone.
+        // Closing (and disposing) flushes what is still to be sent, which never ends once nothing
+        // reads the other end.
         try
         {
             if (_port.IsOpen) _port.DiscardOutBuffer();
@@ -85,5 +86,5 @@ public sealed class SystemSerialLink : ISerialLink
 
     public void DiscardOutBuffer() => _port.DiscardOutBuffer();
 
-    public void Dispose() => _port.Dispose();
+    public void Dispose() => Close();
 }
