@@ -162,8 +162,19 @@ public sealed class DevicesScreenTests
                 await WaitAsync(() => devices.Devices.Any(d => d.SerialNumber == "DCTRUIS00000001" && d.HasSettings && !d.BackgroundTask.InProgress), "the trolley listed");
                 await Get<IDevicesBusiness>().RestartInApplicationModeAsync("DCTRUIS00000001", 30000);
                 await WaitAsync(() => device.State.ApplicationJumps == 1 && devices.Devices.Any(d => d.SerialNumber == "DCTRUIS00000001" && !d.BackgroundTask.InProgress), "the application mode");
-                await Get<IDevicesBusiness>().SynchronizeDeviceAsync("DCTRUIS00000001");
-                await WaitSynchronisedAsync(devices, "DCTRUIS00000001");
+                // The synchronisation is asked again when the first one came before the trolley was back.
+                for (var attempt = 0; ; attempt++)
+                {
+                    await Get<IDevicesBusiness>().SynchronizeDeviceAsync("DCTRUIS00000001");
+                    try
+                    {
+                        await WaitSynchronisedAsync(devices, "DCTRUIS00000001");
+                        break;
+                    }
+                    catch (TimeoutException) when (attempt < 2)
+                    {
+                    }
+                }
 
                 Click(RowActions(window, "DCTRUIS00000001")[2]);
                 await WaitAsync(() => main.OverlayViewModel is DeviceSettingsViewModel, "the settings overlay");
