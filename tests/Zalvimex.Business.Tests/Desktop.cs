@@ -204,7 +204,13 @@ public sealed class Desktop : IAsyncLifetime
     {
         Server.Dispose();
         // A close stalled on a port that went away must not hold the run.
-        await Task.Run(() => Services.DisposeAsync().AsTask()).WaitAsync(TimeSpan.FromSeconds(30));
+        try
+        {
+            await Task.Run(() => Services.DisposeAsync().AsTask()).WaitAsync(TimeSpan.FromSeconds(30));
+        }
+        catch (TimeoutException)
+        {
+        }
         try { Directory.Delete(_root, true); } catch (IOException) { }
     }
 }
