@@ -66,11 +66,15 @@ public sealed class SystemSerialLink : ISerialLink
 
     public void Close()
     {
-        // Closing (and disposing) flushes what is still to be sent, which never ends once nothing
-        // reads the other end.
+        // SerialPort.Close waits for every queued write to be sent, which never ends once nothing
+        // reads the other end: what is left to send is dropped and the stream closed first.
         try
         {
-            if (_port.IsOpen) _port.DiscardOutBuffer();
+            if (_port.IsOpen)
+            {
+                _port.DiscardOutBuffer();
+                _port.BaseStream.Dispose();
+            }
         }
         catch (IOException)
         {
