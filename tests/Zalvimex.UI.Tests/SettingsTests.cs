@@ -51,7 +51,7 @@ public class SettingsTests
             Close(window);
         }
 
-        Assert.Equal(["local", FingerPrintHelpers.GetOuid()], values.Take(2));
+        Assert.Equal(["local", FingerPrintHelpers.GetOuid(), Localizer.Instance["Settings_information_not_authenticated"]], values.Take(3));
         Assert.False(string.IsNullOrEmpty(values[3]));
     }
 

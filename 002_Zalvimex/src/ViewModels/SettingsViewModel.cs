@@ -310,7 +310,7 @@ public partial class SettingsViewModel : ObservableObject
         // User
         if (string.IsNullOrEmpty(UserName))
         {
-            UserName = "NOT_AUTHENTICATED";
+            UserName = _stringLocalizer["Settings_information_not_authenticated"];
         }
 
         // OUID
@@ -468,7 +468,7 @@ public partial class SettingsViewModel : ObservableObject
                 CanExecuteSaveSettings = false;
                 CanExecuteSendLogs = false;
             });
-            UserName = "NOT_AUTHENTICATED";
+            UserName = _stringLocalizer["Settings_information_not_authenticated"];
         }
     }
 

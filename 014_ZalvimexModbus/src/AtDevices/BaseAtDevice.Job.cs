@@ -223,7 +223,7 @@ public abstract partial class BaseAtDevice
                 if (filesSent != retrieved)
                 {
                     // Cloud didn't receive all jobs
-                    var errorMessage = string.Format((string)StringLocalizer["AlertUser_JobRetrievalPartial"], filesSent.ToString(), (retrieved - filesSent).ToString());
+                    var errorMessage = string.Format((string)StringLocalizer["AlertUser_JobRetrievalPartial"], SerialNumber, (retrieved - filesSent).ToString());
                     Logger.LogError($"Failed to send jobs to server - {filesSent} sent on {retrieved}");
                     e.Result = CreateErrorJobTaskCompletedResult(errorMessage);
                     return;
@@ -233,7 +233,7 @@ public abstract partial class BaseAtDevice
                 // SaveFilesLocally, retrieved equals fileCount on success.
                 if (retrieved < expectedFiles)
                 {
-                    var errorMessage = string.Format((string)StringLocalizer["AlertUser_JobRetrievalPartialFromDevice"], filesSent.ToString(), fileCount.ToString());
+                    var errorMessage = string.Format((string)StringLocalizer["AlertUser_JobRetrievalPartialFromDevice"], SerialNumber, fileCount.ToString());
                     Logger.LogError($"Failed to send jobs to server - {filesSent} sent on {fileCount}");
                     e.Result = CreateErrorJobTaskCompletedResult(errorMessage);
                     return;
@@ -247,7 +247,7 @@ public abstract partial class BaseAtDevice
                     var errFilesCount = filesSentSucceded.GetErroneousFiles();
                     if (errFilesCount > 0)
                     {
-                        var errorMessage = string.Format((string)StringLocalizer["AlertUser_JobRetrievalPartialQuarantine"], filesSent.ToString(), errFilesCount.ToString());
+                        var errorMessage = string.Format((string)StringLocalizer["AlertUser_JobRetrievalPartialQuarantine"], SerialNumber, errFilesCount.ToString());
                         Logger.LogInformation($"{filesSent} job sent, {errFilesCount} job kept on device!");
                         e.Result = CreateSuccessJobTaskCompletedResult(errorMessage);
                         return;
