@@ -325,7 +325,9 @@ namespace Zalvimex
                 InstantiateViewModels();
             });
 
-            SetCurrentCulture();
+            // A dispatcher job of its own: the dispatcher keeps the culture a job ends with, while a
+            // culture set here, in this method's async flow, would be dropped after the next await.
+            await Dispatcher.UIThread.InvokeAsync(SetCurrentCulture);
 
             _mainWindowViewModel = _serviceProvider!.GetRequiredService<MainWindowViewModel>();
             // Anything that is not the classic desktop lifetime is treated as a single view.

@@ -48,7 +48,7 @@ public sealed class DevicesScreenTests
     }
 
     /// <summary>Signs in through the stand-in browser and shows the main window on the devices screen.</summary>
-    private static async Task<(Window Window, MainWindowViewModel Main, ConnectedDevicesViewModel Devices)> SignInAsync()
+    internal static async Task<(Window Window, MainWindowViewModel Main, ConnectedDevicesViewModel Devices)> SignInAsync()
     {
         var browser = Path.Combine(StandInServer.RepositoryRoot, "stubs", "bin");
         if (Environment.GetEnvironmentVariable("PATH")?.StartsWith(browser) != true)
@@ -65,17 +65,17 @@ public sealed class DevicesScreenTests
         return (window, main, (ConnectedDevicesViewModel)main.CurrentViewModel!);
     }
 
-    private static async Task SignOutAsync(Window window)
+    internal static async Task SignOutAsync(Window window)
     {
         window.Close();
         await Get<ITokensManager>().LogoutAsync();
         await WaitAsync(() => Get<MainWindowViewModel>().CurrentViewModel is LoginViewModel, "the login screen");
     }
 
-    private static SimulatedDevice Plug(string serialNumber, Action<SimulatorOptions>? configure = null) =>
+    internal static SimulatedDevice Plug(string serialNumber, Action<SimulatorOptions>? configure = null) =>
         new(serialNumber, o => { o.PortsFolder = PortsFolder; configure?.Invoke(o); });
 
-    private static Task WaitSynchronisedAsync(ConnectedDevicesViewModel devices, string serialNumber) =>
+    internal static Task WaitSynchronisedAsync(ConnectedDevicesViewModel devices, string serialNumber) =>
         WaitAsync(() => devices.Devices.FirstOrDefault(d => d.SerialNumber == serialNumber) is { IsSeriesFetched: true, BackgroundTask.InProgress: false },
             serialNumber + " synchronised");
 
@@ -158,23 +158,10 @@ public sealed class DevicesScreenTests
         {
             using (var device = Plug("DCTRUIS00000001"))
             {
-                // A trolley starts in boot mode: it synchronises once restarted in application mode.
+                // A trolley starts in boot mode: it synchronises once the cloud restarts it in application mode.
                 await WaitAsync(() => devices.Devices.Any(d => d.SerialNumber == "DCTRUIS00000001" && d.HasSettings && !d.BackgroundTask.InProgress), "the trolley listed");
                 await Get<IDevicesBusiness>().RestartInApplicationModeAsync("DCTRUIS00000001", 30000);
-                await WaitAsync(() => device.State.ApplicationJumps == 1 && devices.Devices.Any(d => d.SerialNumber == "DCTRUIS00000001" && !d.BackgroundTask.InProgress), "the application mode");
-                // The synchronisation is asked again when the first one came before the trolley was back.
-                for (var attempt = 0; ; attempt++)
-                {
-                    await Get<IDevicesBusiness>().SynchronizeDeviceAsync("DCTRUIS00000001");
-                    try
-                    {
-                        await WaitSynchronisedAsync(devices, "DCTRUIS00000001");
-                        break;
-                    }
-                    catch (TimeoutException) when (attempt < 2)
-                    {
-                    }
-                }
+                await WaitSynchronisedAsync(devices, "DCTRUIS00000001");
 
                 Click(RowActions(window, "DCTRUIS00000001")[2]);
                 await WaitAsync(() => main.OverlayViewModel is DeviceSettingsViewModel, "the settings overlay");
@@ -215,5 +202,21 @@ public sealed class DevicesScreenTests
         {
             await SignOutAsync(window);
         }
+    }
+
+    [AvaloniaFact]
+    public async Task ExitReleasesEveryConnectedDevice()
+    {
+        var (window, _, devices) = await SignInAsync();
+        using var first = Plug("DS02UIX00000001");
+        using var second = Plug("DS02UIX00000002");
+        await WaitSynchronisedAsync(devices, "DS02UIX00000001");
+        await WaitSynchronisedAsync(devices, "DS02UIX00000002");
+        window.Close();
+
+        // What the desktop lifetime runs once the tray's or the user menu's Exit shut it down.
+        ((App)Application.Current!).StopHost();
+
+        Assert.Equal((0, 0), (first.State.ToolMode, second.State.ToolMode));
     }
 }

@@ -286,10 +286,9 @@ namespace Zalvimex.ViewModels
 		#region Events
 		public async void OnExit(object? sender, EventArgs e)
 		{
-			foreach (var device in Devices)
-			{
-				await _devicesBusiness.EjectDeviceAsync(device.ProtocolId);
-			}
+			// Every eject starts here, before the shutdown goes on: each releases its device before
+			// its first await. The list is copied, as ejecting removes entries from Devices.
+			await Task.WhenAll(Devices.ToList().Select(device => _devicesBusiness.EjectDeviceAsync(device.ProtocolId)));
 		}
 
 		private void RemoveDeviceFromList(string protocolId)
@@ -629,7 +628,7 @@ namespace Zalvimex.ViewModels
 					await SendDeviceGeolocationAsync(e.SerialNumber);
 				}
 
-				if (e.BackgroundTaskType == BackgroundTaskType.UpdateDevice)
+				if (e.BackgroundTaskType is BackgroundTaskType.UpdateDevice or BackgroundTaskType.RestartInApplicationMode)
 				{
 					await _devicesBusiness.SynchronizeDeviceAsync(e.SerialNumber);
 				}
