@@ -1,8 +1,10 @@
 // Test fixture: starts the stand-in cloud (stubs/Server, built beside the tests) on a free loopback
 // port with a temporary data folder, and kills it on Dispose.
 using System.Diagnostics;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 
 namespace Zalvimex.Tests.Shared;
 
@@ -68,6 +70,37 @@ public sealed class StandInServer : IDisposable
         if (!response.IsSuccessStatusCode)
             throw new HttpRequestException($"{method} {path}: {(int)response.StatusCode} {body}");
         return body;
+    }
+
+    /// <summary>The content of a file the server keeps in its data folder, once it holds <paramref name="text"/>.</summary>
+    public async Task<string> ReceivedAsync(string file, string text)
+    {
+        string path = Path.Combine(DataDirectory, file), content = "";
+        for (int i = 0; i < 100 && !content.Contains(text); i++, await Task.Delay(100))
+            content = File.Exists(path) ? File.ReadAllText(path) : "";
+        Assert.Contains(text, content);
+        return content;
+    }
+
+    /// <summary>What the desktop reported over the hubs, once <paramref name="until"/> holds.</summary>
+    public async Task<JsonNode> HubStateAsync(Func<JsonNode, bool>? until = null)
+    {
+        var state = JsonNode.Parse(await OperatorAsync(HttpMethod.Get, "/operator/state"))!["hubs"]![User]!;
+        for (int i = 0; i < 100 && until?.Invoke(state) == false; i++, await Task.Delay(100))
+            state = JsonNode.Parse(await OperatorAsync(HttpMethod.Get, "/operator/state"))!["hubs"]![User]!;
+        return state;
+    }
+
+    /// <summary>Publishes an update archive holding <paramref name="firmware"/> as soft.cln; its catalogue link.</summary>
+    public async Task<JsonNode> PublishUpdateAsync(string name, byte[] firmware)
+    {
+        var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+        using (var entry = archive.CreateEntry("soft.cln").Open())
+            entry.Write(firmware);
+        using var client = new HttpClient();
+        var response = await client.PostAsync($"{BaseUrl}/operator/updates?name={name}", new ByteArrayContent(zip.ToArray()));
+        return JsonNode.Parse(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync())!;
     }
 
     /// <summary>Stops the server; Start brings it back on the same port with the same data.</summary>

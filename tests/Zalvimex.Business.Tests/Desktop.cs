@@ -1,11 +1,8 @@
-using System.Text.Json.Nodes;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using WebSocketAPI.Client.Shared.Interfaces;
 using WebSocketAPI.Client.Shared.Interfaces.Clients;
 using WebSocketAPI.Common.Interfaces.Receivers;
-using WebSocketAPI.Common.Models.DTOs;
-using WebSocketAPI.Common.Models.Enums;
 using Zalvimex.Authentication;
 using Zalvimex.Authentication.Helpers;
 using Zalvimex.Authentication.Shared.Interfaces;
@@ -19,10 +16,11 @@ using Zalvimex.Modbus.Serial;
 using Zalvimex.Modbus.Shared.Interfaces;
 using Zalvimex.Modbus.Shared.Interfaces.Serial;
 using Zalvimex.Modbus.Shared.Models.Enums;
-using Zalvimex.Modbus.Shared.Models.Events;
 using Zalvimex.Platform.Windows;
+using Zalvimex.Services;
 using Zalvimex.Services.Helpers;
 using Zalvimex.Tests.Shared;
+using Zalvimex.ViewModels;
 using Zalvimex.WebSocket.SignalR.Helpers;
 
 // Environment variables, the platform paths and the simulated ports are process-wide.
@@ -35,12 +33,12 @@ public sealed class DesktopCollection : ICollectionFixture<Desktop>;
 
 /// <summary>
 /// The desktop as App.BuildHost and Program.RegisterPlatformServices join it, signed in to a
-/// stand-in server with both hubs started, following plugged devices as ConnectedDevicesViewModel
-/// does: identify, report, make ready, then the follow-up chain after each task.
+/// stand-in server with both hubs started; plugged devices are followed by the program's own
+/// ConnectedDevicesViewModel: identified, reported, made ready, then its follow-up chain.
 /// </summary>
 public sealed class Desktop : IAsyncLifetime
 {
-    private readonly List<(string SerialNumber, BackgroundTaskType Type, string? Error, string? Success, bool Continued)> _tasks = [];
+    private readonly List<(string SerialNumber, BackgroundTaskType Type, string? Error, string? Success)> _tasks = [];
 
     private readonly string _root = Directory.CreateTempSubdirectory("zalvimex-business").FullName;
     public StandInServer Server { get; } = new();
@@ -69,6 +67,11 @@ public sealed class Desktop : IAsyncLifetime
         services.RegisterModbusServices();
         services.RegisterApiServicesServices(configuration);
         services.RegisterBusinessServices(_ => "1.0.0");
+        services.AddSingleton<IDeviceActivity, DeviceActivity>();
+        services.AddSingleton<ConnectedDevicesViewModel>();
+        services.AddSingleton<HeartbeatService>();
+        services.AddSingleton<IDialogService, DialogService>();
+        services.AddSingleton<IWindowService, SingleViewWindowService>();
         services.RegisterSignalRServices(configuration);
         services.AddLocalization(options => options.ResourcesPath = "Cultures");
         services.RegisterLoopbackAuthorizationChannel();
@@ -76,16 +79,18 @@ public sealed class Desktop : IAsyncLifetime
         services.RegisterWindowsPlatform();
         Services = services.BuildServiceProvider();
 
-        FollowDevices();
-        // MainWindowViewModel: receivers at start; configuration, then the hubs on login.
+        // App.InstantiateViewModels, then MainWindowViewModel: receivers at start; configuration, then the hubs on login.
+        Get<ConnectedDevicesViewModel>();
+        Get<IDevicesManager>().OnBackgroundTaskCompleted += (_, e) =>
+        {
+            lock (_tasks) _tasks.Add((e.SerialNumber, e.BackgroundTaskType, e.Error, e.SuccessMessage));
+        };
         Get<IDevicesClient>().RegisterReceiver(Get<IDevicesReceiver>());
         Get<IZalvimexClient>().RegisterReceiver(Get<IZalvimexReceiver>());
         Assert.True(await Get<ITokensManager>().LoginAsync());
         await Get<IConfigurationsBusiness>().LoadUserConfigurationAsync();
         await StartAsync(Get<IDevicesClient>());
         await StartAsync(Get<IZalvimexClient>());
-        // ConnectedDevicesViewModel.OnLoginCompleted
-        Get<IDevicesDiscoverService>().StartDiscover();
     }
 
     private static async Task StartAsync<TReceiver>(IWebSocketClient<TReceiver> client)
@@ -96,109 +101,33 @@ public sealed class Desktop : IAsyncLifetime
         await opened.Task.WaitAsync(TimeSpan.FromSeconds(30));
     }
 
-    /// <summary>What ConnectedDevicesViewModel does on each port and device event.</summary>
-    private void FollowDevices()
-    {
-        var manager = Get<IDevicesManager>();
-        var devices = Get<IDevicesBusiness>();
-        var discover = Get<IDevicesDiscoverService>();
-        discover.OnComPortConnected += async (_, e) => await devices.IdentifyDeviceAsync(e.comPort);
-        discover.OnComPortDisconnected += async (_, e) =>
-        {
-            if (manager.GetDeviceByProtocolId(e.comPort)?.IsBackgroundTaskRunning() != true)
-                await devices.RemoveDeviceByProtocolIdAsync(e.comPort);
-        };
-        manager.OnDeviceIdentificationCompleted += async (_, e) =>
-        {
-            // A device coming back during its own task (boot or application jump) is left to it.
-            if (!e.IsSuccess || manager.GetDeviceBySerialNumber(e.SerialNumber!).IsBackgroundTaskRunning())
-                return;
-            await Get<IDevicesClient>().DeviceConnected(new DeviceDTO { SerialNumber = e.SerialNumber }, DeviceConnectionModes.Zalvimex);
-            await devices.CheckDeviceReadyAsync(e.SerialNumber!);
-        };
-        manager.OnBackgroundTaskCompleted += async (_, e) =>
-        {
-            lock (_tasks) _tasks.Add((e.SerialNumber, e.BackgroundTaskType, e.Error, e.SuccessMessage, false));
-            await ContinueAfterBackgroundTaskAsync(e);
-            lock (_tasks) _tasks.Add((e.SerialNumber, e.BackgroundTaskType, e.Error, e.SuccessMessage, true));
-        };
-    }
-
-    /// <summary>ConnectedDevicesViewModel.ContinueAfterBackgroundTaskAsync, the follow-up chain.</summary>
-    private async Task ContinueAfterBackgroundTaskAsync(BackgroundTaskProgressDataEventArgs e)
-    {
-        await Get<IDevicesClient>().DeviceTaskCompleted(new DeviceDTO { SerialNumber = e.SerialNumber }, new DeviceTaskDTO
-        {
-            Name = e.BackgroundTaskType.ToString(), Percent = e.ProgressPercent, IsSuccess = string.IsNullOrEmpty(e.Error), Error = e.Error, Success = e.SuccessMessage
-        });
-        var devices = Get<IDevicesBusiness>();
-        if (!string.IsNullOrEmpty(e.Error))
-        {
-            if (!await devices.IsConnected(e.SerialNumber))
-                await devices.RemoveDeviceBySerialNumberAsync(e.SerialNumber);
-            return;
-        }
-        switch (e.BackgroundTaskType)
-        {
-            case BackgroundTaskType.CheckReadyStatus or BackgroundTaskType.UpdateDevice:
-                await devices.SynchronizeDeviceAsync(e.SerialNumber);
-                break;
-            case BackgroundTaskType.SynchronizeDevice:
-                await devices.RetrieveSeriesRelatedToDevice(e.SerialNumber);
-                await Get<IJobsBusiness>().SynchronizeJobsAsync(e.SerialNumber);
-                break;
-            case BackgroundTaskType.SynchronizeJobs:
-                await Get<IGraphsBusiness>().SynchronizeGraphsAsync(e.SerialNumber);
-                break;
-            case BackgroundTaskType.SynchronizeGraphs:
-                if (await Get<IGeolocationProvider>().GetPositionAsync() is { } position)
-                    await Get<IGeolocationsBusiness>().SendGeolocationAsync(e.SerialNumber, position.Longitude, position.Latitude);
-                break;
-            case BackgroundTaskType.ChangeSerialNumber:
-                await devices.SynchronizeDeviceAsync(e.SerialNumber);
-                await devices.SendConnectedDevicesAsync();
-                break;
-        }
-    }
-
     public int Mark { get { lock (_tasks) return _tasks.Count; } }
 
-    /// <summary>The first task of that type completed for that device since the mark, once its follow-up ran.</summary>
+    /// <summary>The first task of that type completed for that device since the mark.</summary>
     public async Task<(string? Error, string? Success)> CompletedAsync(string serialNumber, BackgroundTaskType type, int mark = 0, int seconds = 60)
     {
         for (var deadline = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < deadline; await Task.Delay(100))
             lock (_tasks)
-                if (_tasks.Skip(mark).FirstOrDefault(t => t.SerialNumber == serialNumber && t.Type == type && t.Continued) is { SerialNumber: not null } task)
+                if (_tasks.Skip(mark).FirstOrDefault(t => t.SerialNumber == serialNumber && t.Type == type) is { SerialNumber: not null } task)
                     return (task.Error, task.Success);
         throw new TimeoutException($"{type} of {serialNumber} did not complete");
     }
 
-    /// <summary>Plugs a simulated device and waits for the end of its chain (graphs sent, position posted).</summary>
+    /// <summary>Plugs a simulated device and waits for the end of its chain (graphs sent).</summary>
     public async Task<SimulatedDevice> PlugAsync(string serialNumber, Action<Device.SimulatorOptions>? configure = null)
     {
         var mark = Mark;
-        var device = new SimulatedDevice(serialNumber, options =>
-        {
-            options.SoftwareVersion = "DS2-2.5.3";
-            options.PortsFolder = Environment.GetEnvironmentVariable("ZALVIMEX_SIMULATED_PORTS");
-            configure?.Invoke(options);
-        });
+        var device = Plug(serialNumber, configure);
         await CompletedAsync(serialNumber, BackgroundTaskType.SynchronizeGraphs, mark);
         return device;
     }
 
-    /// <summary>The content of a file the server keeps in its data folder, once it holds the text.</summary>
-    public async Task<string> ReceivedAsync(string file, string text)
+    public SimulatedDevice Plug(string serialNumber, Action<Device.SimulatorOptions>? configure = null) => new(serialNumber, options =>
     {
-        string path = Path.Combine(Server.DataDirectory, file), content = "";
-        for (int i = 0; i < 100 && !content.Contains(text); i++, await Task.Delay(100))
-            content = File.Exists(path) ? File.ReadAllText(path) : "";
-        Assert.Contains(text, content);
-        return content;
-    }
-
-    public async Task<JsonNode> HubStateAsync() =>
-        JsonNode.Parse(await Server.OperatorAsync(HttpMethod.Get, "/operator/state"))!["hubs"]![Server.User]!;
+        options.SoftwareVersion = "DS2-2.5.3";
+        options.PortsFolder = Environment.GetEnvironmentVariable("ZALVIMEX_SIMULATED_PORTS");
+        configure?.Invoke(options);
+    });
 
     public async Task DisposeAsync()
     {

@@ -1,8 +1,8 @@
-using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.Options;
 using Zalvimex.Business.Shared.Interfaces;
+using Zalvimex.Modbus.AtDevices;
 using Zalvimex.Common.Shared.Configuration;
 using Zalvimex.Modbus.Shared.Models.Enums;
 using Zalvimex.Modbus.Shared.Models.Events;
@@ -22,24 +22,15 @@ public class DeviceJobsTests(Desktop desktop)
         return path;
     }
 
-    /// <summary>Publishes a software update for the devices whose serial number starts with DS02UPD; its catalogue link.</summary>
-    public static async Task<JsonNode> PublishUpdateAsync(Desktop desktop)
-    {
-        var zip = new MemoryStream();
-        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-        using (var entry = archive.CreateEntry("soft.cln").Open())
-            entry.Write(Firmware);
-        using var client = new HttpClient();
-        var response = await client.PostAsync(desktop.Server.BaseUrl + "/operator/updates?name=DS02UPD/DS2-/DSA_2.6.0.zip", new ByteArrayContent(zip.ToArray()));
-        return JsonNode.Parse(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync())!;
-    }
+    /// <summary>A software update for the devices whose serial number starts with DS02UPD.</summary>
+    public const string Update = "DS02UPD/DS2-/DSA_2.6.0.zip";
 
     [Fact]
     public async Task PluggedDeviceIsIdentifiedMadeReadyAndSynchronised()
     {
         using var device = await desktop.PlugAsync("DS02BUS00000001", o => o.DatabaseVersions = ["DB-1.4"]);
 
-        var connected = await desktop.ReceivedAsync("series-connected.jsonl", "DS02BUS00000001");
+        var connected = await desktop.Server.ReceivedAsync("series-connected.jsonl", "DS02BUS00000001");
         Assert.Contains("\"SoftwareVersion\":\"DS2-2.5.3\"", connected);
         Assert.Contains("\"DatabaseVersion\":\"DB-1.4\"", connected);
         Assert.Equal(2, device.State.ToolMode);
@@ -48,7 +39,7 @@ public class DeviceJobsTests(Desktop desktop)
         var registered = desktop.Get<IDevicesManager>().GetDeviceBySerialNumber("DS02BUS00000001");
         Assert.Equal(Services.Shared.Models.Requests.SeriesService.CalibrationStatus.Ok, registered.DeviceValidity.Status);
         Assert.Equal("DS02BUS00000001", registered.Serie.SerialNumber);
-        Assert.NotNull((await desktop.HubStateAsync())["devices"]!["DS02BUS00000001"]);
+        Assert.NotNull((await desktop.Server.HubStateAsync())["devices"]!["DS02BUS00000001"]);
     }
 
     [Theory]
@@ -59,23 +50,46 @@ public class DeviceJobsTests(Desktop desktop)
         desktop.Get<IOptionsMonitor<UserSettings>>().CurrentValue.Jobs.DeleteJobs = deleteJobs;
         var serial = deleteJobs ? "DS02JOB00000002" : "DS02JOB00000001";
 
-        using var device = await desktop.PlugAsync(serial, o => o.Jobs = [TempFile("JOB0001.XML", "<Job><Id>1</Id></Job>"), TempFile("JOB0002.XML", "<Job><Id>2</Id></Job>")]);
+        var mark = desktop.Mark;
 
-        await desktop.ReceivedAsync("job-uploads.jsonl", serial);
+        using var device = await desktop.PlugAsync(serial, o => o.Jobs = [TempFile("JOB0001.XML", "<Job><Id>1</Id></Job>"), TempFile("JOB0002.XML", "<Job><Id>2</Id></Job>"), TempFile("JOB0003.XML", "broken <job")]);
+
+        await desktop.Server.ReceivedAsync("job-uploads.jsonl", serial);
         Assert.Equal("<Job><Id>2</Id></Job>", File.ReadAllText(Path.Combine(desktop.Server.DataDirectory, "jobs", serial, "JOB0002.XML")));
-        Assert.All(device.State.Files, f => Assert.True(deleteJobs ? f.Deleted : f.Synced && !f.Deleted));
+        // Read-only, the job the cloud refused stays on the device, unmarked.
+        Assert.Equal(deleteJobs ? $"New job found on device {serial} are all correctly sent to cloud. Mirelor will now be able to process them." : $"Some logs file are missing on device {serial}.",
+            (await desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeJobs, mark)).Success);
+        Assert.All(device.State.Files, f => Assert.True(deleteJobs ? f.Deleted : f.Synced == (f.Name != "JOB0003.XML") && !f.Deleted));
+    }
+
+    [Theory]
+    [InlineData("DS02SIM00000001", typeof(Ds02AtDevice))]
+    [InlineData("051200000000001", typeof(Bc512AtDevice))]
+    [InlineData("DCTR00000000001", typeof(DctrAtDevice))]
+    public async Task PluggedDeviceIsRecognisedByItsSerialNumber(string serial, Type expected)
+    {
+        using var device = desktop.Plug(serial);
+        var manager = desktop.Get<IDevicesManager>();
+        for (var i = 0; i < 100 && manager.GetDeviceBySerialNumber(serial) == null; i++)
+            await Task.Delay(100);
+
+        Assert.IsType(expected, manager.GetDeviceBySerialNumber(serial)?.AtDevice);
     }
 
     [Fact]
-    public async Task GraphsAreUploadedPerJobThenDeletedOnTheDevice()
+    public async Task GraphsAreUploadedPerJobThenDeletedOnTheDeviceWhileForeignOnesStay()
     {
         const string serial = "DS02GRA00000001";
-        using var device = await desktop.PlugAsync(serial, o => o.Graphs = [TempFile($"1_20240101120000_WF_{serial}.csv", "t;p\n0;1\n")]);
+        var mark = desktop.Mark;
+        using var device = desktop.Plug(serial, o => o.Graphs = [TempFile($"1_20240101120000_WF_{serial}.csv", "t;p\n0;1\n\0\0\0"), TempFile("2_20240101120000_WF_DS02OTHER000001.csv", "t;p\n")]);
 
-        var uploads = await desktop.ReceivedAsync("graph-uploads.jsonl", serial);
+        Assert.Equal("1 graph(s) recorded by another device were kept on the device.", (await desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeGraphs, mark)).Success);
+        var uploads = await desktop.Server.ReceivedAsync("graph-uploads.jsonl", serial);
         Assert.Contains("\"JobBeginDate\":\"2024-01-01T12:00:00", uploads);
-        Assert.True(File.Exists(Path.Combine(desktop.Server.DataDirectory, "graphs", serial, "20240101120000", $"1_20240101120000_WF_{serial}.csv")));
-        Assert.True(Assert.Single(device.State.Files).Deleted);
+        Assert.Equal("t;p\n0;1\n", File.ReadAllText(Path.Combine(desktop.Server.DataDirectory, "graphs", serial, "20240101120000", $"1_20240101120000_WF_{serial}.csv")));
+        Assert.Equal([true, false], device.State.Files.Select(f => f.Deleted));
+        var progress = (await desktop.Server.HubStateAsync())["tasks"]!.AsArray().Where(t => (string?)t!["serialNumber"] == serial).Select(t => (string?)t!["task"]!["additionalInformation"]);
+        Assert.Contains("Sending graphs to server (1/1)", progress);
     }
 
     [Fact]
@@ -83,7 +97,7 @@ public class DeviceJobsTests(Desktop desktop)
     {
         using var device = await desktop.PlugAsync("DS02GEO00000001");
 
-        var positions = await desktop.ReceivedAsync("geolocations.jsonl", "DS02GEO00000001");
+        var positions = await desktop.Server.ReceivedAsync("geolocations.jsonl", "DS02GEO00000001");
         Assert.Contains("\"X\":2.3522,\"Y\":48.8566", positions);
     }
 
@@ -94,7 +108,7 @@ public class DeviceJobsTests(Desktop desktop)
 
         await desktop.Get<IHeartbeatsBusiness>().SendHeartbeatsAsync();
 
-        await desktop.ReceivedAsync("heartbeats.jsonl", "DS02HRT00000001");
+        await desktop.Server.ReceivedAsync("heartbeats.jsonl", "DS02HRT00000001");
     }
 
     [Fact]
@@ -122,7 +136,7 @@ public class DeviceJobsTests(Desktop desktop)
     public async Task UpdateFromTheCatalogueIsFlashedAndItsHistoryPosted()
     {
         const string serial = "DS02UPD00000001";
-        await PublishUpdateAsync(desktop);
+        await desktop.Server.PublishUpdateAsync(Update, Firmware);
         using var device = await desktop.PlugAsync(serial);
         Assert.Equal([20600u, 0u], device.State.UpdatesAvailable);
         var mark = desktop.Mark;
@@ -132,7 +146,7 @@ public class DeviceJobsTests(Desktop desktop)
         Assert.Null((await desktop.CompletedAsync(serial, BackgroundTaskType.UpdateDevice, mark)).Error);
         Assert.Equal(Convert.ToHexString(SHA1.HashData(Firmware)), device.State.FlashSha1);
         Assert.Equal((1, 1, false), (device.State.BootJumps, device.State.ApplicationJumps, device.State.InBoot));
-        var history = await desktop.ReceivedAsync("update-history.jsonl", serial);
+        var history = await desktop.Server.ReceivedAsync("update-history.jsonl", serial);
         Assert.Contains("\"Success\":true", history);
         Assert.Contains($"\"Username\":\"{desktop.Server.User}\"", history);
         await desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeGraphs, mark);
@@ -142,7 +156,7 @@ public class DeviceJobsTests(Desktop desktop)
     public async Task UpdateWhoseArchiveDoesNotMatchItsHashIsRefused()
     {
         const string serial = "DS02UPD00000002";
-        var link = await PublishUpdateAsync(desktop);
+        var link = await desktop.Server.PublishUpdateAsync(Update, Firmware);
         using var device = await desktop.PlugAsync(serial);
         var mark = desktop.Mark;
 

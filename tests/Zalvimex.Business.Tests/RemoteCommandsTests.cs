@@ -18,7 +18,7 @@ public class RemoteCommandsTests(Desktop desktop)
     [InlineData("DS02UPD00000016", "devices/OnRestartInApplicationMode", """{"timeoutMs":20000}""", BackgroundTaskType.RestartInApplicationMode)]
     public async Task DeviceCommandRunsItsTaskOnTheDevice(string serial, string route, string argument, BackgroundTaskType task)
     {
-        var link = await DeviceJobsTests.PublishUpdateAsync(desktop);
+        var link = await desktop.Server.PublishUpdateAsync(DeviceJobsTests.Update, DeviceJobsTests.Firmware);
         using var device = await desktop.PlugAsync(serial);
         var mark = desktop.Mark;
         if (argument == "update")
@@ -32,18 +32,18 @@ public class RemoteCommandsTests(Desktop desktop)
         {
             case BackgroundTaskType.UpdateDevice:
                 Assert.Equal(Convert.ToHexString(SHA1.HashData(DeviceJobsTests.Firmware)), device.State.FlashSha1);
-                await desktop.ReceivedAsync("update-history.jsonl", serial);
+                await desktop.Server.ReceivedAsync("update-history.jsonl", serial);
                 await desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeGraphs, mark);
                 break;
             case BackgroundTaskType.ChangeSerialNumber:
                 Assert.Equal("DS02UPD00000099", device.State.SerialNumber);
                 await desktop.CompletedAsync("DS02UPD00000099", BackgroundTaskType.SynchronizeGraphs, mark);
-                await desktop.ReceivedAsync("series-connected.jsonl", "DS02UPD00000099");
-                Assert.NotNull((await desktop.HubStateAsync())["devices"]!["DS02UPD00000099"]);
+                await desktop.Server.ReceivedAsync("series-connected.jsonl", "DS02UPD00000099");
+                Assert.NotNull((await desktop.Server.HubStateAsync())["devices"]!["DS02UPD00000099"]);
                 break;
             case BackgroundTaskType.ExecuteRawModbusCommand:
                 Assert.StartsWith("FF-03-02-0B-40-", success);
-                var reported = (await desktop.HubStateAsync())["tasks"]!.AsArray().Last(t => t!["serialNumber"]!.GetValue<string>() == serial)!;
+                var reported = (await desktop.Server.HubStateAsync())["tasks"]!.AsArray().Last(t => t!["serialNumber"]!.GetValue<string>() == serial)!;
                 Assert.Equal(success, reported["task"]!["success"]!.GetValue<string>());
                 break;
             case BackgroundTaskType.RestartInBootMode:
@@ -64,9 +64,9 @@ public class RemoteCommandsTests(Desktop desktop)
         await desktop.Server.OperatorAsync(HttpMethod.Post, "/operator/zalvimex/OnEjectDevice", $$"""[{"serialNumber":"{{serial}}"}]""");
 
         // The hub hears of it once the port is closed; unplugging earlier would stall the close.
-        for (var i = 0; i < 100 && (await desktop.HubStateAsync())["devices"]![serial] != null; i++)
+        for (var i = 0; i < 100 && (await desktop.Server.HubStateAsync())["devices"]![serial] != null; i++)
             await Task.Delay(100);
-        Assert.Null((await desktop.HubStateAsync())["devices"]![serial]);
+        Assert.Null((await desktop.Server.HubStateAsync())["devices"]![serial]);
         Assert.Null(desktop.Get<IDevicesManager>().GetDeviceBySerialNumber(serial));
         Assert.Equal(0, device.State.ToolMode);
 
@@ -94,15 +94,15 @@ public class RemoteCommandsTests(Desktop desktop)
     public async Task GetConnectedDevicesReplaysEachDeviceWithItsUpdates()
     {
         const string serial = "DS02UPD00000021";
-        await DeviceJobsTests.PublishUpdateAsync(desktop);
+        await desktop.Server.PublishUpdateAsync(DeviceJobsTests.Update, DeviceJobsTests.Firmware);
         using var device = await desktop.PlugAsync(serial);
         var before = DateTime.UtcNow;
 
         await desktop.Server.OperatorAsync(HttpMethod.Post, "/operator/devices/OnGetConnectedDevices", "[]");
 
-        var replayed = (await desktop.HubStateAsync())["devices"]![serial]!;
+        var replayed = (await desktop.Server.HubStateAsync())["devices"]![serial]!;
         for (var i = 0; i < 100 && (replayed["connected"]!.GetValue<DateTime>() < before || replayed["updates"]!.AsArray().Count == 0); i++, await Task.Delay(100))
-            replayed = (await desktop.HubStateAsync())["devices"]![serial]!;
+            replayed = (await desktop.Server.HubStateAsync())["devices"]![serial]!;
         Assert.True(replayed["connected"]!.GetValue<DateTime>() >= before);
         Assert.Equal("2.6.0", replayed["updates"]![0]!["version"]!.GetValue<string>());
     }

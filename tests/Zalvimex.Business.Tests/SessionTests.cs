@@ -34,7 +34,7 @@ public class SessionTests(Desktop desktop)
 
         await business.SaveUserConfigurationAsync(new UserSettings { GeneralSettings = { Lang = "es-ES" }, Jobs = { ArchiveJobs = true } });
 
-        await desktop.ReceivedAsync(Path.Combine("users", desktop.Server.User, "configuration.json"), "\"Lang\":\"es-ES\"");
+        await desktop.Server.ReceivedAsync(Path.Combine("users", desktop.Server.User, "configuration.json"), "\"Lang\":\"es-ES\"");
         for (var i = 0; i < 50 && settings.CurrentValue.GeneralSettings.Lang != "es-ES"; i++)
             await Task.Delay(100);
         Assert.True(settings.CurrentValue.Jobs.ArchiveJobs);

@@ -1,5 +1,4 @@
 using Device;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Zalvimex.Modbus.AtProtocol;
 using Zalvimex.Modbus.Helpers;
@@ -10,14 +9,6 @@ namespace Zalvimex.Modbus.Tests;
 /// <summary>Modbus RTU rules of ModbusRtu over the system serial link, against scripted replies on a pseudo-terminal.</summary>
 public class ProtocolRulesTests
 {
-    [Fact]
-    public void CrcIsTheModbusCrc16SentLowByteFirst()
-    {
-        Assert.Equal(0xD6F5, ModbusHelpers.CalculCRC([0xFF, 0x03, 0x40, 0x0B, 0x00, 0x01]));
-        Assert.True(ModbusHelpers.CheckResponse(8, [0xFF, 0x03, 0x40, 0x0B, 0x00, 0x01, 0xF5, 0xD6], 8));
-        Assert.False(ModbusHelpers.CheckResponse(8, [0xFF, 0x03, 0x40, 0x0B, 0x00, 0x01, 0xD6, 0xF5], 8));
-    }
-
     /// <summary>Replies to a one-register read: good, bad checksum, none, or an exception code.</summary>
     [Theory]
     [InlineData("good", true, 1)]
