@@ -1,6 +1,6 @@
 // Stand-in for the cloud gateway API (the routes GatewayService and LogApiAppender call), its
 // series data (versions, calibration dates, blacklist) and the catalogue of update archives served
-// under /media. Operator routes: GET|PUT /operator/compatibility, PUT /operator/series/{sn},
+// under /media. Operator routes: PUT /operator/compatibility, PUT /operator/series/{sn},
 // POST /operator/updates?name=<update name> (body: the zip archive).
 using System.ComponentModel.DataAnnotations;
 using System.IO.Compression;
@@ -82,7 +82,6 @@ public static class Gateway
             store.Append("compatibility.jsonl", new { Request = request, Response = response });
             return Results.Json(response);
         });
-        app.MapGet("/operator/compatibility", () => state.CompatibilityRules);
         app.MapPut("/operator/compatibility", (List<CompatibilityRule> rules) => state.CompatibilityRules = rules);
 
         app.MapGet("/api/configurations/users", (HttpContext context) =>
@@ -268,7 +267,6 @@ public static class Gateway
             return Results.Ok();
         });
 
-        app.MapGet("/media", (HttpRequest http) => catalogue.Entries().Select(e => catalogue.Link(e, BaseUrl(http), null)));
         app.MapGet("/media/{**name}", (string name) =>
         {
             var path = Path.GetFullPath(store.PathOf("media", name));
@@ -326,19 +324,6 @@ public static class Gateway
 public sealed partial class Catalogue(ServerState state)
 {
     public sealed record Entry(string Name, string DeviceType, char Kind, Version Version, string Hash, long Size, DateTime Released);
-
-    /// <summary>Copies the archives of a folder into the media folder, keeping their paths.</summary>
-    public void Import(string? folder)
-    {
-        if (folder == null)
-            return;
-        foreach (var file in Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories))
-        {
-            var name = Path.GetRelativePath(folder, file).Replace('\\', '/');
-            if (Add(name, File.ReadAllBytes(file)) is { } error)
-                Console.Error.WriteLine($"{name}: {error}");
-        }
-    }
 
     /// <summary>Adds an archive to the catalogue; the reason it is refused, else null.</summary>
     public string? Add(string name, byte[] zip)

@@ -1,13 +1,12 @@
 // Stand-in for the cloud's two SignalR hubs (IDevicesHub at /hubs/devices, IZalvimexHub at
-// /hubs/zalvimex). A desktop joins the group of its signed-in user; what it reports is kept per user
-// in <data>/hubs/<user>.json and relayed to the user's admin group (web clients). The operator (the
-// web application) sends any receiver method to a user's desktops:
+// /hubs/zalvimex): the hub methods the desktop calls. A desktop joins the group of its signed-in
+// user; what it reports is kept per user in <data>/hubs/<user>.json. The operator (the web
+// application) sends any receiver method to a user's desktops:
 //   POST /operator/devices/<IDevicesReceiver method>?user=<name>    body: JSON array of the arguments
 //   POST /operator/zalvimex/<IZalvimexReceiver method>?user=<name>  e.g. OnEjectDevice [{"serialNumber":"..."}]
 using System.Collections.Concurrent;
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR;
-using WebSocketAPI.Common.Interfaces.Hubs;
 using WebSocketAPI.Common.Interfaces.Receivers;
 using WebSocketAPI.Common.Models.DTOs;
 using WebSocketAPI.Common.Models.DTOs.Zalvimex;
@@ -57,8 +56,6 @@ public sealed class HubStates(ServerState state)
 
 public static class Hubs
 {
-    public static string AdminGroup(string user) => "admin:" + user;
-
     public static void Map(WebApplication app)
     {
         app.MapHub<DevicesHub>("/hubs/devices");
@@ -86,10 +83,9 @@ public static class Hubs
     }
 }
 
-public sealed class DevicesHub(HubStates states) : Hub<IDevicesReceiver>, IDevicesHub
+public sealed class DevicesHub(HubStates states) : Hub<IDevicesReceiver>
 {
     private string User => Context.User!.Identity!.Name!;
-    private IDevicesReceiver Admins => Clients.Group(Hubs.AdminGroup(User));
 
     public override Task OnConnectedAsync()
     {
@@ -106,39 +102,17 @@ public sealed class DevicesHub(HubStates states) : Hub<IDevicesReceiver>, IDevic
     public async Task JoinGroup()
     {
         await Groups.AddToGroupAsync(Context.ConnectionId, User);
-        await Admins.OnJoinGroup(User);
     }
 
     public async Task LeaveGroup()
     {
         await Groups.RemoveFromGroupAsync(Context.ConnectionId, User);
-        await Admins.OnLeaveGroup(User);
     }
-
-    public async Task JoinGroupAdmin(string userId)
-    {
-        await Groups.AddToGroupAsync(Context.ConnectionId, Hubs.AdminGroup(userId));
-        await Clients.Group(userId).OnJoinGroupAdmin(userId);
-    }
-
-    public async Task LeaveGroupAdmin(string userId)
-    {
-        await Groups.RemoveFromGroupAsync(Context.ConnectionId, Hubs.AdminGroup(userId));
-        await Clients.Group(userId).OnLeaveGroupAdmin(userId);
-    }
-
-    public Task GetConnectedDevices(string userId) => Clients.Group(userId).OnGetConnectedDevices();
-    public Task UpdateDevice(string userId, DeviceDTO device) => Clients.Group(userId).OnUpdateDevice(device);
-    public Task SpecificUpdateDevice(string userId, DeviceDTO device, DeviceUpdateDTO update) => Clients.Group(userId).OnSpecificUpdateDevice(device, update);
-    public Task ChangeSerialNumber(string userId, DeviceDTO device, string newSerialNumber) => Clients.Group(userId).OnChangeSerialNumber(device, newSerialNumber);
-    public Task SendRawModbusCommand(string userId, DeviceDTO device, ModbusCommandDTO modbusCommand) => Clients.Group(userId).OnRawModbusCommandReceived(device, modbusCommand);
-    public Task RestartInBootMode(string userId, DeviceDTO device, BootModeDTO bootMode) => Clients.Group(userId).OnRestartInBootMode(device, bootMode);
-    public Task RestartInApplicationMode(string userId, DeviceDTO device, ApplicationModeDTO applicationMode) => Clients.Group(userId).OnRestartInApplicationMode(device, applicationMode);
 
     public Task DeviceUpdatesAvailable(DeviceDTO device, List<DeviceUpdateDTO> updates)
     {
         states.Change(User, s => Device(s, device).Updates = updates);
-        return Admins.OnDeviceUpdatesAvailable(device, updates);
+        return Task.CompletedTask;
     }
 
     public Task DeviceConnected(DeviceDTO device, DeviceConnectionModes connectionMode)
@@ -149,31 +123,31 @@ public sealed class DevicesHub(HubStates states) : Hub<IDevicesReceiver>, IDevic
             state.ConnectionMode = connectionMode;
             state.Connected = DateTime.UtcNow;
         });
-        return Admins.OnDeviceConnected(User, device, connectionMode);
+        return Task.CompletedTask;
     }
 
     public Task DeviceDisconnected(DeviceDTO device)
     {
         states.Change(User, s => s.Devices.Remove(device.SerialNumber ?? ""));
-        return Admins.OnDeviceDisconnected(device);
+        return Task.CompletedTask;
     }
 
     public Task DeviceTaskStared(DeviceDTO device, DeviceTaskDTO task)
     {
         Report(device, "Started", task);
-        return Admins.OnDeviceTaskStarted(device, task);
+        return Task.CompletedTask;
     }
 
     public Task DeviceTaskProgressChanged(DeviceDTO device, DeviceTaskDTO task)
     {
         Report(device, "ProgressChanged", task);
-        return Admins.OnDeviceTaskProgressChanged(device, task);
+        return Task.CompletedTask;
     }
 
     public Task DeviceTaskCompleted(DeviceDTO device, DeviceTaskDTO task)
     {
         Report(device, "Completed", task);
-        return Admins.OnDeviceTaskCompleted(device, task);
+        return Task.CompletedTask;
     }
 
     private void Report(DeviceDTO device, string taskEvent, DeviceTaskDTO task) => states.Change(User, s =>
@@ -191,7 +165,7 @@ public sealed class DevicesHub(HubStates states) : Hub<IDevicesReceiver>, IDevic
     }
 }
 
-public sealed class ZalvimexHub(HubStates states) : Hub<IZalvimexReceiver>, IZalvimexHub
+public sealed class ZalvimexHub(HubStates states) : Hub<IZalvimexReceiver>
 {
     private string User => Context.User!.Identity!.Name!;
 
@@ -210,39 +184,22 @@ public sealed class ZalvimexHub(HubStates states) : Hub<IZalvimexReceiver>, IZal
     public async Task JoinGroup()
     {
         await Groups.AddToGroupAsync(Context.ConnectionId, User);
-        await Clients.Group(Hubs.AdminGroup(User)).OnJoinGroup(User);
     }
 
     public async Task LeaveGroup()
     {
         await Groups.RemoveFromGroupAsync(Context.ConnectionId, User);
-        await Clients.Group(Hubs.AdminGroup(User)).OnLeaveGroup(User);
-    }
-
-    public async Task JoinGroupAdmin(string userId)
-    {
-        await Groups.AddToGroupAsync(Context.ConnectionId, Hubs.AdminGroup(userId));
-        await Clients.Group(userId).OnJoinGroupAdmin(userId);
-    }
-
-    public async Task LeaveGroupAdmin(string userId)
-    {
-        await Groups.RemoveFromGroupAsync(Context.ConnectionId, Hubs.AdminGroup(userId));
-        await Clients.Group(userId).OnLeaveGroupAdmin(userId);
     }
 
     public Task ZalvimexUpdateAvailable(ZalvimexUpdateDTO update)
     {
         states.Change(User, s => (s.ZalvimexUpdateAvailable, s.ZalvimexUpdateReported) = (update.Version, DateTime.UtcNow));
-        return Clients.Group(Hubs.AdminGroup(User)).OnZalvimexUpdateAvailable(update);
+        return Task.CompletedTask;
     }
 
     public Task ZalvimexNoUpdateAvailable()
     {
         states.Change(User, s => (s.ZalvimexUpdateAvailable, s.ZalvimexUpdateReported) = (null, DateTime.UtcNow));
-        return Clients.Group(Hubs.AdminGroup(User)).OnZalvimexNoUpdateAvailable();
+        return Task.CompletedTask;
     }
-
-    public Task UpdateZalvimex(string userId) => Clients.Group(userId).OnUpdateZalvimex();
-    public Task EjectDevice(string userId, DeviceDTO device) => Clients.Group(userId).OnEjectDevice(device);
 }

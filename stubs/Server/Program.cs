@@ -8,11 +8,8 @@
 //   --refuse                       sign-in refused (authorize redirects with error=access_denied)
 //   --access-token-seconds <n>     access token lifetime (default 300)
 //   --refuse-versions <v,v|*>      compatibility answers Error for these program versions
-//   --warn-versions <v,v|*>        compatibility answers Warning for these program versions
 //   --blacklist <sn,sn>            these series are blacklisted
 //   --calibration <sn>=<date|none> last calibration date of a series (repeatable)
-//   --updates <folder>             update archives copied into <data>/media at start (the path
-//                                  under the folder is the update name)
 //
 // Routes: /health, /api/... (Gateway.cs), /oidc/... (Oidc.cs), /hubs/devices and /hubs/zalvimex
 // (Hubs.cs), /media/... and /releases/..., /web/..., /operator/... (below and in Gateway.cs, Hubs.cs).
@@ -26,7 +23,7 @@
 //   jobs/<sn>/<file>, job-uploads.jsonl       job files and each upload's answer
 //   graphs/<sn>/<job begin>/<file>, graph-uploads.jsonl
 //   logs/<file>, logs.jsonl                   log archives; logentries.jsonl log entry batches
-//   media/<update name>                       update archives (catalogue: GET /media)
+//   media/<update name>                       update archives
 //   releases/<file>                           Velopack feed files (none: an empty feed)
 //   hubs/<user>.json                          what the desktop reported over the hubs
 using System.Text.Json;
@@ -55,7 +52,6 @@ builder.Services.AddSingleton<HubStates>();
 var app = builder.Build();
 var state = app.Services.GetRequiredService<ServerState>();
 var oidc = app.Services.GetRequiredService<Oidc>();
-app.Services.GetRequiredService<Catalogue>().Import(options.Updates);
 
 // Bearer tokens from the OpenID Connect part: required on /api (but compatibility and log entries)
 // and /hubs; SignalR passes the token as access_token in the query on WebSockets.
@@ -98,7 +94,6 @@ app.MapGet("/operator/state", (HubStates hubs) => Results.Json(new
     Series = state.Store.Read<Dictionary<string, SerieRecord>>("series.json"),
     Hubs = hubs.Snapshot(),
 }));
-app.MapPost("/operator/refuse", (bool on) => state.RefuseSignIn = on);
 app.MapPost("/operator/health", (bool up) => state.HealthUp = up);
 app.MapPost("/operator/sessions/revoke", (string? user) => Results.Json(new { Revoked = oidc.RevokeSessions(user ?? state.User) }));
 
@@ -123,10 +118,8 @@ namespace Server
         public bool Refuse { get; private set; }
         public int AccessTokenSeconds { get; private set; } = 300;
         public List<string> RefusedVersions { get; } = [];
-        public List<string> WarnedVersions { get; } = [];
         public List<string> Blacklist { get; } = [];
         public Dictionary<string, string> Calibrations { get; } = [];
-        public string? Updates { get; private set; }
 
         public static ServerOptions Parse(string[] args)
         {
@@ -134,18 +127,12 @@ namespace Server
             for (var i = 0; i < args.Length; i++)
             {
                 var name = args[i];
-                string? inline = null;
-                if (name.Contains('='))
-                {
-                    inline = name[(name.IndexOf('=') + 1)..];
-                    name = name[..name.IndexOf('=')];
-                }
                 if (name == "--refuse")
                 {
-                    options.Refuse = inline == null || bool.Parse(inline);
+                    options.Refuse = true;
                     continue;
                 }
-                var value = inline ?? (i + 1 < args.Length ? args[++i] : throw new ArgumentException($"{name} needs a value"));
+                var value = i + 1 < args.Length ? args[++i] : throw new ArgumentException($"{name} needs a value");
                 var list = value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 switch (name)
                 {
@@ -154,13 +141,11 @@ namespace Server
                     case "--data": options.Data = value; break;
                     case "--access-token-seconds": options.AccessTokenSeconds = int.Parse(value); break;
                     case "--refuse-versions": options.RefusedVersions.AddRange(list); break;
-                    case "--warn-versions": options.WarnedVersions.AddRange(list); break;
                     case "--blacklist": options.Blacklist.AddRange(list); break;
                     case "--calibration":
                         var parts = value.Split('=', 2);
                         options.Calibrations[parts[0]] = parts.Length == 2 ? parts[1] : throw new ArgumentException("--calibration <sn>=<date|none>");
                         break;
-                    case "--updates": options.Updates = value; break;
                     default: throw new ArgumentException($"unknown option {name}");
                 }
             }
@@ -189,14 +174,12 @@ namespace Server
             Options = options;
             if (options.RefusedVersions.Count > 0)
                 CompatibilityRules.Add(new CompatibilityRule { Action = "Error", Versions = options.RefusedVersions });
-            if (options.WarnedVersions.Count > 0)
-                CompatibilityRules.Add(new CompatibilityRule { Action = "Warning", Versions = options.WarnedVersions });
         }
 
         public Store Store { get; }
         public ServerOptions Options { get; }
         public string User { get; }
-        public bool RefuseSignIn { get; set; }
+        public bool RefuseSignIn { get; }
         public bool HealthUp { get; set; } = true;
         public int AccessTokenSeconds { get; }
         public List<CompatibilityRule> CompatibilityRules { get; set; } = [];

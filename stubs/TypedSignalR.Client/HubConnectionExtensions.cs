@@ -10,12 +10,11 @@ public static class HubConnectionExtensions
     /// <summary>
     /// A proxy implementing THub and its base interfaces; each Task M(args) is sent as InvokeCoreAsync("M", args).
     /// </summary>
-    public static THub CreateHubProxy<THub>(this HubConnection connection, CancellationToken cancellationToken = default)
+    public static THub CreateHubProxy<THub>(this HubConnection connection)
     {
         var proxy = DispatchProxy.Create<THub, HubInvoker>();
         var invoker = (HubInvoker)(object)proxy!;
         invoker.Connection = connection;
-        invoker.CancellationToken = cancellationToken;
         return proxy;
     }
 
@@ -33,10 +32,9 @@ public static class HubConnectionExtensions
     internal class HubInvoker : DispatchProxy
     {
         internal HubConnection Connection = null!;
-        internal CancellationToken CancellationToken;
 
         protected override object? Invoke(MethodInfo? targetMethod, object?[]? args)
-            => Connection.InvokeCoreAsync(targetMethod!.Name, args ?? [], CancellationToken);
+            => Connection.InvokeCoreAsync(targetMethod!.Name, args ?? []);
     }
 
     private sealed class Subscriptions(List<IDisposable> subscriptions) : IDisposable

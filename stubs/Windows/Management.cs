@@ -1,6 +1,6 @@
 // Stand-in for WMI (System.Management) for the net10.0 build of Zalvimex.Platform.Windows. It runs
 // the WQL that part sends, "SELECT <properties|*> FROM <class> [WHERE <property> = <value>
-// [AND|OR ...]]", in the root\CIMV2 namespace against the running Linux system:
+// [OR ...]]", in the root\CIMV2 namespace against the running Linux system:
 //   Win32_OperatingSystem        the OS name, kernel version, architecture and UI culture
 //   Win32_Processor              ProcessorId from CPUID (x86) or MIDR_EL1 (arm64)
 //   Win32_ComputerSystemProduct  UUID from the firmware (DMI) or else /etc/machine-id
@@ -176,8 +176,8 @@ internal sealed partial class Wql
 
     private string[]? _properties;
 
-    // Alternatives joined by OR, each a list of "property = value" joined by AND.
-    private List<List<(string Property, string Value)>> _where = [];
+    // Alternatives joined by OR, each a "property = value".
+    private List<(string Property, string Value)> _where = [];
 
     public string Class { get; private set; } = string.Empty;
 
@@ -189,9 +189,6 @@ internal sealed partial class Wql
 
     [GeneratedRegex(@"\s+OR\s+", RegexOptions.IgnoreCase)]
     private static partial Regex OrRegex();
-
-    [GeneratedRegex(@"\s+AND\s+", RegexOptions.IgnoreCase)]
-    private static partial Regex AndRegex();
 
     public static Wql Parse(string text)
     {
@@ -207,13 +204,13 @@ internal sealed partial class Wql
         if (match.Groups["where"].Success)
         {
             query._where = OrRegex().Split(match.Groups["where"].Value)
-                .Select(alternative => AndRegex().Split(alternative).Select(condition =>
+                .Select(condition =>
                 {
                     Match parsed = ConditionRegex().Match(condition);
                     return parsed.Success
                         ? (parsed.Groups["property"].Value, parsed.Groups["value"].Value)
                         : throw new ManagementException("Invalid query");
-                }).ToList())
+                })
                 .ToList();
         }
 
@@ -221,10 +218,10 @@ internal sealed partial class Wql
     }
 
     public bool Matches(IReadOnlyDictionary<string, object?> instance) =>
-        _where.Count == 0 || _where.Any(conditions => conditions.All(condition =>
+        _where.Count == 0 || _where.Any(condition =>
             instance.TryGetValue(condition.Property, out object? value)
                 ? string.Equals(Convert.ToString(value, CultureInfo.InvariantCulture), condition.Value, StringComparison.OrdinalIgnoreCase)
-                : throw new ManagementException("Invalid query")));
+                : throw new ManagementException("Invalid query"));
 
     public IReadOnlyDictionary<string, object?> Select(IReadOnlyDictionary<string, object?> instance) =>
         _properties is null

@@ -11,7 +11,6 @@ public enum RegistryValueKind
 {
     String = 1,
     Binary = 3,
-    DWord = 4,
 }
 
 public static class Registry
@@ -98,7 +97,7 @@ public sealed class RegistryKey : IDisposable
     public object? GetValue(string? name) => Access(hive => Values(hive)[name ?? string.Empty] is JsonObject value ? Decode(value) : null, save: false);
 
     public void SetValue(string? name, object value) =>
-        SetValue(name, value, value switch { byte[] => RegistryValueKind.Binary, int => RegistryValueKind.DWord, _ => RegistryValueKind.String });
+        SetValue(name, value, value switch { byte[] => RegistryValueKind.Binary, _ => RegistryValueKind.String });
 
     public void SetValue(string? name, object value, RegistryValueKind valueKind)
     {
@@ -107,7 +106,6 @@ public sealed class RegistryKey : IDisposable
         JsonNode data = valueKind switch
         {
             RegistryValueKind.Binary => Convert.ToBase64String((byte[])value),
-            RegistryValueKind.DWord => Convert.ToInt32(value),
             _ => value.ToString()!,
         };
         Access(hive => Values(hive)[name ?? string.Empty] = new JsonObject(Options) { ["Kind"] = valueKind.ToString(), ["Data"] = data }, save: true);
@@ -139,7 +137,6 @@ public sealed class RegistryKey : IDisposable
     private static object? Decode(JsonObject value) => Enum.Parse<RegistryValueKind>((string)value["Kind"]!) switch
     {
         RegistryValueKind.Binary => Convert.FromBase64String((string)value["Data"]!),
-        RegistryValueKind.DWord => (int)value["Data"]!,
         _ => (string?)value["Data"],
     };
 

@@ -1,13 +1,11 @@
 /* Stand-in for shell32.dll on Linux: the one export Zalvimex.Platform.Windows imports.
-   SetCurrentProcessExplicitAppUserModelID keeps the process's application id (UTF-16, at most
+   SetCurrentProcessExplicitAppUserModelID checks the process's application id (UTF-16, at most
    128 characters, as Windows allows) and answers S_OK, or E_INVALIDARG for a missing or too long id. */
 #include <stdint.h>
 
 #define S_OK 0
 #define E_INVALIDARG ((int32_t)0x80070057)
 #define MAX_APP_ID 128
-
-static uint16_t app_id[MAX_APP_ID + 1];
 
 int32_t SetCurrentProcessExplicitAppUserModelID(const uint16_t *id)
 {
@@ -17,7 +15,5 @@ int32_t SetCurrentProcessExplicitAppUserModelID(const uint16_t *id)
     while (id[length] != 0)
         if (++length > MAX_APP_ID)
             return E_INVALIDARG;
-    for (int i = 0; i <= length; i++)
-        app_id[i] = id[i];
     return S_OK;
 }
