@@ -1,6 +1,6 @@
 // Stand-in for the OpenID Connect server (the identity provider the desktop signs in with):
 // discovery, authorize (code flow, PKCE S256 required), token (code exchange and refresh with
-// rotation), revocation, end session, keys and the device-flow page. The user is the one named by
+// rotation), revocation, end session and keys. The user is the one named by
 // --user; tokens are HS256 JWTs signed with a key kept in <data>/oidc/signing-key.
 using System.Buffers.Text;
 using System.Collections.Concurrent;
@@ -102,9 +102,6 @@ public sealed class Oidc
                 ? Results.Redirect(redirect)
                 : Pages.Html("Signed out", $"{user ?? "The user"} is signed out.");
         });
-
-        app.MapGet("/oidc/device", (HttpRequest request) =>
-            Pages.Html("Device authorization", $"Confirm the code {request.Query["user_code"]} to sign in {_state.User} on the device."));
     }
 
     private IResult Authorize(HttpRequest request)

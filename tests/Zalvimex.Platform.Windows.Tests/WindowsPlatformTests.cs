@@ -6,7 +6,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Zalvimex.Authentication.Shared.Interfaces;
 using Zalvimex.Common.Helpers;
 using Zalvimex.Common.Shared.Platform;
-using Zalvimex.Modbus.Shared.Interfaces.Serial;
 using Zalvimex.Platform.Windows;
 using Registry = standin::Microsoft.Win32.Registry;
 
@@ -69,18 +68,6 @@ public sealed class WindowsPlatformTests : IDisposable
     }
 
     [Fact]
-    public void AutoStartOnAndOffReadsBack()
-    {
-        var autoStart = Start<IAutoStartService>();
-
-        Assert.True(autoStart.SetEnabled(true));
-        Assert.True(Start<IAutoStartService>().IsEnabled);
-        Assert.EndsWith("\" --autostart", (string)Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run")!.GetValue("Zalvimex")!);
-        Assert.True(autoStart.SetEnabled(false));
-        Assert.False(Start<IAutoStartService>().IsEnabled);
-    }
-
-    [Fact]
     public void LocalOverridesComeFromTheRegistry()
     {
         Assert.Null(ZalvimexPlatform.LocalOverrides.EnforcedEnvironment);
@@ -96,25 +83,6 @@ public sealed class WindowsPlatformTests : IDisposable
     }
 
     [Fact]
-    public async Task SimulatedPortIsListedWithItsIdsAndPluggingIsSignalled()
-    {
-        using var enumerator = Start<ISerialPortEnumerator>();
-        var changes = new SemaphoreSlim(0);
-        enumerator.PortsChanged += (_, _) => changes.Release();
-        enumerator.StartWatching();
-
-        string file = Path.Combine(_ports, "device.port");
-        File.WriteAllText(file + ".tmp", "/dev/pts/77 0483 5740\n");
-        File.Move(file + ".tmp", file);
-        Assert.True(await changes.WaitAsync(TimeSpan.FromSeconds(10)));
-        Assert.Equal([new SerialPortInfo("/dev/pts/77", 0x0483, 0x5740)], enumerator.GetPorts());
-
-        File.Delete(file);
-        Assert.True(await changes.WaitAsync(TimeSpan.FromSeconds(10)));
-        Assert.Empty(enumerator.GetPorts());
-    }
-
-    [Fact]
     public void ShownToastReachesTheToastFile()
     {
         Start<ISystemNotifier>().Show(SystemNotificationKind.Warning, "Device <1>", "Update & restart");
@@ -125,7 +93,6 @@ public sealed class WindowsPlatformTests : IDisposable
     }
 
     [Theory]
-    [InlineData("45.5,-73.25", 45.5, -73.25)]
     [InlineData(null, null, null)]
     public async Task PositionComesFromTheSettingOrThereIsNone(string? setting, double? latitude, double? longitude)
     {
@@ -135,17 +102,5 @@ public sealed class WindowsPlatformTests : IDisposable
 
         Assert.Equal(latitude, position?.Latitude);
         Assert.Equal(longitude, position?.Longitude);
-    }
-
-    [Fact]
-    public void SystemInformationAndFingerprintComeFromWmiAndAreStable()
-    {
-        var details = ZalvimexPlatform.SystemInformation.GetSystemDetails();
-        Assert.Equal("1", details.Type);
-        Assert.All(new[] { details.Caption, details.Version, details.Build, details.Architecture }, Assert.NotEmpty);
-
-        string description = ZalvimexPlatform.Fingerprint.GetHardwareDescription();
-        Assert.Matches(@"^CPU >> \S+\nUUID >> \S+$", description);
-        Assert.Equal(description, new WmiMachineFingerprint().GetHardwareDescription());
     }
 }

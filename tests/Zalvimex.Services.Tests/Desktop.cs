@@ -47,18 +47,4 @@ internal static class Desktop
         Assert.True(await tokens.LoginAsync());
         return tokens;
     }
-
-    /// <summary>The content of a file the server keeps in its data folder, once it holds <paramref name="text"/>.</summary>
-    public static async Task<string> ReceivedAsync(this StandInServer server, string file, string text)
-    {
-        string path = Path.Combine(server.DataDirectory, file), content = "";
-        for (int i = 0; i < 100 && !content.Contains(text); i++)
-        {
-            content = File.Exists(path) ? File.ReadAllText(path) : "";
-            if (!content.Contains(text))
-                await Task.Delay(200);
-        }
-        Assert.Contains(text, content);
-        return content;
-    }
 }

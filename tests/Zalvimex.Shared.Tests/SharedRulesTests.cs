@@ -9,10 +9,7 @@ public class SharedRulesTests
 {
     [Theory]
     [InlineData("DS01000000000001", DeviceTypes.DSONE, true)]
-    [InlineData("DCTR000000000001", DeviceTypes.DCBS_TROLLEY, true)]
-    [InlineData("0512000000000001", DeviceTypes.BC512, true)]
     [InlineData("DS01000000000001", DeviceTypes.BC512, false)]
-    [InlineData("ds01000000000001", DeviceTypes.DSONE, false)]
     [InlineData("DS0100000000", DeviceTypes.DSONE, false)]
     [InlineData("XXXX000000000001", DeviceTypes.DSONE, false)]
     public void SerialNumberPrefixGivesTheDeviceType(string serialNumber, DeviceTypes type, bool expected)

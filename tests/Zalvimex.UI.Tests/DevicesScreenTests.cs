@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Security.Cryptography;
 using Avalonia;
 using Avalonia.Controls;
@@ -122,12 +121,7 @@ public sealed class DevicesScreenTests
     public async Task ConfirmedUpdateFlashesTheDeviceAndRecordsIt()
     {
         var firmware = RandomNumberGenerator.GetBytes(300);
-        var zip = new MemoryStream();
-        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-        using (var entry = archive.CreateEntry("soft.cln").Open())
-            entry.Write(firmware);
-        using (var client = new HttpClient())
-            (await client.PostAsync(TestApplication.Server.BaseUrl + "/operator/updates?name=DS02UIU/DS2-/DSA_2.6.0.zip", new ByteArrayContent(zip.ToArray()))).EnsureSuccessStatusCode();
+        await TestApplication.Server.PublishUpdateAsync("DS02UIU/DS2-/DSA_2.6.0.zip", firmware);
 
         var (window, main, devices) = await SignInAsync();
         try

@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -181,23 +178,8 @@ public class SettingsTests
     public async Task Proxy_tab_connects_through_a_proxy_asking_for_credentials()
     {
         await Until(() => Application.Current is App { Services: not null } app && app.Services.GetService<MainWindowViewModel>() is { CurrentViewModel: not null });
-        using var proxy = new TcpListener(IPAddress.Loopback, 0);
-        proxy.Start();
-        var port = ((IPEndPoint)proxy.LocalEndpoint).Port;
-        _ = Task.Run(async () =>
-        {
-            while (true)
-            {
-                using var client = await proxy.AcceptTcpClientAsync();
-                using var stream = client.GetStream();
-                var buffer = new byte[4096];
-                var request = Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer));
-                await stream.WriteAsync(Encoding.ASCII.GetBytes(request.Contains("Proxy-Authorization: Basic Ym9iOnNlY3JldA==")
-                    ? "HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
-                    : "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"proxy\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
-            }
-        });
-        var proxyClient = new ProxyClient(NullLogger<ProxyClient>.Instance, new FileLocalOverrides(Folder($$"""{"EnforceProxyURL":"http://127.0.0.1:{{port}}"}""")));
+        using var proxy = new CredentialsProxy("bob:secret");
+        var proxyClient = new ProxyClient(NullLogger<ProxyClient>.Instance, new FileLocalOverrides(Folder($$"""{"EnforceProxyURL":"{{proxy.Url}}"}""")));
         var gateway = ActivatorUtilities.CreateInstance<GatewayService>(Services, proxyClient);
         var watcher = new MirelorConnectionWatcher(NullLogger<MirelorConnectionWatcher>.Instance, gateway);
         var settings = ActivatorUtilities.CreateInstance<SettingsViewModel>(Services, proxyClient, gateway, watcher);
@@ -219,7 +201,7 @@ public class SettingsTests
         await settings.ConnectProxyCommand.ExecuteAsync(null);
         Close(window);
 
-        Assert.Equal($"http://127.0.0.1:{port}/", settings.ProxySettings.ProxyUri);
+        Assert.Equal(proxy.Url + "/", settings.ProxySettings.ProxyUri);
         Assert.Contains("Unable to authenticate to proxy.", refused.Last());
         Assert.True(File.ReadAllLines(toasts).Skip(refused.Length).Any(t => t.Contains("Proxy authentication successful")), string.Join("\n", File.ReadAllLines(toasts).Skip(refused.Length - 1)));
     }
@@ -263,14 +245,5 @@ public class SettingsTests
         return folder;
     }
 
-    private static async Task Until(Func<bool> condition)
-    {
-        for (int i = 0; i < 300 && !condition(); i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(50);
-        }
-
-        Assert.True(condition());
-    }
+    private static Task Until(Func<bool> condition) => DevicesScreenTests.WaitAsync(condition, "the settings");
 }

@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
 using UpdateAPI.Domain.Models.DTOs;
-using Zalvimex.Authentication.Shared.Interfaces;
-using Zalvimex.Authentication.Shared.Models.Events;
 using Zalvimex.Business.Shared.Interfaces;
 using Zalvimex.Common.Shared.Models;
 using Zalvimex.Services.Shared.Models.Requests.Compatibility;
@@ -40,18 +38,4 @@ public sealed class RecordingBusiness : IDevicesBusiness, IUpdatesBusiness, IZal
     public Task UpdateDeviceBySnAsync(string serialNumber, DeviceUpdateDTO update) => Record(nameof(UpdateDeviceBySnAsync), serialNumber, update.MediaLink, update.UpdateInfos.Name, update.UpdateInfos.Version, update.UpdateInfos.Hash);
     public void UpdateZalvimex() => Record(nameof(UpdateZalvimex));
     public Task<CompatibilityResponse> CheckCompatibility(OperatingDetails systemDetails, string optVersion) => throw new NotSupportedException();
-}
-
-/// <summary>A signed-in session holding a token the stand-in server issued.</summary>
-public sealed class SessionTokens(string accessToken) : ITokensManager
-{
-    public event EventHandler<LoginEventArgs>? OnLoginCompleted;
-    public event EventHandler<LogoutEventArgs>? OnLogoutCompleted;
-    public bool IsAuthenticated() => true;
-    public bool HasSession() => true;
-    public Task TryAutoLoginAsync() => Task.CompletedTask;
-    public Task<bool> LoginAsync() => Task.FromResult(true);
-    public Task<bool> LogoutAsync() => Task.FromResult(true);
-    public Task<string?> GetAccessTokenAsync() => Task.FromResult<string?>(accessToken);
-    public string? GetCurrentAccessToken() => accessToken;
 }
