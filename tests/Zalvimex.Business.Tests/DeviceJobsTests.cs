@@ -88,8 +88,8 @@ public class DeviceJobsTests(Desktop desktop)
         Assert.Contains("\"JobBeginDate\":\"2024-01-01T12:00:00", uploads);
         Assert.Equal("t;p\n0;1\n", File.ReadAllText(Path.Combine(desktop.Server.DataDirectory, "graphs", serial, "20240101120000", $"1_20240101120000_WF_{serial}.csv")));
         Assert.Equal([true, false], device.State.Files.Select(f => f.Deleted));
-        var progress = (await desktop.Server.HubStateAsync())["tasks"]!.AsArray().Where(t => (string?)t!["serialNumber"] == serial).Select(t => (string?)t!["task"]!["additionalInformation"]);
-        Assert.Contains("Sending graphs to server (1/1)", progress);
+        static bool Sending(JsonNode? t) => (string?)t!["serialNumber"] == serial && (string?)t["task"]!["additionalInformation"] == "Sending graphs to server (1/1)";
+        Assert.Contains((await desktop.Server.HubStateAsync(state => state["tasks"]!.AsArray().Any(Sending)))["tasks"]!.AsArray(), Sending);
     }
 
     [Fact]

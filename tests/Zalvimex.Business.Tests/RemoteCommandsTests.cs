@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using System.Text.Json.Nodes;
 using Zalvimex.Business.Shared.Interfaces;
 using Zalvimex.Modbus.Shared.Interfaces;
 using Zalvimex.Modbus.Shared.Models.Enums;
@@ -43,7 +44,8 @@ public class RemoteCommandsTests(Desktop desktop)
                 break;
             case BackgroundTaskType.ExecuteRawModbusCommand:
                 Assert.StartsWith("FF-03-02-0B-40-", success);
-                var reported = (await desktop.Server.HubStateAsync())["tasks"]!.AsArray().Last(t => t!["serialNumber"]!.GetValue<string>() == serial)!;
+                bool Reported(JsonNode t) => (string?)t["serialNumber"] == serial && (string?)t["event"] == "Completed";
+                var reported = (await desktop.Server.HubStateAsync(state => state["tasks"]!.AsArray().Any(t => Reported(t!))))["tasks"]!.AsArray().Last(t => Reported(t!))!;
                 Assert.Equal(success, reported["task"]!["success"]!.GetValue<string>());
                 break;
             case BackgroundTaskType.RestartInBootMode:
