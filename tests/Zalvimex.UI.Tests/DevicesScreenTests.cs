@@ -202,15 +202,21 @@ public sealed class DevicesScreenTests
     public async Task ExitReleasesEveryConnectedDevice()
     {
         var (window, _, devices) = await SignInAsync();
-        using var first = Plug("DS02UIX00000001");
-        using var second = Plug("DS02UIX00000002");
-        await WaitSynchronisedAsync(devices, "DS02UIX00000001");
-        await WaitSynchronisedAsync(devices, "DS02UIX00000002");
-        window.Close();
+        try
+        {
+            using var first = Plug("DS02UIX00000001");
+            using var second = Plug("DS02UIX00000002");
+            await WaitSynchronisedAsync(devices, "DS02UIX00000001");
+            await WaitSynchronisedAsync(devices, "DS02UIX00000002");
 
-        // What the desktop lifetime runs once the tray's or the user menu's Exit shut it down.
-        ((App)Application.Current!).StopHost();
+            // What the desktop lifetime runs once the tray's or the user menu's Exit shut it down.
+            ((App)Application.Current!).StopHost();
 
-        Assert.Equal((0, 0), (first.State.ToolMode, second.State.ToolMode));
+            Assert.Equal((0, 0), (first.State.ToolMode, second.State.ToolMode));
+        }
+        finally
+        {
+            await SignOutAsync(window);
+        }
     }
 }
