@@ -91,13 +91,16 @@ public sealed class StandInServer : IDisposable
         return state;
     }
 
-    /// <summary>Publishes an update archive holding <paramref name="firmware"/> as soft.cln; its catalogue link.</summary>
-    public async Task<JsonNode> PublishUpdateAsync(string name, byte[] firmware)
+    /// <summary>The image the published updates hold: its last byte is not the XOR of the others, which would make it a structured .cln.</summary>
+    public static readonly byte[] Firmware = Enumerable.Range(0, 299).Select(i => (byte)i).ToArray();
+
+    /// <summary>Publishes an update archive holding <see cref="Firmware"/> as soft.cln; its catalogue link.</summary>
+    public async Task<JsonNode> PublishUpdateAsync(string name)
     {
         var zip = new MemoryStream();
         using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
         using (var entry = archive.CreateEntry("soft.cln").Open())
-            entry.Write(firmware);
+            entry.Write(Firmware);
         using var client = new HttpClient();
         var response = await client.PostAsync($"{BaseUrl}/operator/updates?name={name}", new ByteArrayContent(zip.ToArray()));
         return JsonNode.Parse(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync())!;

@@ -6,6 +6,7 @@ using Zalvimex.Modbus.AtDevices;
 using Zalvimex.Common.Shared.Configuration;
 using Zalvimex.Modbus.Shared.Models.Enums;
 using Zalvimex.Modbus.Shared.Models.Events;
+using Zalvimex.Tests.Shared;
 
 namespace Zalvimex.Business.Tests;
 
@@ -13,8 +14,6 @@ namespace Zalvimex.Business.Tests;
 [Collection(nameof(Desktop))]
 public class DeviceJobsTests(Desktop desktop)
 {
-    public static readonly byte[] Firmware = RandomNumberGenerator.GetBytes(300);
-
     private static string TempFile(string name, string content)
     {
         var path = Path.Combine(Directory.CreateTempSubdirectory("zalvimex-files").FullName, name);
@@ -136,7 +135,7 @@ public class DeviceJobsTests(Desktop desktop)
     public async Task UpdateFromTheCatalogueIsFlashedAndItsHistoryPosted()
     {
         const string serial = "DS02UPD00000001";
-        await desktop.Server.PublishUpdateAsync(Update, Firmware);
+        await desktop.Server.PublishUpdateAsync(Update);
         using var device = await desktop.PlugAsync(serial);
         Assert.Equal([20600u, 0u], device.State.UpdatesAvailable);
         var mark = desktop.Mark;
@@ -144,7 +143,7 @@ public class DeviceJobsTests(Desktop desktop)
         await desktop.Get<IUpdatesBusiness>().UpdateDeviceByProtocolIdAsync(device.Simulator.PortName);
 
         Assert.Null((await desktop.CompletedAsync(serial, BackgroundTaskType.UpdateDevice, mark)).Error);
-        Assert.Equal(Convert.ToHexString(SHA1.HashData(Firmware)), device.State.FlashSha1);
+        Assert.Equal(Convert.ToHexString(SHA1.HashData(StandInServer.Firmware)), device.State.FlashSha1);
         Assert.Equal((1, 1, false), (device.State.BootJumps, device.State.ApplicationJumps, device.State.InBoot));
         var history = await desktop.Server.ReceivedAsync("update-history.jsonl", serial);
         Assert.Contains("\"Success\":true", history);
@@ -156,7 +155,7 @@ public class DeviceJobsTests(Desktop desktop)
     public async Task UpdateWhoseArchiveDoesNotMatchItsHashIsRefused()
     {
         const string serial = "DS02UPD00000002";
-        var link = await desktop.Server.PublishUpdateAsync(Update, Firmware);
+        var link = await desktop.Server.PublishUpdateAsync(Update);
         using var device = await desktop.PlugAsync(serial);
         var mark = desktop.Mark;
 

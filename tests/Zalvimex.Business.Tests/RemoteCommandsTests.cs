@@ -3,6 +3,7 @@ using System.Text.Json.Nodes;
 using Zalvimex.Business.Shared.Interfaces;
 using Zalvimex.Modbus.Shared.Interfaces;
 using Zalvimex.Modbus.Shared.Models.Enums;
+using Zalvimex.Tests.Shared;
 
 namespace Zalvimex.Business.Tests;
 
@@ -19,7 +20,7 @@ public class RemoteCommandsTests(Desktop desktop)
     [InlineData("DS02UPD00000016", "devices/OnRestartInApplicationMode", """{"timeoutMs":20000}""", BackgroundTaskType.RestartInApplicationMode)]
     public async Task DeviceCommandRunsItsTaskOnTheDevice(string serial, string route, string argument, BackgroundTaskType task)
     {
-        var link = await desktop.Server.PublishUpdateAsync(DeviceJobsTests.Update, DeviceJobsTests.Firmware);
+        var link = await desktop.Server.PublishUpdateAsync(DeviceJobsTests.Update);
         using var device = await desktop.PlugAsync(serial);
         var mark = desktop.Mark;
         if (argument == "update")
@@ -32,7 +33,7 @@ public class RemoteCommandsTests(Desktop desktop)
         switch (task)
         {
             case BackgroundTaskType.UpdateDevice:
-                Assert.Equal(Convert.ToHexString(SHA1.HashData(DeviceJobsTests.Firmware)), device.State.FlashSha1);
+                Assert.Equal(Convert.ToHexString(SHA1.HashData(StandInServer.Firmware)), device.State.FlashSha1);
                 await desktop.Server.ReceivedAsync("update-history.jsonl", serial);
                 await desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeGraphs, mark);
                 break;
@@ -96,7 +97,7 @@ public class RemoteCommandsTests(Desktop desktop)
     public async Task GetConnectedDevicesReplaysEachDeviceWithItsUpdates()
     {
         const string serial = "DS02UPD00000021";
-        await desktop.Server.PublishUpdateAsync(DeviceJobsTests.Update, DeviceJobsTests.Firmware);
+        await desktop.Server.PublishUpdateAsync(DeviceJobsTests.Update);
         using var device = await desktop.PlugAsync(serial);
         var before = DateTime.UtcNow;
 

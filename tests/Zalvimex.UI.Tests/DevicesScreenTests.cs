@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -120,8 +119,7 @@ public sealed class DevicesScreenTests
     [AvaloniaFact]
     public async Task ConfirmedUpdateFlashesTheDeviceAndRecordsIt()
     {
-        var firmware = RandomNumberGenerator.GetBytes(300);
-        await TestApplication.Server.PublishUpdateAsync("DS02UIU/DS2-/DSA_2.6.0.zip", firmware);
+        await TestApplication.Server.PublishUpdateAsync("DS02UIU/DS2-/DSA_2.6.0.zip");
 
         var (window, main, devices) = await SignInAsync();
         try
@@ -135,7 +133,7 @@ public sealed class DevicesScreenTests
             ((ConfirmationViewModel)main.OverlayViewModel!).ConfirmCommand.Execute(null);
 
             await WaitAsync(() => File.Exists(Path.Combine(TestApplication.Server.DataDirectory, "update-history.jsonl")), "the update history line");
-            Assert.Equal(firmware.Length, device.State.FlashedBytes);
+            Assert.Equal(StandInServer.Firmware.Length, device.State.FlashedBytes);
             Assert.Contains("\"Success\":true", File.ReadAllText(Path.Combine(TestApplication.Server.DataDirectory, "update-history.jsonl")));
         }
         finally
