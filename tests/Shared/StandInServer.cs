@@ -92,7 +92,7 @@ public sealed class StandInServer : IDisposable
     }
 
     /// <summary>The image the published updates hold: its last byte is not the XOR of the others, which would make it a structured .cln.</summary>
-    public static readonly byte[] Firmware = Enumerable.Range(0, 299).Select(i => (byte)i).ToArray();
+    public static readonly byte[] Firmware = Enumerable.Range(0, 300).Select(i => (byte)(i * 7)).ToArray();
 
     /// <summary>Publishes an update archive holding <see cref="Firmware"/> as soft.cln; its catalogue link.</summary>
     public async Task<JsonNode> PublishUpdateAsync(string name)
