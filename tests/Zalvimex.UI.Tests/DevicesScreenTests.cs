@@ -176,6 +176,26 @@ public sealed class DevicesScreenTests
     }
 
     [AvaloniaFact]
+    public async Task CalibrationLinkOpensTheSeriesPageInTheBrowser()
+    {
+        var (window, _, devices) = await SignInAsync();
+        var browser = Environment.GetEnvironmentVariable("ZALVIMEX_BROWSER_LOG")!;
+        try
+        {
+            using var device = Plug("DS02UIW00000001");
+            await WaitSynchronisedAsync(devices, "DS02UIW00000001");
+
+            Click(RowActions(window, "DS02UIW00000001")[1]);
+
+            await WaitAsync(() => File.Exists(browser) && File.ReadAllText(browser).Contains("/web/calibration-request/DS02UIW00000001"), "the calibration page opened");
+        }
+        finally
+        {
+            await SignOutAsync(window);
+        }
+    }
+
+    [AvaloniaFact]
     public async Task EjectReleasesTheDeviceAndRemovesIt()
     {
         var (window, _, devices) = await SignInAsync();

@@ -31,6 +31,7 @@ public static class TestApplication
         var folder = Directory.CreateTempSubdirectory("zalvimex-ui").FullName;
         Environment.SetEnvironmentVariable("ZALVIMEX_REGISTRY_FILE", Path.Combine(folder, "registry.json"));
         Environment.SetEnvironmentVariable("ZALVIMEX_TOASTS_FILE", Path.Combine(folder, "toasts.jsonl"));
+        Environment.SetEnvironmentVariable("ZALVIMEX_BROWSER_LOG", Path.Combine(folder, "browser.log"));
         AppDomain.CurrentDomain.ProcessExit += (_, _) => Server.Dispose();
         Velopack.VelopackApp.Build().Run();
 
