@@ -124,11 +124,12 @@ public class DeviceJobsTests(Desktop desktop)
             o.Graphs = [TempFile($"1_20240101120000_WF_{serial}.csv", "t;p\n")];
         });
         Assert.Null((await desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeDevice, mark)).Error);
+        // Meanwhile the synchronisation's follow-up fetches the series, then asks for the jobs.
+        await Assert.ThrowsAsync<TimeoutException>(() => desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeJobs, mark, 2));
 
         Assert.NotNull(desktop.Get<IDevicesManager>().GetDeviceBySerialNumber(serial).Serie.BlacklistId);
         Assert.False(Directory.Exists(Path.Combine(desktop.Server.DataDirectory, "jobs", serial)));
         Assert.All(device.State.Files, f => Assert.False(f.Deleted || f.Synced));
-        await Assert.ThrowsAsync<TimeoutException>(() => desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeJobs, mark, 2));
     }
 
     [Fact]
