@@ -1,5 +1,7 @@
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using Zalvimex.Authentication.Configuration;
 using Zalvimex.Authentication.Shared.Helpers;
 using Zalvimex.Authentication.Shared.Interfaces;
 using Zalvimex.Authentication.Shared.Models;
@@ -51,6 +53,20 @@ public class AuthenticationTests
         Assert.False(await tokens.LoginAsync());
         Assert.False(login!.IsSuccess);
         Assert.False(tokens.HasSession());
+    }
+
+    [Fact]
+    public async Task A_sign_in_whose_tokens_name_another_client_keeps_none()
+    {
+        using var server = new StandInServer();
+        using var desktop = Desktop.Start(server);
+        var tokens = desktop.GetRequiredService<ITokensManager>();
+        // The sign-in client keeps the client id it was built with; the settings now name another.
+        desktop.GetRequiredService<IOptionsMonitor<AuthenticationSettings>>().CurrentValue.ClientId = "another-client";
+
+        Assert.False(await tokens.LoginAsync());
+        Assert.False(tokens.HasSession());
+        Assert.Empty(desktop.GetRequiredService<IRefreshTokenStore>().Load()!);
     }
 
     [Fact]

@@ -234,6 +234,8 @@ namespace Zalvimex.Authentication.Managers
         {
             bool sessionExpired = false;
 
+            string accessToken;
+
             await _semaphore.WaitAsync();
 
             try
@@ -278,6 +280,8 @@ namespace Zalvimex.Authentication.Managers
                     throw new Exception("Invalid token issuer");
                 }
 
+                // Read under the semaphore: a concurrent logout clears the field.
+                accessToken = _accessToken;
             }
             finally
             {
@@ -293,7 +297,7 @@ namespace Zalvimex.Authentication.Managers
 
 
 
-            return _accessToken;
+            return accessToken;
         }
 
         public async Task<bool> LoginAsync()
@@ -309,6 +313,7 @@ namespace Zalvimex.Authentication.Managers
                 {
                     if (!this.CheckTokenIssuer(new JwtSecurityToken(_accessToken)))
                     {
+                        this.ClearTokens();
                         throw new Exception("Invalid token issuer");
                     }
                 }
