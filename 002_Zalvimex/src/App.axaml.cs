@@ -307,9 +307,9 @@ namespace Zalvimex
 
             base.OnFrameworkInitializationCompleted();
 
-            // Fire-and-forget: the framework callback cannot await, so exceptions after the first
-            // await are not seen here.
-            InitializeAsync();
+            // Fire-and-forget: the framework callback cannot await, so a failure is rethrown on the
+            // UI thread, where it reaches the program's unhandled-exception log.
+            InitializeAsync().ContinueWith(t => Dispatcher.UIThread.Post(() => t.GetAwaiter().GetResult()), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private async Task InitializeAsync()
@@ -472,12 +472,19 @@ namespace Zalvimex
                 .GetService<Microsoft.Extensions.Options.IOptionsMonitor<Zalvimex.Common.Shared.Configuration.UserSettings>>()
                 ?.CurrentValue?.GeneralSettings?.Lang;
 
-            // An empty or missing language setting falls back to the thread's current culture. An
-            // unknown code makes CultureInfo throw before the fallback is reached; the default
-            // culture is used only when ChangeCulture reports failure.
-            bool isChangeSuccessful = CultureResources.ChangeCulture(string.IsNullOrEmpty(langCode)
-                ? Thread.CurrentThread.CurrentCulture
-                : new CultureInfo(langCode));
+            // An empty or missing language setting falls back to the thread's current culture. The
+            // default culture is used when ChangeCulture reports failure or the code is unknown.
+            bool isChangeSuccessful;
+            try
+            {
+                isChangeSuccessful = CultureResources.ChangeCulture(string.IsNullOrEmpty(langCode)
+                    ? Thread.CurrentThread.CurrentCulture
+                    : new CultureInfo(langCode));
+            }
+            catch (CultureNotFoundException)
+            {
+                isChangeSuccessful = false;
+            }
             if (!isChangeSuccessful)
             {
                 CultureResources.ChangeCulture(Models.Settings.GeneralSettings.DefaultCulture());

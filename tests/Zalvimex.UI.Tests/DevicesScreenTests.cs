@@ -108,6 +108,14 @@ public sealed class DevicesScreenTests
             }
 
             await WaitAsync(() => devices.Devices.Count == 0 && devices.IsConnectedDeviceListEmpty, "the device removed");
+
+            // With no device only the no-device message fills the row, in either display mode.
+            var shown = window.GetVisualDescendants().OfType<ConnectedDevicesView>().Single();
+            Assert.False(shown.GetVisualDescendants().OfType<DeviceCardsCarousel>().Single().IsVisible);
+            devices.Display.ShowSyntheticCommand.Execute(null);
+            Dispatcher.UIThread.RunJobs();
+            Assert.False(shown.GetVisualDescendants().OfType<ItemsControl>().Single(i => i.Name == "connectedDevicesList").IsEffectivelyVisible);
+            Assert.True(shown.GetVisualDescendants().OfType<Grid>().Single(g => g.Name == "noDeviceMessage").IsEffectivelyVisible);
         }
         finally
         {

@@ -41,12 +41,19 @@ namespace Zalvimex.Services
         }
 
         /// <summary>
-        /// Async void timer callback. An exception from sending is not caught here. Because
-        /// AutoReset is on, a slow send can overlap the next tick.
+        /// Async void timer callback. An exception from sending is logged here, as nothing else
+        /// observes it. Because AutoReset is on, a slow send can overlap the next tick.
         /// </summary>
         private async void OnTimedEvent(Object? source, ElapsedEventArgs e)
         {
-            await SendHeartbeatAsync();
+            try
+            {
+                await SendHeartbeatAsync();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, $"Failed to send heartbeats: {ex.Message}");
+            }
         }
 
         private async Task SendHeartbeatAsync()

@@ -231,6 +231,7 @@ namespace Zalvimex.ViewModels
                 // The name is cleared before the logout notification. The logout texts do not take
                 // the username as an argument.
                 Username = string.Empty;
+                LogHelpers.SetGlobalContext(LogHelpers.GlobalContextKeys.USER, Username);
 
                 if (e.SessionExpired)
                 {

@@ -111,8 +111,8 @@ public partial class NotifyIconViewModel : ObservableObject
             var free = !this._deviceActivity.AnyBusy;
 
             // Logout and exit are both blocked while any device is busy, and come back together
-            // once none is; this also re-enables logout when not signed in.
-            this.CanExecuteLogout = free;
+            // once none is; logout only while signed in.
+            this.CanExecuteLogout = free && this._tokenManager.HasSession();
             this.CanExecuteExit = free;
         });
 

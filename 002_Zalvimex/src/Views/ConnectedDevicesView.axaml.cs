@@ -278,9 +278,10 @@ public partial class ConnectedDevicesView : UserControl
         calibrationPath.Classes.Add("calibrationIcon");
 
         // The bitmap is loaded from the assembly resources each time a row is built.
+        using var redX = AssetLoader.Open(new Uri("avares://Zalvimex.UI/Assets/Red_X.png"));
         var expiredMark = new Image
         {
-            Source = new Bitmap(AssetLoader.Open(new Uri("avares://Zalvimex.UI/Assets/Red_X.png"))),
+            Source = new Bitmap(redX),
             IsHitTestVisible = false,
             Width = 14d,
             Height = 14d,

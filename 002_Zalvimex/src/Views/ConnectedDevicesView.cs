@@ -11,6 +11,7 @@ using Avalonia.Automation;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml.MarkupExtensions;
@@ -128,6 +129,14 @@ public partial class ConnectedDevicesView : UserControl
         // them twice.
         if (menu.IsOpen)
             return;
+
+        // A menu still open on another button is closed first, so its handlers are removed
+        // before this one's are added.
+        if (_hoverMenu is { } previous)
+        {
+            HoverMenu_OnClosed(previous, EventArgs.Empty);
+            previous.Hide();
+        }
 
         _openMenu = menu;
         _hoverMenu = menu;
@@ -585,7 +594,11 @@ public partial class ConnectedDevicesView : UserControl
 
         var carousel = new DeviceCardsCarousel();
         Grid.SetRow(carousel, 1);
-        carousel.Bind(Visual.IsVisibleProperty, new Binding("Display.IsCards"));
+        carousel.Bind(Visual.IsVisibleProperty, new MultiBinding
+        {
+            Converter = BoolConverters.And,
+            Bindings = { new Binding("Display.IsCards"), new Binding("!IsConnectedDeviceListEmpty") }
+        });
         root.Children.Add(carousel);
 
         root.Children.Add(BuildDevicesList(serviceProvider, nameScope, view));
@@ -760,7 +773,11 @@ public partial class ConnectedDevicesView : UserControl
             VerticalScrollBarVisibility = ScrollBarVisibility.Visible
         };
         Grid.SetRow(scrollViewer, 1);
-        scrollViewer.Bind(Visual.IsVisibleProperty, new Binding("Display.IsSynthetic"));
+        scrollViewer.Bind(Visual.IsVisibleProperty, new MultiBinding
+        {
+            Converter = BoolConverters.And,
+            Bindings = { new Binding("Display.IsSynthetic"), new Binding("!IsConnectedDeviceListEmpty") }
+        });
 
         var devicesList = new ItemsControl
         {

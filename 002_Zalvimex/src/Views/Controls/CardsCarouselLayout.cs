@@ -66,11 +66,11 @@ namespace Zalvimex.Views.Controls
                 return Math.Max(0, Math.Min(width - Peek, MaxSingleCardWidth));
             }
 
-            // Example at width 800 with two per page: (800 - 24 - 10) / 2 = 383. At width 500 with
-            // one per page: 500 - 12 - 10 - 24 = 454.
+            // Example at width 800 with two per page: (800 - 12 - 20 - 24) / 2 = 372. At width 500
+            // with one per page: 500 - 12 - 10 - 24 = 454.
             double w = cardsPerPage <= 1
               ? width - SideMargin - Gap - Peek
-              : (width - Peek - Gap * (cardsPerPage - 1)) / cardsPerPage;
+              : (width - SideMargin - Gap * cardsPerPage - Peek) / cardsPerPage;
             return Math.Max(0, w);
         }
 

@@ -82,7 +82,7 @@ namespace Zalvimex.Views.Converters
             string firmwareVersion = serialNumber.Substring(8, 2);
 
             // 1. Attempt: ID_Board_Firmware (e.g. C103_A_01.png)
-            if (TestImageExists($"{deviceId}_{boardVersion}{firmwareVersion}", out string? result2))
+            if (TestImageExists($"{deviceId}_{boardVersion}_{firmwareVersion}", out string? result2))
             {
                 return result2;
             }

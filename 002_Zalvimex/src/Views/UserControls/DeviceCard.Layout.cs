@@ -390,7 +390,7 @@ public partial class DeviceCard : UserControl
             },
         });
 
-        Styles.Add(new Style(x => x.OfType<Border>().Class("chip").Child().OfType<StackPanel>().Child().OfType<TextBlock>())
+        Styles.Add(new Style(x => x.OfType<Border>().Class("chip").Child().OfType<StackPanel>().Child().OfType<Panel>().Child().OfType<TextBlock>())
         {
             Setters =
             {
@@ -597,9 +597,10 @@ public partial class DeviceCard : UserControl
 
         // The bitmap is loaded from the application assets each time a card is built. A missing
         // asset throws here, during construction.
+        using var redX = AssetLoader.Open(new Uri("avares://Zalvimex.UI/Assets/Red_X.png"));
         var expiredMark = new Image
         {
-            Source = new Bitmap(AssetLoader.Open(new Uri("avares://Zalvimex.UI/Assets/Red_X.png"))),
+            Source = new Bitmap(redX),
             IsHitTestVisible = false,
             Width = 11,
             Height = 11,
