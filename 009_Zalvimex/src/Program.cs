@@ -161,9 +161,10 @@ namespace Zalvimex
 		}
 
 		private static string MutexName =>
-			// "Global\" puts the mutex in the shared namespace; off Windows a per-user name is used.
+			// "Global\" puts the mutex in the shared namespace, so it is named per user, as the pipe
+			// is; off Windows a per-user name is used too.
 			OperatingSystem.IsWindows()
-				? @"Global\" + Name
+				? @"Global\" + $"{Name}-{Environment.UserName}"
 				: $"{Name}-{Environment.UserName}";
 
 		private static string PipeName => $"zalvimex-show-window-{Environment.UserName}";
