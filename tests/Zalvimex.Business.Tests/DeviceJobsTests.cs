@@ -51,14 +51,14 @@ public class DeviceJobsTests(Desktop desktop)
 
         var mark = desktop.Mark;
 
-        using var device = await desktop.PlugAsync(serial, o => o.Jobs = [TempFile("JOB0001.XML", "<Job><Id>1</Id></Job>"), TempFile("JOB0002.XML", "<Job><Id>2</Id></Job>"), TempFile("JOB0003.XML", "broken <job")]);
+        using var device = await desktop.PlugAsync(serial, o => o.Jobs = [TempFile("JOB0001.XML", "<Job><Id>1</Id></Job>"), TempFile("JOB0002.XML", "<Job><Id>2</Id></Job>"), TempFile("JOB0003.XML", "broken <job"), .. deleteJobs ? [] : new[] { TempFile("JOB0004.XML", "") }]);
 
         await desktop.Server.ReceivedAsync("job-uploads.jsonl", serial);
         Assert.Equal("<Job><Id>2</Id></Job>", File.ReadAllText(Path.Combine(desktop.Server.DataDirectory, "jobs", serial, "JOB0002.XML")));
-        // Read-only, the job the cloud refused stays on the device, unmarked.
+        // Read-only, the job the cloud refused and an empty one stay on the device, unmarked.
         Assert.Equal(deleteJobs ? $"New job found on device {serial} are all correctly sent to cloud. Mirelor will now be able to process them." : $"Some logs file are missing on device {serial}.",
             (await desktop.CompletedAsync(serial, BackgroundTaskType.SynchronizeJobs, mark)).Success);
-        Assert.All(device.State.Files, f => Assert.True(deleteJobs ? f.Deleted : f.Synced == (f.Name != "JOB0003.XML") && !f.Deleted));
+        Assert.All(device.State.Files, f => Assert.True(deleteJobs ? f.Deleted : f.Synced == (f.Name is not ("JOB0003.XML" or "JOB0004.XML")) && !f.Deleted));
     }
 
     [Theory]

@@ -16,6 +16,7 @@ public class RemoteCommandsTests(Desktop desktop)
     [InlineData("DS02UPD00000012", "devices/OnSpecificUpdateDevice", "update", BackgroundTaskType.UpdateDevice)]
     [InlineData("DS02UPD00000013", "devices/OnChangeSerialNumber", "\"DS02UPD00000099\"", BackgroundTaskType.ChangeSerialNumber)]
     [InlineData("DS02UPD00000014", "devices/OnRawModbusCommandReceived", """{"rawCommand":"FF 03 40 0B 00 01 F5 D6","timeoutMs":1000}""", BackgroundTaskType.ExecuteRawModbusCommand)]
+    [InlineData("DS02UPD00000017", "devices/OnRawModbusCommandReceived", """{"rawCommand":"FF 10 D0 3D 00 02 04 02 00 02 00 9B D4","timeoutMs":1000}""", BackgroundTaskType.ExecuteRawModbusCommand)]
     [InlineData("DS02UPD00000015", "devices/OnRestartInBootMode", """{"timeoutMs":20000}""", BackgroundTaskType.RestartInBootMode)]
     [InlineData("DS02UPD00000016", "devices/OnRestartInApplicationMode", """{"timeoutMs":20000}""", BackgroundTaskType.RestartInApplicationMode)]
     public async Task DeviceCommandRunsItsTaskOnTheDevice(string serial, string route, string argument, BackgroundTaskType task)
@@ -44,7 +45,8 @@ public class RemoteCommandsTests(Desktop desktop)
                 Assert.NotNull((await desktop.Server.HubStateAsync())["devices"]!["DS02UPD00000099"]);
                 break;
             case BackgroundTaskType.ExecuteRawModbusCommand:
-                Assert.StartsWith("FF-03-02-0B-40-", success);
+                // A read returns its words; a write, the 8-byte acknowledgement.
+                Assert.Matches(argument.Contains("FF 03") ? "^FF-03-02-0B-40-..-..$" : "^FF-10-D0-3D-00-02-..-..$", success);
                 bool Reported(JsonNode t) => (string?)t["serialNumber"] == serial && (string?)t["event"] == "Completed";
                 var reported = (await desktop.Server.HubStateAsync(state => state["tasks"]!.AsArray().Any(t => Reported(t!))))["tasks"]!.AsArray().Last(t => Reported(t!))!;
                 Assert.Equal(success, reported["task"]!["success"]!.GetValue<string>());

@@ -220,11 +220,11 @@ public abstract partial class BaseAtDevice
 
                 CleanupLocalDirectory(ctx);
 
-                if (filesSent != retrieved)
+                if (filesSent != fileExportable)
                 {
-                    // Cloud didn't receive all jobs
-                    var errorMessage = string.Format((string)StringLocalizer["AlertUser_JobRetrievalPartial"], SerialNumber, (retrieved - filesSent).ToString());
-                    Logger.LogError($"Failed to send jobs to server - {filesSent} sent on {retrieved}");
+                    // Cloud didn't receive all non-empty jobs
+                    var errorMessage = string.Format((string)StringLocalizer["AlertUser_JobRetrievalPartial"], SerialNumber, (fileExportable - filesSent).ToString());
+                    Logger.LogError($"Failed to send jobs to server - {filesSent} sent on {fileExportable}");
                     e.Result = CreateErrorJobTaskCompletedResult(errorMessage);
                     return;
                 }

@@ -207,8 +207,10 @@ public abstract partial class BaseAtDevice
             throw new Exception((string)StringLocalizer["AlertUser_FailedToChangeSerialNumber"]);
         }
 
-        // The write result is not checked; the rename proceeds regardless.
-        identificationITF.WriteSerialNumber(args.NewSerialNumber);
+        if (!identificationITF.WriteSerialNumber(args.NewSerialNumber))
+        {
+            throw new Exception((string)StringLocalizer["AlertUser_FailedToChangeSerialNumber"]);
+        }
 
         // Notify event BEFORE local variable change (as it is used to find device in available via ProtocolId / SerialNumber)
         this.OnDeviceSerialNumberChanged?.Invoke(this, new DeviceSerialNumberChangedEventArgs()

@@ -95,8 +95,8 @@ public abstract partial class BaseAtDevice
                 }
                 nbFileRetrieved++;
                 // Progress is capped near 95 % to leave room for cleanup; with 4 files, after the
-                // first it is 95*2/4 = 47.
-                currentPercent = ((95 * (nbFileRetrieved + 1)) / filesCount);
+                // first it is 95*1/4 = 23.
+                currentPercent = ((95 * nbFileRetrieved) / filesCount);
             }
             catch (Exception ex)
             {

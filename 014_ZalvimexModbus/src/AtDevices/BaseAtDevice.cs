@@ -678,9 +678,8 @@ public abstract partial class BaseAtDevice: IAtDevice
         var stopWatching = false;
         var ready = false;
 
-        // The timer is neither stopped nor disposed here; it only flips stopWatching when it
-        // fires.
-        var watcherTimer = new Timer(timeout);
+        // The timer only flips stopWatching when it fires; it is disposed when the wait ends.
+        using var watcherTimer = new Timer(timeout);
         watcherTimer.Elapsed += (object s, ElapsedEventArgs e) =>
         {
             stopWatching = true;

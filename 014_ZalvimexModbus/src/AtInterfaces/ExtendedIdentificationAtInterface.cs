@@ -70,7 +70,7 @@ public class ExtendedIdentificationAtInterface : BaseAtInterface, IExtendedIdent
 
         if (res == false)
             _logger.LogError("Failed to get device wifi settings");
-        return true;
+        return res;
     }
 
     public bool WriteWifiSettings(WifiSettingsDTO wifiSettings)

@@ -69,7 +69,7 @@ public class IdentificationAtInterface : BaseAtInterface, IIdentificationAtInter
 
         if (res == false)
             _logger.LogError("Failed to get device information");
-        return true;
+        return res;
     }
 
     public bool GetSerialNumber(out string serialNumber)

@@ -55,6 +55,6 @@ public class JobFileManagementAtInterface : BaseAtInterface, IJobFileManagementA
         if (res == false)
             _logger.LogError("Failed to perform file action");
 
-        return true;
+        return res;
     }
 }

@@ -62,7 +62,7 @@ public class JobHashAtInterface : BaseAtInterface, IJobHashAtInterface
 
         if (res == false)
             _logger.LogError("Failed to perform file action");
-        return true;
+        return res;
     }
 
     /// <summary>

@@ -94,8 +94,7 @@ public class ZalvimexModeAtInterface : BaseAtInterface, IZalvimexModeAtInterface
     try
     {
       // One attempt only, because a mode switch may make the device stop answering and retries
-      // would just pile up. Any exception other than IllegalDataAddress skips the restore call
-      // below.
+      // would just pile up. The retry count is restored whatever the outcome.
       Protocol.SetMaxRetryCount(1);
 
       var deviceModeDto = new DeviceModeDTO
@@ -104,13 +103,15 @@ public class ZalvimexModeAtInterface : BaseAtInterface, IZalvimexModeAtInterface
         fZalvimexVersion = CURRENT_ZALVIMEX_VERSION,
       };
       isSuccesfull = Protocol.WriteNMots((ushort)(Marshal.SizeOf(deviceModeDto) / 2), ITF_STD_W_MODE, BytesHelpers.RawSerialize(deviceModeDto), true);
-
-      Protocol.RestoreMaxRetryCount();
     }
     catch (IllegalDataAddress e)
     {
       _logger.LogDebug("Function not supported by the device");
       return false;
+    }
+    finally
+    {
+      Protocol.RestoreMaxRetryCount();
     }
 
     if (!isSuccesfull)

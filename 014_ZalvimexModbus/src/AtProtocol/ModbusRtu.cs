@@ -75,9 +75,7 @@ namespace Zalvimex.Modbus.AtProtocol
 
         public void ModbusMessageReceived(byte[] rxBuffer, int count)
         {
-            // Received frames are reported with the Write message type as well, so listeners cannot
-            // tell direction from the type alone.
-            OnModbusMessageReceived?.Invoke(this, new ModbusRtuMessageEventArgs(GetSocketDeviceID(), DateTime.UtcNow, ModbusRtuMessageEventArgs.MessageTypes.Write, rxBuffer, count));
+            OnModbusMessageReceived?.Invoke(this, new ModbusRtuMessageEventArgs(GetSocketDeviceID(), DateTime.UtcNow, ModbusRtuMessageEventArgs.MessageTypes.Read, rxBuffer, count));
         }
 
         public string GetSocketDeviceID()
@@ -234,9 +232,9 @@ namespace Zalvimex.Modbus.AtProtocol
                     if (IsRTSEnabled())
                     {
                         bool stopWatching = false;
-                        // The timer is not disposed. Its Elapsed handler runs on another thread,
-                        // and the flag it sets is polled every 20 ms.
-                        var timer = new System.Timers.Timer(_timeout);
+                        // Its Elapsed handler runs on another thread, and the flag it sets is
+                        // polled every 20 ms.
+                        using var timer = new System.Timers.Timer(_timeout);
                         timer.Elapsed += (s, e) => { stopWatching = true; };
                         timer.Start();
 
@@ -339,7 +337,7 @@ namespace Zalvimex.Modbus.AtProtocol
                     if (IsRTSEnabled())
                     {
                         bool stopWatching = false;
-                        var timer = new System.Timers.Timer(_timeout);
+                        using var timer = new System.Timers.Timer(_timeout);
                         timer.Elapsed += (s, e) => { stopWatching = true; };
                         timer.Start();
 
@@ -357,9 +355,7 @@ namespace Zalvimex.Modbus.AtProtocol
                     }
                     else
                     {
-                        // This path writes straight to the port, so OnModbusMessageSent is not
-                        // raised, unlike the RTS path.
-                        _serialPort.Write(_txBuffer, 0, (9 + nbBytes));
+                        SPWrite(_txBuffer, 0, (9 + nbBytes));
                     }
 
                     if (hasResponse)
@@ -412,7 +408,7 @@ namespace Zalvimex.Modbus.AtProtocol
                     if (IsRTSEnabled())
                     {
                         bool stopWatching = false;
-                        var timer = new System.Timers.Timer(_timeout);
+                        using var timer = new System.Timers.Timer(_timeout);
                         timer.Elapsed += (s, e) => { stopWatching = true; };
                         timer.Start();
 
@@ -494,8 +490,9 @@ namespace Zalvimex.Modbus.AtProtocol
                 // convert in byte
                 nbBytes = Convert.ToUInt16(count * 2);
 
-                // compute total retval
-                totalRetWords = 5 + nbBytes;
+                // compute total retval: a read-N reply carries the words, a write-N reply is the
+                // fixed 8-byte acknowledgement
+                totalRetWords = ModbusConstants.MODBUS_READ_N_WORDS == function ? 5 + nbBytes : 8;
             }
 
             Array.Resize(ref rxBuffer, totalRetWords);
@@ -515,7 +512,7 @@ namespace Zalvimex.Modbus.AtProtocol
                     if (IsRTSEnabled())
                     {
                         bool stopWatching = false;
-                        var timer = new System.Timers.Timer(_timeout);
+                        using var timer = new System.Timers.Timer(_timeout);
                         timer.Elapsed += (s, e) => { stopWatching = true; };
                         timer.Start();
 
