@@ -3,6 +3,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using WebSocketAPI.Client.Shared.Interfaces;
 using WebSocketAPI.Client.Shared.Interfaces.Clients;
+using WebSocketAPI.Common.Interfaces.Receivers;
 using WebSocketAPI.Common.Models.DTOs.Zalvimex;
 using Zalvimex.Authentication;
 using Zalvimex.Authentication.Helpers;
@@ -111,5 +112,23 @@ public sealed class SignalRTests : IAsyncLifetime
         await ConnectAsync(Devices);
         await _server.OperatorAsync(HttpMethod.Post, "/operator/devices/OnGetConnectedDevices", "[]");
         Assert.Equal("SendConnectedDevicesAsync", _business.Next());
+    }
+
+    [Fact]
+    public async Task LogoutWhileTheServerIsDownStopsTheConnectionAttempts()
+    {
+        _server.Stop();
+        var opened = false;
+        Devices.OnConnectionOpened += (_, _) => opened = true;
+        Devices.RegisterReceiver(_services.GetRequiredService<IDevicesReceiver>());
+        await Devices.StartAsync(null);
+        await Task.Delay(500);
+
+        await Devices.StopAsync();
+        _server.Start();
+        // Attempts are two seconds apart.
+        await Task.Delay(5000);
+
+        Assert.False(opened);
     }
 }

@@ -90,6 +90,12 @@ namespace WebSocketAPI.Client.SignalR.Clients
         /// </summary>
         public async ValueTask DisposeAsync()
         {
+            // A connect loop still running stops at its next pass.
+            if (_connectWorker?.IsBusy == true)
+            {
+                _connectWorker.CancelAsync();
+            }
+
             if (HubConnection != null)
             {
                 await HubConnection.DisposeAsync();
@@ -108,7 +114,11 @@ namespace WebSocketAPI.Client.SignalR.Clients
             _connectWorker.Dispose();
         }
 
-        private async void InternalStart(object? sender, DoWorkEventArgs e)
+        /// <summary>
+        /// Runs synchronously on the worker thread, so the worker stays busy, and can be cancelled,
+        /// until the loop ends.
+        /// </summary>
+        private void InternalStart(object? sender, DoWorkEventArgs e)
         {
             var bw = sender as BackgroundWorker;
 
@@ -138,16 +148,16 @@ namespace WebSocketAPI.Client.SignalR.Clients
 
                 try
                 {
-                    await HubConnection!.StartAsync();
+                    HubConnection!.StartAsync().GetAwaiter().GetResult();
 
-                    await HubProxy!.JoinGroup();
+                    HubProxy!.JoinGroup().GetAwaiter().GetResult();
                 }
                 catch (Exception ex)
                 {
                     if (firstTry)
                     {
                         Logger.LogError( ex, ex.Message);
-                        await NotifyDisconnectedAsync(ex);
+                        NotifyDisconnectedAsync(ex).GetAwaiter().GetResult();
                     }
                     firstTry = false;
                 }
@@ -160,7 +170,7 @@ namespace WebSocketAPI.Client.SignalR.Clients
                 }
                 else
                 {
-                    await NotifyConnectedAsync(string.Empty);
+                    NotifyConnectedAsync(string.Empty).GetAwaiter().GetResult();
                 }
             }
 
@@ -177,12 +187,20 @@ namespace WebSocketAPI.Client.SignalR.Clients
             {
                 CreateHubConnection(proxy);
             }
+            // A loop still winding down after a stop is waited for, so this start gets a loop of
+            // its own.
+            while (_connectWorker?.IsBusy == true && _connectWorker.CancellationPending)
+            {
+                await Task.Delay(100);
+            }
+
             // A new worker starts only when none exists or the last one is idle and still not
             // connected, so repeated calls do not run parallel connect loops.
             if (_connectWorker == null || (_connectWorker != null && !_connectWorker.IsBusy && !IsConnected))
             {
                 _connectWorker = new BackgroundWorker();
                 _connectWorker.WorkerReportsProgress = false;
+                _connectWorker.WorkerSupportsCancellation = true;
                 _connectWorker.DoWork += InternalStart;
                 _connectWorker.RunWorkerCompleted += RunWorkerCompleted;
                 _connectWorker.RunWorkerAsync();
