@@ -43,6 +43,34 @@ public class GatewayTests
     }
 
     [Fact]
+    public async Task A_gateway_answering_a_web_page_is_a_failed_result()
+    {
+        // A captive portal: every request gets a 200 HTML page.
+        using var portal = new HttpListener();
+        using var server = new StandInServer();
+        server.Stop();
+        portal.Prefixes.Add(server.BaseUrl + "/");
+        portal.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await portal.GetContextAsync();
+            var page = "<html><body>Sign in to the network</body></html>"u8.ToArray();
+            context.Response.ContentType = "text/html";
+            await context.Response.OutputStream.WriteAsync(page);
+            context.Response.Close();
+        });
+        using var desktop = Desktop.Start(server);
+
+        var result = await desktop.GetRequiredService<IGatewayService>().GetCompatibility(new CompatibilityRequest
+        {
+            ZalvimexOuid = "", ZalvimexVersion = "", WindowsVersion = "", WindowsType = "", WindowsCaption = "", Architecture = "", OSLanguage = ""
+        });
+
+        Assert.False(result.IsSuccess());
+        Assert.Contains("Sign in to the network", result.JSONResult);
+    }
+
+    [Fact]
     public async Task The_connection_watcher_reports_the_gateway_down_and_back()
     {
         using var server = new StandInServer();

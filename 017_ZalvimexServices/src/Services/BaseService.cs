@@ -94,7 +94,7 @@ public class BaseService
         if (mustBeAuthenticated)
             token = await TokensManager.GetAccessTokenAsync();
 
-        HttpRequestMessage message = GenerateMessageToSend(method, uri, token, payload);
+        using HttpRequestMessage message = GenerateMessageToSend(method, uri, token, payload);
 
         using HttpClient client = _proxyClient.CreateHttpClientArgs();
 
@@ -134,6 +134,7 @@ public class BaseService
         }
 
         HandleReceivedPayload(deserializer, response, result);
+        response.Dispose();
         return result;
     }
 
@@ -155,9 +156,19 @@ public class BaseService
         }
 
         // 204 responses are skipped because an empty body would not deserialize; data keeps its
-        // default, as it does for a failed call.
+        // default, as it does for a failed call. A body that does not deserialize, such as an HTML
+        // page, makes the call a failure.
         if (result.HasDeserializationExpected() && result.ResponseStatus.IsSuccess() && response.StatusCode != HttpStatusCode.NoContent)
-            result.data = deserializer(result.JSONResult);
+        {
+            try
+            {
+                result.data = deserializer(result.JSONResult);
+            }
+            catch (Exception ex)
+            {
+                result.ResponseStatus.Exception = ex;
+            }
+        }
     }
 
     private HttpRequestMessage GenerateMessageToSend(HttpMethod method, Uri uri, string token, HttpContent? payload)
