@@ -32,7 +32,7 @@ public class SessionTests(Desktop desktop)
         var file = Path.Combine(ZalvimexPlatform.Paths.ConfigDirectory, ConfigurationsBusiness.UserConfigurationFile);
         var business = desktop.Get<IConfigurationsBusiness>();
 
-        await business.SaveUserConfigurationAsync(new UserSettings { GeneralSettings = { Lang = "es-ES" }, Jobs = { ArchiveJobs = true } });
+        Assert.True(await business.SaveUserConfigurationAsync(new UserSettings { GeneralSettings = { Lang = "es-ES" }, Jobs = { ArchiveJobs = true } }));
 
         await desktop.Server.ReceivedAsync(Path.Combine("users", desktop.Server.User, "configuration.json"), "\"Lang\":\"es-ES\"");
         for (var i = 0; i < 50 && settings.CurrentValue.GeneralSettings.Lang != "es-ES"; i++)
@@ -41,5 +41,19 @@ public class SessionTests(Desktop desktop)
         File.Delete(file);
         await business.LoadUserConfigurationAsync();
         Assert.Contains("\"Lang\":\"es-ES\"", File.ReadAllText(file));
+
+        // A save the gateway fails to store is reported, and the local file stays as it was.
+        var stored = Path.Combine(desktop.Server.DataDirectory, "users", desktop.Server.User, "configuration.json");
+        File.Delete(stored);
+        Directory.CreateDirectory(stored);
+        try
+        {
+            Assert.False(await business.SaveUserConfigurationAsync(new UserSettings { GeneralSettings = { Lang = "en-US" } }));
+            Assert.Contains("\"Lang\":\"es-ES\"", File.ReadAllText(file));
+        }
+        finally
+        {
+            Directory.Delete(stored);
+        }
     }
 }

@@ -67,9 +67,9 @@ namespace Zalvimex.Business.Businesses
 
         /// <summary>
         /// Settings are wrapped in AppSettings before being sent, then re-downloaded so the local
-        /// file matches what the gateway stored.
+        /// file matches what the gateway stored. A refused save is reported and not reloaded.
         /// </summary>
-        public async Task SaveUserConfigurationAsync(UserSettings userSettings)
+        public async Task<bool> SaveUserConfigurationAsync(UserSettings userSettings)
         {
             var zalvimexSettings = new AppSettings<UserSettings>(userSettings);
 
@@ -78,9 +78,16 @@ namespace Zalvimex.Business.Businesses
                 Content = JsonSerializer.SerializeToDocument(zalvimexSettings)
             };
 
-            await _gatewayService.PatchUserConfigurationAsync(dto);
+            var result = await _gatewayService.PatchUserConfigurationAsync(dto);
+
+            if (!result.IsSuccess())
+            {
+                _logger.LogError("Failed to save user configuration");
+                return false;
+            }
 
             await LoadUserConfigurationAsync(); // reload to update local configuration
+            return true;
         }
     }
 }

@@ -256,9 +256,12 @@ public partial class SettingsViewModel : ObservableObject
     [RelayCommand(CanExecute = nameof(CanExecuteSaveSettings))]
     public async Task SaveSettings()
     {
-        await SaveUserConfiguration();
-        // The baseline is reset only after the save call returns; if SaveUserConfiguration throws,
-        // the edits stay marked as unsaved and JustSaved is never set.
+        // The baseline is reset only once the save succeeded; if it fails or throws, the edits
+        // stay marked as unsaved and JustSaved is never set.
+        if (!await SaveUserConfiguration())
+        {
+            return;
+        }
         MarkCurrentSettingsAsSaved();
         JustSaved = true;
         // The "saved" message stays for 2.2 seconds. If the user edits again during that time,
@@ -363,7 +366,7 @@ public partial class SettingsViewModel : ObservableObject
         }
     }
 
-    private async Task SaveUserConfiguration()
+    private async Task<bool> SaveUserConfiguration()
     {
         var userSettings = new UserSettings
         {
@@ -371,7 +374,7 @@ public partial class SettingsViewModel : ObservableObject
             Jobs = JobsSettings.PrepareUserSettingsForPatch(),
         };
 
-        await _configurationsBusiness.SaveUserConfigurationAsync(userSettings);
+        return await _configurationsBusiness.SaveUserConfigurationAsync(userSettings);
     }
 
     // Snapshot of the values tracked for unsaved edits.

@@ -9,5 +9,8 @@ public interface IConfigurationsBusiness
     /// </summary>
     Task LoadUserConfigurationAsync();
 
-    Task SaveUserConfigurationAsync(UserSettings userSettings);
+    /// <summary>
+    /// False when the gateway did not store the settings; the local file is then left untouched.
+    /// </summary>
+    Task<bool> SaveUserConfigurationAsync(UserSettings userSettings);
 }
