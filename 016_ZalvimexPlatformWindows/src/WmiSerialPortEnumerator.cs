@@ -73,10 +73,10 @@ namespace Zalvimex.Platform.Windows
             string[] portNames = SerialPort.GetPortNames();
             var ports = new List<SerialPortInfo>();
 
-            ManagementObjectCollection usbDevices = _usbDeviceSearcher.Get();
+            using ManagementObjectCollection usbDevices = _usbDeviceSearcher.Get();
             foreach (ManagementBaseObject device in usbDevices)
             {
-                var usbDevice = (ManagementObject)device;
+                using var usbDevice = (ManagementObject)device;
                 // Only devices with a USB-style VID and PID are kept.
                 string name = usbDevice["Name"]?.ToString() ?? string.Empty;
                 string id = usbDevice["PNPDeviceID"]?.ToString() ?? string.Empty;

@@ -23,7 +23,7 @@ public class ManagementException : SystemException
     }
 }
 
-public class ManagementBaseObject
+public class ManagementBaseObject : IDisposable
 {
     private readonly IReadOnlyDictionary<string, object?> _properties;
 
@@ -34,6 +34,11 @@ public class ManagementBaseObject
 
     public object? this[string propertyName] =>
         _properties.TryGetValue(propertyName, out object? value) ? value : throw new ManagementException("Not found");
+
+    // Holds no handle here.
+    public void Dispose()
+    {
+    }
 }
 
 public class ManagementObject : ManagementBaseObject
@@ -43,7 +48,7 @@ public class ManagementObject : ManagementBaseObject
     }
 }
 
-public class ManagementObjectCollection : IEnumerable
+public class ManagementObjectCollection : IEnumerable, IDisposable
 {
     private readonly IEnumerable<ManagementObject> _objects;
 
@@ -53,6 +58,11 @@ public class ManagementObjectCollection : IEnumerable
     }
 
     public IEnumerator GetEnumerator() => _objects.GetEnumerator();
+
+    // Holds no handle here.
+    public void Dispose()
+    {
+    }
 }
 
 public class ManagementObjectSearcher : IDisposable

@@ -9,7 +9,7 @@ public static class SHA {
     /// </summary>
     /// <param name="inputStream">Stream containing that needs to hashed</param>
     public static string GenerateSHA512String(Stream inputStream) {
-        SHA512 sha512 = SHA512.Create();
+        using SHA512 sha512 = SHA512.Create();
 
         byte[] hash = sha512.ComputeHash(inputStream);
         return GetStringFromHash(hash);
