@@ -307,9 +307,10 @@ namespace Zalvimex
 
             base.OnFrameworkInitializationCompleted();
 
-            // Fire-and-forget: the framework callback cannot await, so a failure is rethrown on the
-            // UI thread, where it reaches the program's unhandled-exception log.
-            InitializeAsync().ContinueWith(t => Dispatcher.UIThread.Post(() => t.GetAwaiter().GetResult()), TaskContinuationOptions.OnlyOnFaulted);
+            // Fire-and-forget: the framework callback cannot await, so a failure is rethrown on a
+            // thread of its own, where it stops the program through its unhandled-exception log
+            // (the UI thread's handler would keep it running on an empty window).
+            InitializeAsync().ContinueWith(t => new Thread(() => t.GetAwaiter().GetResult()).Start(), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private async Task InitializeAsync()
