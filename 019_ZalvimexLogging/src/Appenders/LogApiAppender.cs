@@ -42,6 +42,8 @@ public sealed class LogApiAppender : AppenderSkeleton
 
   private readonly CancellationTokenSource _stopping = new();
   private Task? _sender;
+  // The batch the send loop holds, kept here so OnClose still sends it.
+  private readonly List<LogEntryPost> _batch = new(MaxEntriesPerSend);
 
   //通过批量处理 log4net 日志事件并将其发送到 LogAPI 日志条目端点。
   public LogApiAppender(LogApiAppenderSettings settings, IProxyClient proxyClient)
@@ -82,8 +84,9 @@ public sealed class LogApiAppender : AppenderSkeleton
     // still be finishing.
     _ = _sender?.Wait(TimeSpan.FromSeconds(1));
 
-    // Only one batch is sent at shutdown; anything beyond it is lost.
-    var lastBatch = TakeBatch(new List<LogEntryPost>(MaxEntriesPerSend));
+    // Only one batch is sent at shutdown, the loop's batch topped up from the queue; anything
+    // beyond it is lost.
+    var lastBatch = TakeBatch(_batch);
     if (lastBatch.Count > 0)
     {
       using var timeout = new CancellationTokenSource(CloseTimeout);
@@ -108,7 +111,7 @@ public sealed class LogApiAppender : AppenderSkeleton
 
   private async Task SendLoopAsync(CancellationToken stopping)
   {
-    var batch = new List<LogEntryPost>(MaxEntriesPerSend);
+    var batch = _batch;
     var backoff = _settings.MinBackoff;
 
     try
@@ -150,7 +153,7 @@ public sealed class LogApiAppender : AppenderSkeleton
     }
     catch (OperationCanceledException)
     {
-      // Shutdown requested: OnClose drains what is left in the queue.
+      // Shutdown requested: OnClose sends the batch in hand and what it can of the queue.
     }
     catch (ObjectDisposedException)
     {
