@@ -25,4 +25,4 @@ dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls http://127.0.0.1:5080 \
 pids+=($!)
 for _ in $(seq 100); do curl -sf http://127.0.0.1:5080/health >/dev/null && break; sleep 0.2; done
 
-dotnet 009_Zalvimex/bin/Debug/net10.0/Zalvimex.dll "$@"
+dotnet src/Zalvimex/bin/Debug/net10.0/Zalvimex.dll "$@"
