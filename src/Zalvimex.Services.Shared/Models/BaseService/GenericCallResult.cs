@@ -34,6 +34,6 @@ public class GenericCallResult<T> : ServiceCallResult
     {
         // A 2xx status alone is not enough when a typed payload is expected; data must also be
         // non-null.
-        return (HasDeserializationExpected() == false || data is not null) && base.IsSuccess();
+        return (!HasDeserializationExpected() || data is not null) && base.IsSuccess();
     }
 }
