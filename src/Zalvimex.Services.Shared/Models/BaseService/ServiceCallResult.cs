@@ -39,7 +39,7 @@ public class ServiceCallResult
     public int GetErrorStatusCode()
     {
         // Any exception reports 500, whatever the response code is.
-        return ResponseStatus.Exception == null ? (int) ResponseStatus.ResponseCode : 500;
+        return ResponseStatus.Exception == null ? (int) ResponseStatus.ResponseCode : (int) HttpStatusCode.InternalServerError;
     }
 
     public string GetErrorStatusMessage()
