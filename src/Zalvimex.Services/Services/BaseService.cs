@@ -32,9 +32,7 @@ public class BaseService
 
     protected Uri CreateUri(string baseAbsolute, string relativePath)
     {
-        Uri uri = new Uri(baseAbsolute + "/" + relativePath.TrimStart('/'));
-
-        return uri;
+        return new Uri(baseAbsolute + "/" + relativePath.TrimStart('/'));
     }
 
     protected async Task<GenericCallResult<T>> DeleteAsync<T>(Uri uri) where T : new()
@@ -78,8 +76,7 @@ public class BaseService
 
     protected async Task<GenericCallResult<T>> SendAsync<T>(HttpMethod method, Uri uri, HttpContent? payload, bool mustBeAuthenticated = true) where T : new()
     {
-        GenericCallResult<T> result = await SendAsync<T>(method, uri, payload, InternalDeserializeObject<T>, mustBeAuthenticated);
-        return result;
+        return await SendAsync<T>(method, uri, payload, InternalDeserializeObject<T>, mustBeAuthenticated);
     }
 
     /// <summary>
