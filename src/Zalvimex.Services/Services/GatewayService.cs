@@ -179,7 +179,7 @@ public class GatewayService : BaseService, IGatewayService, IGeolocationsService
         var endpoint = CreateUri(_servicesSettings.CurrentValue.GatewayApiUrl, $"{_logsBaseUrl}");
         // The whole archive is loaded into memory for the upload, and the file is opened a second
         // time below for hashing, so it must not change between the two reads.
-        byte[] bytes = System.IO.File.ReadAllBytes(logsArchivePath);
+        byte[] bytes = File.ReadAllBytes(logsArchivePath);
         var content = new MultipartFormDataContent();
         string sha = string.Empty;
         using (FileStream fs = File.OpenRead(logsArchivePath))
