@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using Zalvimex.Authentication.Shared.Interfaces;
 using Zalvimex.Common.Shared.Exceptions;
 using Zalvimex.Common.Shared.Interfaces;
+using Zalvimex.Services.Shared.Constants;
 using Zalvimex.Services.Shared.Models.BaseService;
 using System;
 using System.Net;
@@ -181,7 +182,7 @@ public class BaseService
         // sent.
         if (!string.IsNullOrEmpty(token))
         {
-            requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            requestMessage.Headers.Authorization = new AuthenticationHeaderValue(HttpHeadersConstant.BearerHeaderConst, token);
         }
 
         return requestMessage;
