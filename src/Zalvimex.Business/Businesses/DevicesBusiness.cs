@@ -25,12 +25,12 @@ public class DevicesBusiness : IDevicesBusiness
     private readonly IServiceProvider _serviceProvider;
     private readonly AtDeviceServiceResolver _deviceServiceResolver;
     private readonly IDevicesManager _devicesManager;
-    private readonly Zalvimex.Services.Shared.Interfaces.IGatewayService _gatewayService;
+    private readonly IGatewayService _gatewayService;
     private readonly IEnumerable<IAtDeviceRecognitionService> _deviceRecognitionServices;
     private readonly IDevicesClient _devicesSignalRClient;
 
     public DevicesBusiness(ILogger<DevicesBusiness> logger, IServiceProvider serviceProvider
-        , AtDeviceServiceResolver deviceServiceResolver, IDevicesManager devicesManager, Zalvimex.Services.Shared.Interfaces.IGatewayService gatewayService, IEnumerable<IAtDeviceRecognitionService> deviceRecognitionServices, IDevicesClient devicesSignalRClient)
+        , AtDeviceServiceResolver deviceServiceResolver, IDevicesManager devicesManager, IGatewayService gatewayService, IEnumerable<IAtDeviceRecognitionService> deviceRecognitionServices, IDevicesClient devicesSignalRClient)
     {
         _logger = logger;
         _serviceProvider = serviceProvider;
@@ -179,7 +179,7 @@ public class DevicesBusiness : IDevicesBusiness
 
         // Sends the device's versions and its two usage counters so the back end can answer with
         // the updates and the calibration validity for this serial number.
-        Zalvimex.Services.Shared.Models.BaseService.GenericCallResult<SeriesConnectedOutputData?> result
+        GenericCallResult<SeriesConnectedOutputData?> result
             = await _gatewayService.PostConnectDeviceAsync(new SeriesConnectedPostData()
             {
                 SerialNumber = device.AtDevice.SerialNumber!,

@@ -16,7 +16,7 @@ public class CompatibilityHelpers
             return "";
         }
 
-        var cultureInfo = System.Threading.Thread.CurrentThread.CurrentCulture;
+        var cultureInfo = Thread.CurrentThread.CurrentCulture;
         var twoLetterIsoCode = cultureInfo.TwoLetterISOLanguageName.ToUpper();
 
         var message = response.Message
