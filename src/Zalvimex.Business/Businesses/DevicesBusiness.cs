@@ -245,9 +245,9 @@ public class DevicesBusiness : IDevicesBusiness
         // day 0 rather than the dates from the back end.
         Func<CalibrationStatus, DateTime, DateDto> convertDate = (status, deviceDate) => new DateDto()
         {
-            fYear = Convert.ToUInt16((status) != default(CalibrationStatus) ? deviceDate.Year : 0),
-            fMonth = Convert.ToByte((status) != default(CalibrationStatus) ? deviceDate.Month : 0),
-            fDay = Convert.ToByte((status) != default(CalibrationStatus) ? deviceDate.Day : 0)
+            fYear = Convert.ToUInt16(status != CalibrationStatus.None ? deviceDate.Year : 0),
+            fMonth = Convert.ToByte(status != CalibrationStatus.None ? deviceDate.Month : 0),
+            fDay = Convert.ToByte(status != CalibrationStatus.None ? deviceDate.Day : 0)
         };
 
         DateValidityDto dateValidity = new DateValidityDto()
@@ -473,12 +473,12 @@ public class DevicesBusiness : IDevicesBusiness
         IEnumerable<IDevice> devices = _devicesManager.GetConnectedDevices();
         foreach (IDevice device in devices)
         {
-            string serialNumber = (!string.IsNullOrEmpty(device.AtDevice.SerialNumber) ? device.AtDevice.SerialNumber : device.AtDevice.ProtocolId);
+            string serialNumber = !string.IsNullOrEmpty(device.AtDevice.SerialNumber) ? device.AtDevice.SerialNumber : device.AtDevice.ProtocolId;
 
             await _devicesSignalRClient.DeviceConnected(new DeviceDTO()
             {
                 SerialNumber = serialNumber
-            }, default(DeviceConnectionModes));
+            }, DeviceConnectionModes.Zalvimex);
 
             if (device.IsBackgroundTaskRunning())
             {
