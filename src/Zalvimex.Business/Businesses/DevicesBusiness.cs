@@ -250,13 +250,12 @@ public class DevicesBusiness : IDevicesBusiness
             fDay = Convert.ToByte(status != CalibrationStatus.None ? deviceDate.Day : 0)
         };
 
-        DateValidityDto dateValidity = new DateValidityDto()
+        return new DateValidityDto()
         {
             EndOfValidityDate = convertDate(deviceValidity.Status, deviceValidity.EndOfValidityDate),
             SoftWarningDate = convertDate(deviceValidity.Status, deviceValidity.SoftWarningDate),
             UrgentWarningDate = convertDate(deviceValidity.Status, deviceValidity.UrgentWarningDate),
         };
-        return dateValidity;
     }
 
     private UpdatesAvailableDto? GetLatestUpdateAvailable(string? currentDeviceSwVersion, UpdateDetailsDTO? softwareUpdateUpdateInfos, string? currentDeviceDbVersion,
@@ -269,13 +268,11 @@ public class DevicesBusiness : IDevicesBusiness
             return null;
         }
 
-        UpdatesAvailableDto updates = new UpdatesAvailableDto()
+        return new UpdatesAvailableDto()
         {
             lastDbVersion = ConvertMirelorVersionToDeviceCompatibleFormat(currentDeviceDbVersion, databaseUpdateUpdateInfos),
             lastSwVersion = ConvertMirelorVersionToDeviceCompatibleFormat(currentDeviceSwVersion, softwareUpdateUpdateInfos)
         };
-
-        return updates;
     }
 
     private uint ConvertMirelorVersionToDeviceCompatibleFormat(string? currentVersion, UpdateDetailsDTO? newProposedVersion)
@@ -324,8 +321,7 @@ public class DevicesBusiness : IDevicesBusiness
             // "2" + "05" + "03" = 20503. Any fourth part is dropped because it only matters for
             // debugging.
             string buildNumber = deviceVersion.Major.ToString("D") + deviceVersion.Minor.ToString("D2") + deviceVersion.Build.ToString("D2");
-            uint versionU32 = UInt32.Parse(buildNumber);
-            return versionU32;
+            return UInt32.Parse(buildNumber);
         }
         catch (Exception e)
         {
