@@ -27,14 +27,14 @@ namespace Zalvimex.Business.Managers
         {
             switch (response?.Action)
             {
-                case "Error":
+                case CompatibilityResponse.ErrorAction:
                     OnZalvimexCompatibilityError?.Invoke(this, new ZalvimexCompatibilityCheckEventArgs
                     {
                         Message = CompatibilityHelpers.GetCompatibilityMessage(response),
                         MessageLink = CompatibilityHelpers.GetCompatibilityMessageLink(response) ?? ""
                     });
                     break;
-                case "Warning":
+                case CompatibilityResponse.WarningAction:
                     OnZalvimexCompatibilityWarning?.Invoke(this, new ZalvimexCompatibilityCheckEventArgs
                     {
                         Message = CompatibilityHelpers.GetCompatibilityMessage(response),
