@@ -9,9 +9,7 @@ namespace Zalvimex.Authentication.Helpers
         {
             Uri theUri =  new Uri(uri, UriKind.Absolute);
             
-            string authorityAbsoluteUri = theUri.AbsolutePath == "/" ? theUri.AbsoluteUri.TrimEnd('/') : theUri.AbsoluteUri.Replace(theUri.AbsolutePath, "");
-
-            return authorityAbsoluteUri;
+            return theUri.AbsolutePath == "/" ? theUri.AbsoluteUri.TrimEnd('/') : theUri.AbsoluteUri.Replace(theUri.AbsolutePath, "");
         }
     }
 }
