@@ -28,7 +28,7 @@ namespace Zalvimex.Services
 		{
 			_logger = logger;
 			_proxyClient = proxyClient;
-			var downloader = new ExtendedHttClientFileDownloader(_proxyClient);
+			var downloader = new ExtendedHttpClientFileDownloader(_proxyClient);
 			// The feed URL is read once here; later changes to the monitored settings do not reach
 			// this manager.
 			var source = new SimpleWebSource(settings.CurrentValue.UpdateFeedUrl, downloader);
@@ -44,7 +44,7 @@ namespace Zalvimex.Services
 		/// <summary>
 		/// Custom HttpClient handler with proxy support for installations behind corporate proxies
 		/// </summary>
-		public class ExtendedHttClientFileDownloader : HttpClientFileDownloader
+		public class ExtendedHttpClientFileDownloader : HttpClientFileDownloader
 		{
 			/// <summary>
 			/// Proxy client that provides centralized proxy configuration
@@ -56,7 +56,7 @@ namespace Zalvimex.Services
 			/// Allows for dependency injection and easier testing
 			/// </summary>
 			/// <param name="proxyClient">Proxy client instance (can be any IProxyClient implementation)</param>
-			public ExtendedHttClientFileDownloader(IProxyClient proxyClient)
+			public ExtendedHttpClientFileDownloader(IProxyClient proxyClient)
 			{
 				_proxyClient = proxyClient;
 			}
