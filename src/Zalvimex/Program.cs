@@ -63,7 +63,7 @@ namespace Zalvimex
 			{
 				// The callback arrives on the listener's background thread, so the window call is
 				// posted to the UI thread.
-				Avalonia.Threading.Dispatcher.UIThread.Post(() => (Avalonia.Application.Current as App)?.ShowMainWindow());
+				Avalonia.Threading.Dispatcher.UIThread.Post(() => (Application.Current as App)?.ShowMainWindow());
 			});
 
 			// Build the application...
