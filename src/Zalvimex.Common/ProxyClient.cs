@@ -39,34 +39,34 @@ public class ProxyClient : IProxyClient
 
     public HttpMessageHandler CreateHttpClientHandler()
     {
-        var httpClient = new HttpClientHandler();
+        var handler = new HttpClientHandler();
 
         if (_proxyUrl != null)
         {
-            httpClient.UseProxy = true;
-            httpClient.Proxy = new WebProxy(_proxyUrl);
+            handler.UseProxy = true;
+            handler.Proxy = new WebProxy(_proxyUrl);
         }
 
         // Credentials apply only once both SetLogin and SetPassword have been called; either one
         // alone leaves the handler unauthenticated.
         if (_authUser != null && _authPassword != null)
         {
-            httpClient.UseProxy = true;
+            handler.UseProxy = true;
 
             // Without an enforced address, the system proxy receives the credentials so login
             // still works.
-            if (httpClient.Proxy == null)
+            if (handler.Proxy == null)
             {
-                httpClient.Proxy = WebRequest.GetSystemWebProxy();
+                handler.Proxy = WebRequest.GetSystemWebProxy();
             }
 
-            httpClient.Proxy.Credentials = new NetworkCredential(_authUser, _authPassword);
+            handler.Proxy.Credentials = new NetworkCredential(_authUser, _authPassword);
             // Also set as default proxy credentials so they are used if the handler resolves its
             // own proxy.
-            httpClient.DefaultProxyCredentials = new NetworkCredential(_authUser, _authPassword);
+            handler.DefaultProxyCredentials = new NetworkCredential(_authUser, _authPassword);
         }
 
-        return httpClient;
+        return handler;
     }
 
     public HttpClient CreateHttpClientArgs()
