@@ -71,8 +71,7 @@ public class ProxyClient : IProxyClient
 
     public HttpClient CreateHttpClientArgs()
     {
-        var handlers = CreateHttpClientHandler();
-        return new HttpClient(handlers);
+        return new HttpClient(CreateHttpClientHandler());
     }
 
     public IWebProxy? CreateWebProxy()
