@@ -12,8 +12,8 @@ namespace Zalvimex.WebSocket.SignalR.Helpers
         /// </summary>
         public static void RegisterSignalRServices(this IServiceCollection services, IConfiguration configuration)
         {
-            // TokenPovider supplies the session access token used to sign in to the hub.
-            global::WebSocketAPI.Client.SignalR.Helpers.StartupHelpers.AddSignalRClientServices<TokenPovider>(services, configuration);
+            // TokenProvider supplies the session access token used to sign in to the hub.
+            global::WebSocketAPI.Client.SignalR.Helpers.StartupHelpers.AddSignalRClientServices<TokenProvider>(services, configuration);
 
             global::WebSocketAPI.Client.SignalR.Helpers.StartupHelpers.RegisterDevicesSignalRClient<DevicesReceiver>(services);
             global::WebSocketAPI.Client.SignalR.Helpers.StartupHelpers.RegisterZalvimexSignalRClient<ZalvimexReceiver>(services);

@@ -7,7 +7,7 @@ namespace Zalvimex.WebSocket.SignalR
     /// Supplies the hub access token from the current session, or an empty string when no session
     /// exists.
     /// </summary>
-    public class TokenPovider(ITokensManager tokensManager) : ITokenProvider
+    public class TokenProvider(ITokensManager tokensManager) : ITokenProvider
     {
         private readonly ITokensManager _tokensManager = tokensManager;
 
