@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using WebSocketAPI.Client.SignalR.Helpers;
 using Zalvimex.WebSocket.SignalR.Receivers;
 
 namespace Zalvimex.WebSocket.SignalR.Helpers
@@ -13,10 +14,10 @@ namespace Zalvimex.WebSocket.SignalR.Helpers
         public static void RegisterSignalRServices(this IServiceCollection services, IConfiguration configuration)
         {
             // TokenProvider supplies the session access token used to sign in to the hub.
-            global::WebSocketAPI.Client.SignalR.Helpers.StartupHelpers.AddSignalRClientServices<TokenProvider>(services, configuration);
+            services.AddSignalRClientServices<TokenProvider>(configuration);
 
-            global::WebSocketAPI.Client.SignalR.Helpers.StartupHelpers.RegisterDevicesSignalRClient<DevicesReceiver>(services);
-            global::WebSocketAPI.Client.SignalR.Helpers.StartupHelpers.RegisterZalvimexSignalRClient<ZalvimexReceiver>(services);
+            services.RegisterDevicesSignalRClient<DevicesReceiver>();
+            services.RegisterZalvimexSignalRClient<ZalvimexReceiver>();
         }
     }
 }
