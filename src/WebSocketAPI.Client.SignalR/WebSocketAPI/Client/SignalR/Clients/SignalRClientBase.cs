@@ -135,7 +135,7 @@ namespace WebSocketAPI.Client.SignalR.Clients
             // long outage does not flood the log.
             while (!IsConnected)
             {
-                if (bw!.CancellationPending == true)
+                if (bw!.CancellationPending)
                 {
                     e.Cancel = true;
                     return;
@@ -210,7 +210,7 @@ namespace WebSocketAPI.Client.SignalR.Clients
         public async Task StopAsync()
         {
             // Cancellation is only requested; the worker sees it at the top of its next loop pass.
-            if (_connectWorker != null && _connectWorker.IsBusy == true)
+            if (_connectWorker != null && _connectWorker.IsBusy)
             {
                 _connectWorker.CancelAsync();
             }
