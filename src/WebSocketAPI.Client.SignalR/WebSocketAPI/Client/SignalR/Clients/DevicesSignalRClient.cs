@@ -61,13 +61,13 @@ namespace WebSocketAPI.Client.SignalR.Clients
         /// <summary>
         /// Same pattern: skipped when not connected, exceptions logged and swallowed.
         /// </summary>
-        public async Task DeviceUpdatesAvailable(DeviceDTO device, List<DeviceUpdateDTO> update)
+        public async Task DeviceUpdatesAvailable(DeviceDTO device, List<DeviceUpdateDTO> updates)
         {
             try
             {
                 if (IsConnected)
                 {
-                    await HubProxy!.DeviceUpdatesAvailable(device, update);
+                    await HubProxy!.DeviceUpdatesAvailable(device, updates);
                 }
             }
             catch (Exception ex)

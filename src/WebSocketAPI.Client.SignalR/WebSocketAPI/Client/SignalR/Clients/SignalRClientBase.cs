@@ -66,7 +66,7 @@ namespace WebSocketAPI.Client.SignalR.Clients
             HubConnection!.Reconnecting += NotifyDisconnectedAsync;
             // Group membership is not kept across a reconnect, so the group is joined again before
             // listeners are told the connection is open.
-            HubConnection!.Reconnected += async error => { await HubProxy!.JoinGroup(); await NotifyConnectedAsync(string.Empty); };
+            HubConnection!.Reconnected += async connectionId => { await HubProxy!.JoinGroup(); await NotifyConnectedAsync(string.Empty); };
         }
 
 
@@ -223,7 +223,7 @@ namespace WebSocketAPI.Client.SignalR.Clients
             }
         }
 
-        public async Task NotifyConnectedAsync(string str)
+        public async Task NotifyConnectedAsync(string connectionId)
         {
             Logger.LogInformation("Hub connected");
             OnConnectionOpened?.Invoke(this, EventArgs.Empty);
