@@ -7,6 +7,7 @@ using System.Threading.Channels;
 using log4net.Appender;
 using log4net.Core;
 
+using LogAPI.Domain.Constants;
 using LogAPI.Domain.Models.Dtos;
 
 using Zalvimex.Common.Shared.Interfaces;
@@ -31,8 +32,8 @@ public sealed class LogApiAppender : AppenderSkeleton
   /// A batch is closed at 100 entries or when the estimated body would exceed MaxBodyChars,
   /// whichever comes first.
   /// </summary>
-  private const int MaxEntriesPerSend = 100;
-  private const int MaxBodyChars = 96000;
+  private const int MaxEntriesPerSend = LogIngestionLimits.MaxEntriesPerBatch;
+  private const int MaxBodyChars = LogIngestionLimits.MaxBatchChars;
 
   private static readonly TimeSpan CloseTimeout = TimeSpan.FromSeconds(3);
 
@@ -292,17 +293,17 @@ public sealed class LogApiAppender : AppenderSkeleton
   {
     Timestamp = loggingEvent.TimeStampUtc,
     Severity = ToSeverity(loggingEvent.Level),
-    Logger = Truncate(loggingEvent.LoggerName, 256),
-    Message = Truncate(loggingEvent.RenderedMessage, 8192) ?? string.Empty,
+    Logger = Truncate(loggingEvent.LoggerName, LogIngestionLimits.MaxLoggerLength),
+    Message = Truncate(loggingEvent.RenderedMessage, LogIngestionLimits.MaxMessageLength) ?? string.Empty,
     Exception = Truncate(loggingEvent.GetExceptionString() is { Length: > 0 } ex ? ex : null,
-      32768),
-    Thread = Truncate(loggingEvent.ThreadName, 64),
+      LogIngestionLimits.MaxExceptionLength),
+    Thread = Truncate(loggingEvent.ThreadName, LogIngestionLimits.MaxThreadLength),
     Context = new LogEntryContextPost
     {
       User = Truncate(loggingEvent.LookupProperty(LogHelpers.GlobalContextKeys.USER.ToString())?.ToString(),
-      128),
+      LogIngestionLimits.MaxUserLength),
       Ndc = Truncate(loggingEvent.LookupProperty("NDC")?.ToString(),
-      512)
+      LogIngestionLimits.MaxNdcLength)
     }
   };
 
