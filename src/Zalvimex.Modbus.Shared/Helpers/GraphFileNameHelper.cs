@@ -36,7 +36,7 @@ namespace Zalvimex.Modbus.Shared.Helpers
 
             // NumberStyles.None rejects signs and spaces; digits that overflow int make parsing
             // fail instead of throwing.
-            if (!int.TryParse(match.Groups[1].Value, System.Globalization.NumberStyles.None,
+            if (!int.TryParse(match.Groups[1].Value, NumberStyles.None,
                 CultureInfo.InvariantCulture, out int jobId))
             {
                 return false;
@@ -45,7 +45,7 @@ namespace Zalvimex.Modbus.Shared.Helpers
             // Fourteen digits can still form an impossible date, such as month 13, which fails
             // here.
             if (!DateTime.TryParseExact(match.Groups[2].Value, DateTimeFormat,
-                CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None,
+                CultureInfo.InvariantCulture, DateTimeStyles.None,
                 out DateTime jobBeginDate))
             {
                 return false;
