@@ -106,9 +106,7 @@ public abstract class DeviceFileStore : IDeviceFileStore
         if (!Directory.Exists(_deviceDirectory))
             return 0;
         var dirInfo = new DirectoryInfo(_deviceDirectory);
-        int toReturn = dirInfo.GetFiles().Length;
-
-        return toReturn;
+        return dirInfo.GetFiles().Length;
     }
 
     public IEnumerable<FileInfo> EnumerateFiles()
