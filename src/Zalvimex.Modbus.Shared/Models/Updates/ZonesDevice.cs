@@ -101,7 +101,7 @@ public class ZonesDevice : ZonesArray
     /// </summary>
     public bool CreateFromData(byte[] data)
     {
-        if (data.Any() == false)
+        if (!data.Any())
             return false;
 
         var success = false;
