@@ -7,14 +7,14 @@ namespace Zalvimex.Modbus.Shared.Helpers
         public static byte GetLowByte(int value)
         {
             // Masks to the low eight bits, so Convert.ToByte never overflows; 0x1234 yields 0x34.
-            return Convert.ToByte((value & 0xff));
+            return Convert.ToByte(value & 0xff);
         }
 
         public static byte GetHighByte(int value)
         {
             // Shifts then masks bits eight to fifteen; 0x1234 yields 0x12, higher bits are
             // discarded.
-            return Convert.ToByte(((value >> 8) & 0xff));
+            return Convert.ToByte((value >> 8) & 0xff);
         }
 
         public static T ByteArrayToStructure<T>(byte[] bytes) where T : struct
