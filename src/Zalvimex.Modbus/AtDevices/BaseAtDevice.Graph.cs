@@ -75,7 +75,7 @@ public abstract partial class BaseAtDevice
     /// </summary>
     protected virtual void SynchronizeGraphs(object? sender, DoWorkEventArgs e)
     {
-        var graphsSenderAsync = (Func<string, Action<int, string>, Task<Shared.Models.Files.FileSentStatus>>)e.Argument!;
+        var graphsSenderAsync = (Func<string, Action<int, string>, Task<FileSentStatus>>)e.Argument!;
 
         // Use the log4net ThreadContext to set device context for all logs in this thread
         using (ThreadContext.Stacks["NDC"].Push("device: '" + this.SerialNumber + "'"))
@@ -334,7 +334,7 @@ public abstract partial class BaseAtDevice
     /// Returns at once; the outcome comes through the background task events. In boot mode a start
     /// and an immediate error completion are raised without creating a worker.
     /// </summary>
-    public virtual Task SynchronizeGraphsAsync(Func<string, Action<int, string>, Task<Shared.Models.Files.FileSentStatus>> graphsSenderAsync)
+    public virtual Task SynchronizeGraphsAsync(Func<string, Action<int, string>, Task<FileSentStatus>> graphsSenderAsync)
     {
         if (this.BackgroundWorker?.IsBusy == true)
         {

@@ -70,7 +70,7 @@ public abstract partial class BaseAtDevice
     /// </summary>
     protected virtual void SynchronizeJobs(object? sender, DoWorkEventArgs e)
     {
-        var jobsSenderAsync = (Func<string, Action<int, string>, Task<Shared.Models.Files.FileSentStatus>>)e.Argument!;
+        var jobsSenderAsync = (Func<string, Action<int, string>, Task<FileSentStatus>>)e.Argument!;
 
         // Use the log4net ThreadContext to set device context for all logs in this thread
         using (ThreadContext.Stacks["NDC"].Push("device: '" + this.SerialNumber + "'"))
@@ -265,7 +265,7 @@ public abstract partial class BaseAtDevice
         }
     }
 
-    public virtual Task SynchronizeJobsAsync(Func<string, Action<int, string>, Task<Shared.Models.Files.FileSentStatus>> jobsSenderAsync)
+    public virtual Task SynchronizeJobsAsync(Func<string, Action<int, string>, Task<FileSentStatus>> jobsSenderAsync)
     {
         if (this.BackgroundWorker?.IsBusy == true)
         {

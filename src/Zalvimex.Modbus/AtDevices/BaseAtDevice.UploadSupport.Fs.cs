@@ -251,7 +251,7 @@ public abstract partial class BaseAtDevice
         if (string.Equals(archivePath, JobsSettings.DefaultArchivePath, StringComparison.OrdinalIgnoreCase))
         {
             // Assume a specific user path is enabled (by default backupFolder is null, but if specific name given in config it will not create directory to backup)
-            System.IO.Directory.CreateDirectory(archivePath);
+            Directory.CreateDirectory(archivePath);
         }
 
         if (!string.IsNullOrEmpty(archivePath) && Directory.Exists(archivePath))

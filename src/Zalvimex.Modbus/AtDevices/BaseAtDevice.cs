@@ -383,15 +383,15 @@ public abstract partial class BaseAtDevice: IAtDevice
         {
             // Throws a NullReferenceException, not caught here, when no identification was
             // registered.
-            var version = System.Text.Encoding.UTF8.GetString(DeviceInformation!.fSoftVersion).TrimEnd('\0');
+            var version = Encoding.UTF8.GetString(DeviceInformation!.fSoftVersion).TrimEnd('\0');
             if (string.IsNullOrEmpty(version))
             {
                 /* Try to get soft version from the device description */
-                softVersion =  System.Text.Encoding.UTF8.GetString(DeviceInformation.fDescription.fDescription.Skip(6).Take(10).ToArray()).TrimEnd('\0');
+                softVersion =  Encoding.UTF8.GetString(DeviceInformation.fDescription.fDescription.Skip(6).Take(10).ToArray()).TrimEnd('\0');
             }
             else
             {
-                softVersion = System.Text.Encoding.UTF8.GetString(DeviceInformation.fSoftVersion).TrimEnd('\0');
+                softVersion = Encoding.UTF8.GetString(DeviceInformation.fSoftVersion).TrimEnd('\0');
             }
         }
         catch (ArgumentNullException ex)
@@ -571,7 +571,7 @@ public abstract partial class BaseAtDevice: IAtDevice
         string hardVersion = GetHardVersion(versionWithoutCheck);
 
         // The device returns NUL-separated strings; empty runs between separators are dropped.
-        string[] dbsVersions = System.Text.Encoding.Default.GetString(parametersList).Split(new Char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+        string[] dbsVersions = Encoding.Default.GetString(parametersList).Split(new Char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
         foreach (var version in dbsVersions)
         {
             // Entries of 20 characters or more are ignored as not being versions.

@@ -246,7 +246,7 @@ namespace Zalvimex.Modbus.AtProtocol
                                 timer.Stop();
                                 break;
                             }
-                            System.Threading.Thread.Sleep(20);
+                            Thread.Sleep(20);
                             _logger.LogDebug("Waiting for the RTS line to go high.");
                         }
                     }
@@ -349,7 +349,7 @@ namespace Zalvimex.Modbus.AtProtocol
                                 timer.Stop();
                                 break;
                             }
-                            System.Threading.Thread.Sleep(20);
+                            Thread.Sleep(20);
                             _logger.LogDebug("Waiting for the RTS line to go high.");
                         }
                     }
@@ -420,7 +420,7 @@ namespace Zalvimex.Modbus.AtProtocol
                                 timer.Stop();
                                 break;
                             }
-                            System.Threading.Thread.Sleep(20);
+                            Thread.Sleep(20);
                             _logger.LogDebug("Waiting for the RTS line to go high.");
                         }
                     }
@@ -524,7 +524,7 @@ namespace Zalvimex.Modbus.AtProtocol
                                 timer.Stop();
                                 break;
                             }
-                            System.Threading.Thread.Sleep(20);
+                            Thread.Sleep(20);
                             _logger.LogDebug("Waiting for the RTS line to go high.");
                         }
                     }
