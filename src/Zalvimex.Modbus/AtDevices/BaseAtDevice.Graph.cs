@@ -340,7 +340,7 @@ public abstract partial class BaseAtDevice
         {
             return Task.CompletedTask;
         }
-        if(this.IsInBoot == true)
+        if(this.IsInBoot)
         {
             this.NotifyBackgroundTaskStarted(BackgroundTaskType.SynchronizeGraphs, true);
             this.NotifyBackgroundTaskCompleted(new CompletedBackgroundTaskResult()

@@ -271,7 +271,7 @@ public abstract partial class BaseAtDevice
         {
             return Task.CompletedTask;
         }
-        if(this.IsInBoot == true)
+        if(this.IsInBoot)
         {
             this.NotifyBackgroundTaskStarted(BackgroundTaskType.SynchronizeJobs, true);
             this.NotifyBackgroundTaskCompleted(new CompletedBackgroundTaskResult()

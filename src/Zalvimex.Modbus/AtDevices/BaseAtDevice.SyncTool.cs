@@ -122,7 +122,7 @@ public abstract partial class BaseAtDevice
         {
             return Task.CompletedTask;
         }
-        if(this.IsInBoot == true)
+        if(this.IsInBoot)
         {
             this.NotifyBackgroundTaskStarted(BackgroundTaskType.CheckReadyStatus, true);
             this.NotifyBackgroundTaskCompleted(new CompletedBackgroundTaskResult()
@@ -357,7 +357,7 @@ public abstract partial class BaseAtDevice
             e.Result = new CompletedBackgroundTaskResult()
             {
                 BackgroundTaskType = backgroundTaskType,
-                Error = success == true ? null : error
+                Error = success ? null : error
             };
         }
     }

@@ -100,7 +100,7 @@ public abstract partial class BaseAtDevice
                     }
 
 
-                    if (writeSuccess == true)
+                    if (writeSuccess)
                     {
                         flashedSize2 += blockSize;
                         flashedSize1 += blockSize;
@@ -329,7 +329,7 @@ public abstract partial class BaseAtDevice
             return Task.CompletedTask;
         }
 
-        if(this.IsInBoot == true)
+        if(this.IsInBoot)
         {
             this.NotifyBackgroundTaskStarted(BackgroundTaskType.UpdateDevice, true);
             this.NotifyBackgroundTaskCompleted(new CompletedBackgroundTaskResult()

@@ -579,7 +579,7 @@ public abstract partial class BaseAtDevice: IAtDevice
             {
                 // An entry that starts with the hardware prefix is the software version, not a
                 // database one; the last such entry wins.
-                if (version.StartsWith(hardVersion) == true) /* Not a soft version extract database one only! */
+                if (version.StartsWith(hardVersion)) /* Not a soft version extract database one only! */
                 {
                     LargeSoftVersion = version;
                 }
