@@ -164,11 +164,10 @@ public abstract partial class BaseAtDevice
         );
 
         //Give result back
-        var result = new CompletedBackgroundTaskResult()
+        return new CompletedBackgroundTaskResult()
         {
             BackgroundTaskType = backgroundTaskType
         };
-        return result;
     }
 
     public CompletedBackgroundTaskResult EnterAppModeSupportBgWorker(BackgroundTaskType backgroundTaskType, AppModeSupportBgWorkerArgs args)
@@ -181,11 +180,10 @@ public abstract partial class BaseAtDevice
         );
 
         //Give result back
-        var result = new CompletedBackgroundTaskResult()
+        return new CompletedBackgroundTaskResult()
         {
             BackgroundTaskType = backgroundTaskType
         };
-        return result;
     }
 
     /// <summary>
@@ -230,11 +228,10 @@ public abstract partial class BaseAtDevice
         );
 
         //Give result back
-        var result = new CompletedBackgroundTaskResult()
+        return new CompletedBackgroundTaskResult()
         {
             BackgroundTaskType = backgroundTaskType
         };
-        return result;
     }
 
     /// <summary>
@@ -260,12 +257,11 @@ public abstract partial class BaseAtDevice
         var formattedResult = BitConverter.ToString(byteResult);
 
         //Give result back
-        var result = new CompletedBackgroundTaskResult()
+        return new CompletedBackgroundTaskResult()
         {
             BackgroundTaskType = backgroundTaskType,
             SuccessMessage = formattedResult
         };
-        return result;
     }
     #endregion
 
