@@ -42,7 +42,7 @@ public class ZalvimexModeAtInterface : BaseAtInterface, IZalvimexModeAtInterface
   {
     // Set to an out-of-range value first so callers that ignore the return value do not see a real
     // mode on failure.
-    toolMode = (ToolModes)(-1);
+    toolMode = ToolModes.None;
     DeviceModeDTO deviceModeDto = new();
 
     if (Protocol == null)

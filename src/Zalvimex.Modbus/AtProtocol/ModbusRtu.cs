@@ -28,7 +28,7 @@ namespace Zalvimex.Modbus.AtProtocol
         /// itself.
         /// </summary>
         private int _timeout { get; set; } = 3000;
-        private int _maxRetryCount = 3;
+        private int _maxRetryCount = ModbusConstants.MaxRetryCount;
         /// <summary>
         /// Reused for every request; each method rebuilds the whole frame before sending, so bytes
         /// beyond the frame length may hold leftovers from earlier calls.
@@ -138,7 +138,7 @@ namespace Zalvimex.Modbus.AtProtocol
         public void DisableRTS()
         {
             _serialPort.RtsEnable = false;
-            _maxRetryCount = 3;
+            _maxRetryCount = ModbusConstants.MaxRetryCount;
         }
 
         public void SetReadTimeout(int msTimeout)
