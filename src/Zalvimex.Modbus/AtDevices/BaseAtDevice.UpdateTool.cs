@@ -61,16 +61,16 @@ public abstract partial class BaseAtDevice
     }
 
     /// <summary>
-    /// Writes every zone in packet-sized blocks at zone start plus offset. flashedSize2 is the
-    /// offset inside the current zone and flashedSize1 the running total used for progress, which
+    /// Writes every zone in packet-sized blocks at zone start plus offset. zoneOffset is the
+    /// offset inside the current zone and totalFlashedSize the running total used for progress, which
     /// runs from 20 to 95 %. A block size of zero moves to the next zone.
     /// </summary>
     private void FlashDevice(ZonesDevice zonesDevice, ushort packetSize)
     {
         bool isInFakeFlash = false;
 
-        uint flashedSize1 = 0;
-        uint flashedSize2 = 0;
+        uint totalFlashedSize = 0;
+        uint zoneOffset = 0;
         byte zoneN = 0;
         uint fileSize = zonesDevice.GetTotalDataSize();
 
@@ -86,7 +86,7 @@ public abstract partial class BaseAtDevice
             {
                 // A zone of 100 bytes with packet size 32 is written as 32, 32, 32 and 4, then the
                 // size 0 moves on.
-                uint blockSize = (zonesDevice.GetZoneLength(zoneN) - flashedSize2) >= packetSize ? packetSize : zonesDevice.GetZoneLength(zoneN) - flashedSize2;
+                uint blockSize = (zonesDevice.GetZoneLength(zoneN) - zoneOffset) >= packetSize ? packetSize : zonesDevice.GetZoneLength(zoneN) - zoneOffset;
 
                 if (blockSize != 0)
                 {
@@ -94,20 +94,20 @@ public abstract partial class BaseAtDevice
                     if (!isInFakeFlash)
                     {
                         var bytes = new byte[blockSize];
-                        Array.Copy(zonesDevice.GetDataZone(zoneN), flashedSize2, bytes, 0, blockSize);
+                        Array.Copy(zonesDevice.GetDataZone(zoneN), zoneOffset, bytes, 0, blockSize);
 
-                        writeSuccess = updateITF.WriteMemory(zonesDevice.GetStartZone(zoneN) + flashedSize2, bytes, Convert.ToInt32(blockSize));
+                        writeSuccess = updateITF.WriteMemory(zonesDevice.GetStartZone(zoneN) + zoneOffset, bytes, Convert.ToInt32(blockSize));
                     }
 
 
                     if (writeSuccess)
                     {
-                        flashedSize2 += blockSize;
-                        flashedSize1 += blockSize;
-                        double dWritePercent = (double)flashedSize1 / (double)fileSize;
+                        zoneOffset += blockSize;
+                        totalFlashedSize += blockSize;
+                        double dWritePercent = (double)totalFlashedSize / (double)fileSize;
                         int intProgress = (int)(20 + (dWritePercent * 75));
-                        this.ReportUpdateTaskProgress(intProgress, (string)StringLocalizer["Update_ReportWriteMemoryZoneProgress", zoneN + 1, zonesDevice.GetZonesCount(), flashedSize1, fileSize], notifyUser: false);
-                        Logger.LogDebug($"Writing zone {zoneN + 1} / {zonesDevice.GetZonesCount()} : {flashedSize1} bytes / {fileSize} bytes");
+                        this.ReportUpdateTaskProgress(intProgress, (string)StringLocalizer["Update_ReportWriteMemoryZoneProgress", zoneN + 1, zonesDevice.GetZonesCount(), totalFlashedSize, fileSize], notifyUser: false);
+                        Logger.LogDebug($"Writing zone {zoneN + 1} / {zonesDevice.GetZonesCount()} : {totalFlashedSize} bytes / {fileSize} bytes");
                     }
                     else
                     {
@@ -117,7 +117,7 @@ public abstract partial class BaseAtDevice
                 else
                 {
                     zoneN++;
-                    flashedSize2 = 0;
+                    zoneOffset = 0;
 
                     if (zoneN >= zonesDevice.GetZonesCount())
                     {

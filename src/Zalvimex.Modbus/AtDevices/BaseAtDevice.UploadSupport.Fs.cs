@@ -77,7 +77,7 @@ public abstract partial class BaseAtDevice
                     hashJobChecker?.StartNewFile();
                     ReportTaskProgress(ctx, currentPercent, (string)StringLocalizer[ctx.Resources.RetrieveFileStart, fileName, fileSize]);
                     Logger.LogDebug($"Saving file '{fileName}' => {fileSize} bytes");
-                    bool fileContentExtracted;
+                    bool extractAgain;
                     // Extraction is repeated while the hash checker asks for it; each attempt
                     // restarts the local file.
                     do
@@ -90,8 +90,8 @@ public abstract partial class BaseAtDevice
                         // Some zalvimex device have problem with hash while reading parameters file while switching to config, this solve the problem, in option ...
                         // Check the client object to know if some checker asked for a new extraction
                         // (command '_AT_FILESYSTEM_('S0101')SELECT_PARTIALREAD[...]' said bad hash when 'LIST', CRC16 on retrieved file content is always ok)
-                        fileContentExtracted = hashJobChecker?.ShouldExtractAgain(fileSize) ?? false;
-                    } while (fileContentExtracted);
+                        extractAgain = hashJobChecker?.ShouldExtractAgain(fileSize) ?? false;
+                    } while (extractAgain);
                 }
                 nbFileRetrieved++;
                 // Progress is capped near 95 % to leave room for cleanup; with 4 files, after the

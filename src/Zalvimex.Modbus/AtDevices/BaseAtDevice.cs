@@ -63,7 +63,7 @@ public abstract partial class BaseAtDevice: IAtDevice
     public bool GetOtherDatabaseVersion(out string dbVersions)
     {
         dbVersions = string.Empty;
-        List<string> versionsToJoin = DbsVersions.Select(device => device.Version).Skip(1).ToList();
+        List<string> versionsToJoin = DbsVersions.Select(dbVersion => dbVersion.Version).Skip(1).ToList();
 
         if (versionsToJoin.Count < 1)
         {
