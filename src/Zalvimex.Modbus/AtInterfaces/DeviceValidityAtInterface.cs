@@ -19,7 +19,7 @@ public class DeviceValidityAtInterface(ILogger<DeviceValidityAtInterface> logger
         return ITF_STD_COMPATIBLE_CODE;
     }
 
-    public bool SetValidityDate(DateValidityDto freshUpdates)
+    public bool SetValidityDate(DateValidityDto validityDates)
     {
         if (Protocol == null)
         {
@@ -29,8 +29,8 @@ public class DeviceValidityAtInterface(ILogger<DeviceValidityAtInterface> logger
 
         // This register block is written from the struct's raw bytes, and the count assumes the
         // struct has an even byte size.
-        var hasSucceed = Protocol.WriteNMots(Convert.ToUInt16(Marshal.SizeOf(freshUpdates) / 2), ITF_IDT_DATE_CALIB,
-            freshUpdates.RawSerialize(), true);
+        var hasSucceed = Protocol.WriteNMots(Convert.ToUInt16(Marshal.SizeOf(validityDates) / 2), ITF_IDT_DATE_CALIB,
+            validityDates.RawSerialize(), true);
         if (!hasSucceed)
         {
             logger.LogError("Failed to write validity dates");

@@ -7,6 +7,6 @@ namespace Zalvimex.Modbus.Shared.Interfaces.AtInterfaces
         /// <summary>
         /// Sends the validity date record; returns false when the device rejects or fails.
         /// </summary>
-        bool SetValidityDate(DateValidityDto freshUpdates);
+        bool SetValidityDate(DateValidityDto validityDates);
     }
 }
