@@ -35,5 +35,3 @@ public class Ds02AtDevice: BaseAtDevice, IAtDevice
         Logger.LogInformation("Let's continue!");
     }
 }
-
-delegate bool TryReadFileInformation(out string fileName, out uint fileSize, out string originalFileName);

@@ -1,0 +1,3 @@
+namespace Zalvimex.Modbus.AtDevices;
+
+delegate bool TryReadFileInformation(out string fileName, out uint fileSize, out string originalFileName);
