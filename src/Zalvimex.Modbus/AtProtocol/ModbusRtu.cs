@@ -170,7 +170,7 @@ namespace Zalvimex.Modbus.AtProtocol
         /// </summary>
         private int SPRead(byte[] rxBuffer, int toRead, int alreadyRead = 0)
         {
-            while (!(toRead == alreadyRead))
+            while (toRead != alreadyRead)
             {
                 alreadyRead += _serialPort.Read(rxBuffer, alreadyRead, toRead - alreadyRead);
             }
