@@ -23,7 +23,6 @@ using Zalvimex.Helpers;
 using Zalvimex.Logging.Helpers;
 using Zalvimex.ViewModels.Helpers;
 using System.Diagnostics.CodeAnalysis;
-using PlatformHelpers = Zalvimex.Services.UiPlatform;
 
 using System.ComponentModel;
 
@@ -166,7 +165,7 @@ namespace Zalvimex.ViewModels
         /// <summary>
         /// Exposes the platform-specific layout mode to the XAML layer.
         /// </summary>
-        public bool IsMobileLayout => PlatformHelpers.IsMobileLayout;
+        public bool IsMobileLayout => UiPlatform.IsMobileLayout;
 
         /// <summary>
         /// Returns a human-readable title for the current overlay view model type.
@@ -304,9 +303,9 @@ namespace Zalvimex.ViewModels
             // throws, the message is never shown.
             await _zalvimexSignalRClient.ZalvimexUpdateAvailable(new ZalvimexUpdateDTO { Version = e.Version});
 
-            // The message is assigned through PlatformHelpers.Invoke. It raises property change
+            // The message is assigned through UiPlatform.Invoke. It raises property change
             // notifications for the bound view, and may be invoked off the UI thread.
-            PlatformHelpers.Invoke(() =>
+            UiPlatform.Invoke(() =>
             {
                 return ZalvimexUpdateMessage = _stringLocalizer["AlertUser_NewZalvimexVersionAvailableMessage", e.Version];
             });
