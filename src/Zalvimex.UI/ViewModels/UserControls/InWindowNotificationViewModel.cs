@@ -35,7 +35,7 @@ public partial class InWindowNotificationViewModel : ObservableObject
 
         // Subscription at UI layer (component level - Modbus Serial)
         _devicesManager.OnBackgroundTaskStarted += OnBackgroundTaskStarted;
-        _devicesManager.OnBackgroundTaskCompleted += OnBackgroundTaskCompletedAsync;
+        _devicesManager.OnBackgroundTaskCompleted += OnBackgroundTaskCompleted;
 
         // Subscription at UI layer (Zalvimex level)
         _zalvimexManager.OnZalvimexCompatibilityError += OnZalvimexCompatibilityError;
@@ -96,7 +96,7 @@ public partial class InWindowNotificationViewModel : ObservableObject
                 break;
         }
     }
-    public void OnBackgroundTaskCompletedAsync(object? sender, BackgroundTaskProgressDataEventArgs e) {
+    public void OnBackgroundTaskCompleted(object? sender, BackgroundTaskProgressDataEventArgs e) {
         switch (e.BackgroundTaskType) {
             case BackgroundTaskType.UpdateDevice:
                 RemoveNotificationByName("update_" + e.SerialNumber);
