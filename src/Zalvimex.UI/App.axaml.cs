@@ -57,7 +57,7 @@ namespace Zalvimex
     /// </summary>
     public class App : Application
     {
-        public IConfiguration _configuration { get; private set; } = null!;
+        public IConfiguration Configuration { get; private set; } = null!;
 
         public static AppStartupOptions Options { get; set; } = new();
 
@@ -102,7 +102,7 @@ namespace Zalvimex
 
             // The user file is optional and reloads on change, so user settings edited at runtime
             // flow into options monitors without a restart.
-            _configuration = new ConfigurationBuilder()
+            Configuration = new ConfigurationBuilder()
                 .SetBasePath(ZalvimexPlatform.Paths.ConfigDirectory)
                 .AddJsonStream(baseDeploymentConfigurationStream)
                 .AddJsonStream(envDeploymentConfigurationStream)
@@ -129,10 +129,10 @@ namespace Zalvimex
                         AccessTokenProvider = () => sp.GetRequiredService<ITokensManager>().GetCurrentAccessToken()
                     });
 
-                    services.RegisterCommonServices(_configuration);
-                    services.RegisterAuthenticationServices(_configuration);
+                    services.RegisterCommonServices(Configuration);
+                    services.RegisterAuthenticationServices(Configuration);
                     services.RegisterModbusServices();
-                    services.RegisterApiServicesServices(_configuration);
+                    services.RegisterApiServicesServices(Configuration);
                     services.RegisterBusinessServices((sp) => sp.GetRequiredService<IZalvimexUpdateService>().GetCurrentBinaryVersionInUse());
 
                     services.AddSingleton<IDeviceActivity, DeviceActivity>();
@@ -174,7 +174,7 @@ namespace Zalvimex
                         ? ActivatorUtilities.CreateInstance<DesktopWindowService>(sp)
                         : ActivatorUtilities.CreateInstance<SingleViewWindowService>(sp));
 
-                    services.RegisterSignalRServices(_configuration);
+                    services.RegisterSignalRServices(Configuration);
 
                     services.AddLocalization(options =>
                     {
