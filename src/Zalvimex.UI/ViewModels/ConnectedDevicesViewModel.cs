@@ -158,8 +158,8 @@ namespace Zalvimex.ViewModels
 				return;
 			}
 
-			LocalizedString title = _stringLocalizer["DeviceAuth_acting_as", Username];
-			_serviceProvider.GetRequiredService<IWindowService>().ShowDeviceAuthorization(link!, (string)title);
+			LocalizedString actingAsMessage = _stringLocalizer["DeviceAuth_acting_as", Username];
+			_serviceProvider.GetRequiredService<IWindowService>().ShowDeviceAuthorization(link!, (string)actingAsMessage);
 		}
 		
 		[RelayCommand]
