@@ -69,7 +69,7 @@ namespace Zalvimex
         private int _exiting;
         private int _hostStopped;
         public IServiceProvider Services => _serviceProvider!;
-        private readonly List<Views.MainView> _mainViews = new();
+        private readonly List<MainView> _mainViews = new();
         private MainWindowViewModel? _mainWindowViewModel;
         public MainWindow? DesktopMainWindow { get; private set; }
 
@@ -143,8 +143,8 @@ namespace Zalvimex
                     services.AddSingleton<ConnectedDevicesViewModel>();
                     services.AddSingleton<LoginViewModel>();
                     services.AddSingleton<MainWindowViewModel>();
-                    services.AddSingleton<ViewModels.CompatibilityErrorViewModel>();
-                    services.AddSingleton<ViewModels.SettingsViewModel>();
+                    services.AddSingleton<CompatibilityErrorViewModel>();
+                    services.AddSingleton<SettingsViewModel>();
                     services.AddTransient<Models.DeviceSettings.DefaultSettings>();
                     services.AddTransient<Models.DeviceSettings.DctrSettings>();
                     // Each resolve returns a fresh resolver; the settings model is chosen per
@@ -181,7 +181,7 @@ namespace Zalvimex
                         options.ResourcesPath = "Cultures";
                     });
 
-                    services.AddSingleton<IStringLocalizer<Resources>, Zalvimex.Cultures.AppLanguageLocalizer>();
+                    services.AddSingleton<IStringLocalizer<Resources>, AppLanguageLocalizer>();
                     // Platform registrations run last, so they can replace any service registered
                     // above.
                     Options.RegisterPlatformServices(services);
@@ -233,11 +233,11 @@ namespace Zalvimex
             _serviceProvider!.GetService<ViewModels.UserControls.NavigationMenuViewModel>();
             _serviceProvider!.GetService<ViewModels.UserControls.InWindowNotificationViewModel>();
             _serviceProvider!.GetService<ViewModels.UserControls.FooterViewModel>();
-            _serviceProvider!.GetService<ViewModels.CompatibilityErrorViewModel>();
+            _serviceProvider!.GetService<CompatibilityErrorViewModel>();
             _serviceProvider!.GetService<LoginViewModel>();
             _serviceProvider!.GetService<ConnectedDevicesViewModel>();
             _serviceProvider!.GetService<MainWindowViewModel>();
-            _serviceProvider!.GetService<ViewModels.SettingsViewModel>();
+            _serviceProvider!.GetService<SettingsViewModel>();
         }
 
         public override void OnFrameworkInitializationCompleted()
@@ -470,7 +470,7 @@ namespace Zalvimex
         private void SetCurrentCulture()
         {
             var langCode = _serviceProvider!
-                .GetService<Microsoft.Extensions.Options.IOptionsMonitor<Zalvimex.Common.Shared.Configuration.UserSettings>>()
+                .GetService<IOptionsMonitor<UserSettings>>()
                 ?.CurrentValue?.GeneralSettings?.Lang;
 
             // An empty or missing language setting falls back to the thread's current culture. The

@@ -55,7 +55,7 @@ namespace Zalvimex.Cultures
         {
             _languageDictionary = Application.Current == null
                 ? null
-                : (ResourceDictionary)AvaloniaXamlLoader.Load(new System.Uri($"avares://Zalvimex.UI/Assets/Lang/Resources.{culture.Name}.axaml"));
+                : (ResourceDictionary)AvaloniaXamlLoader.Load(new Uri($"avares://Zalvimex.UI/Assets/Lang/Resources.{culture.Name}.axaml"));
 
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[]"));
 

@@ -47,7 +47,7 @@ public static class UiPlatform
         UiThread.Invoke(() => { action(); return true; });
     }
 
-    public static T Invoke<T>(System.Func<T> function)
+    public static T Invoke<T>(Func<T> function)
     {
         if (UiThread != null && !UiThread.IsCurrent)
             return UiThread.Invoke(function);

@@ -105,7 +105,7 @@ public partial class NotifyIconViewModel : ObservableObject
     /// Activity changes can arrive off the UI thread, so the flags are set inside UiPlatform.Invoke
     /// to keep the command state updates on the UI thread.
     /// </summary>
-    private void OnDeviceActivityChanged(object? sender, System.EventArgs e)
+    private void OnDeviceActivityChanged(object? sender, EventArgs e)
         => UiPlatform.Invoke(() =>
         {
             var free = !this._deviceActivity.AnyBusy;
