@@ -198,17 +198,12 @@ namespace Zalvimex
 
             _serviceProvider = _host.Services;
 
-            IServiceProvider serviceProvider = _serviceProvider!;
-            {
-                string? environmentName = EnvHelpers.GetEnvironmentName();
-                {
-                    // Only the "local" and "development" environment names count as local
-                    // development; a null name counts as not local.
-                    bool isLocalDevelopment = environmentName == "local" || environmentName == "development";
-                    LogHelpers.ConfigureLogger(serviceProvider, isLocalDevelopment);
-                    LogHelpers.SetGlobalContext(LogHelpers.GlobalContextKeys.OUID, FingerPrintHelpers.GetOuid());
-                }
-            }
+            string? environmentName = EnvHelpers.GetEnvironmentName();
+            // Only the "local" and "development" environment names count as local
+            // development; a null name counts as not local.
+            bool isLocalDevelopment = environmentName == "local" || environmentName == "development";
+            LogHelpers.ConfigureLogger(_serviceProvider, isLocalDevelopment);
+            LogHelpers.SetGlobalContext(LogHelpers.GlobalContextKeys.OUID, FingerPrintHelpers.GetOuid());
         }
 
         /// <summary>

@@ -613,8 +613,7 @@ namespace Zalvimex.ViewModels
 					SetVersions(e.SerialNumber);
 					// The result of fetching the series is kept on the device, so the series link
 					// can tell whether series data is present.
-					bool series = await _devicesBusiness.RetrieveSeriesRelatedToDevice(e.SerialNumber);
-					device.IsSeriesFetched = series;
+					device.IsSeriesFetched = await _devicesBusiness.RetrieveSeriesRelatedToDevice(e.SerialNumber);
 					await _jobsBusiness.SynchronizeJobsAsync(e.SerialNumber);
 				}
 

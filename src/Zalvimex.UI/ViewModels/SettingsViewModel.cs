@@ -432,8 +432,7 @@ public partial class SettingsViewModel : ObservableObject
 
             var  uri = _gatewayService.GetHealthUri();
             var  proxyUri = _proxyClient.GetProxyUri(uri);
-            string proxyUriStr = proxyUri?.AbsoluteUri;
-            ProxySettings.ProxyUri = proxyUriStr;
+            ProxySettings.ProxyUri = proxyUri?.AbsoluteUri;
         }
     }
 
