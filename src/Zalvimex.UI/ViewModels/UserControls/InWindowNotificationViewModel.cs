@@ -118,7 +118,7 @@ public partial class InWindowNotificationViewModel : ObservableObject
     public void OnRootLevelChanged(object? sender, RootLevelEventArgs e) {
         if (e.LogLevel == LogHelpers.LogLevels.DEBUG) {
             // Guarded so that setting Debug again does not stack a second banner.
-            if (Notifications.Any(n => n.Name == "log_debug") == false) {
+            if (!Notifications.Any(n => n.Name == "log_debug")) {
                 Notifications.Add(new InWindowNotification { Closable = false, Name = "log_debug", Message = _stringLocalizer["AlertUser_DebugModeMessage"], Level = InWindowNotification.InWindowNotificationLevel.Warning });
             }
         }
