@@ -1,5 +1,3 @@
-using Zalvimex.Services;
-
 namespace Zalvimex.Services;
 
 /// <summary>
