@@ -125,7 +125,7 @@ public partial class SettingsView : UserControl
             // the tab's position.
             Dispatcher.UIThread.Post(() =>
             {
-                if (tab.TranslatePoint(new Avalonia.Point(0, 0), NavScroll) is not { } position)
+                if (tab.TranslatePoint(new Point(0, 0), NavScroll) is not { } position)
                 {
                     return;
                 }

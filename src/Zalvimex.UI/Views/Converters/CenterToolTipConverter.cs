@@ -12,7 +12,7 @@ namespace Zalvimex.Views.Converters
         /// Returns the horizontal offset that centres a tooltip over its control, or NaN while
         /// either width is missing or not a double.
         /// </summary>
-        public object Convert(System.Collections.Generic.IList<object> values, Type targetType, object parameter, CultureInfo culture)
+        public object Convert(IList<object> values, Type targetType, object parameter, CultureInfo culture)
         {
             // values[0] = control width
             // values[1] = tooltip width

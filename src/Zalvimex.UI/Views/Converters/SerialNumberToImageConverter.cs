@@ -17,7 +17,7 @@ namespace Zalvimex.Views.Converters
         /// reused for the life of the process.
         /// </summary>
         private static readonly ConcurrentDictionary<string, Bitmap> Bitmaps = [];
-        private static readonly Avalonia.Platform.StandardAssetLoader s_assets = new();
+        private static readonly StandardAssetLoader s_assets = new();
 
         private const string BasePath = "Assets";
 

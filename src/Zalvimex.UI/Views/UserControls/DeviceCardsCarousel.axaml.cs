@@ -109,11 +109,11 @@ public partial class DeviceCardsCarousel : UserControl
 
         // Tunnel routing with handledEventsToo lets the carousel see presses, moves and releases
         // before cards or buttons inside the row handle them, so a drag can start over any card.
-        Scroller.AddHandler(Avalonia.Input.InputElement.PointerPressedEvent,
+        Scroller.AddHandler(InputElement.PointerPressedEvent,
             Scroller_OnPointerPressed, RoutingStrategies.Tunnel, handledEventsToo: true);
-        Scroller.AddHandler(Avalonia.Input.InputElement.PointerMovedEvent,
+        Scroller.AddHandler(InputElement.PointerMovedEvent,
             Scroller_OnPointerMoved, RoutingStrategies.Tunnel, handledEventsToo: true);
-        Scroller.AddHandler(Avalonia.Input.InputElement.PointerReleasedEvent,
+        Scroller.AddHandler(InputElement.PointerReleasedEvent,
             Scroller_OnPointerUp, RoutingStrategies.Tunnel, handledEventsToo: true);
         Scroller.PointerCaptureLost += Scroller_OnPointerCaptureLost;
         Scroller.PointerWheelChanged += Scroller_OnPointerWheelChanged;
@@ -250,10 +250,10 @@ public partial class DeviceCardsCarousel : UserControl
     // ---------- Navigation ----------
 
     /// <summary>Arrows move one card at a time.</summary>
-    private void PreviousButton_OnClick(object? sender, Avalonia.Interactivity.RoutedEventArgs e) =>
+    private void PreviousButton_OnClick(object? sender, RoutedEventArgs e) =>
         GoTo(FirstVisible() - 1);
 
-    private void NextButton_OnClick(object? sender, Avalonia.Interactivity.RoutedEventArgs e) =>
+    private void NextButton_OnClick(object? sender, RoutedEventArgs e) =>
         GoTo(FirstVisible() + 1);
 
     /// <summary>A page dot slides the row to its card.</summary>
