@@ -17,9 +17,9 @@ namespace Zalvimex.Views.Converters
             // Needs the format plus at least one argument; otherwise the result is null.
             if (value.Count > 1 && value[0] is string format)
             {
-                object[] formats = [.. value.Skip(1)];
+                object[] args = [.. value.Skip(1)];
                 // string.Format throws if the format refers to more arguments than were bound.
-                return string.Format(format, formats);
+                return string.Format(format, args);
             }
             return null;
         }

@@ -82,22 +82,22 @@ namespace Zalvimex.Views.Converters
             string firmwareVersion = serialNumber.Substring(8, 2);
 
             // 1. Attempt: ID_Board_Firmware (e.g. C103_A_01.png)
-            if (TestImageExists($"{deviceId}_{boardVersion}_{firmwareVersion}", out string? result2))
+            if (TestImageExists($"{deviceId}_{boardVersion}_{firmwareVersion}", out string? firmwareImagePath))
             {
-                return result2;
+                return firmwareImagePath;
             }
 
             // 2. Attempt: ID_Board (e.g. C103_A.png)
-            if (TestImageExists($"{deviceId}_{boardVersion}", out string? result1))
+            if (TestImageExists($"{deviceId}_{boardVersion}", out string? boardImagePath))
             {
-                return result1;
+                return boardImagePath;
             }
 
 
             // 3. Attempt: Basic ID (e.g. C103.png)
-            if (TestImageExists($"{deviceId}" ?? "", out string? result))
+            if (TestImageExists($"{deviceId}" ?? "", out string? deviceImagePath))
             {
-                return result;
+                return deviceImagePath;
             }
 
             // 4. If nothing is found: path to the warning image

@@ -186,15 +186,15 @@ public partial class DeviceCardsCarousel : UserControl
         if (viewport <= 0)
             return;
 
-        double nearest = 0;
+        double tallest = 0;
         foreach (var card in Cards.GetVisualDescendants().OfType<DeviceCard>())
-            nearest = Math.Max(nearest, card.RestHeight);
+            tallest = Math.Max(tallest, card.RestHeight);
 
         // Before any card has been measured there is no rest height to size from.
-        if (nearest <= 0)
+        if (tallest <= 0)
             return;
 
-        double hero = CardsCarouselLayout.HeroHeight(viewport, nearest);
+        double hero = CardsCarouselLayout.HeroHeight(viewport, tallest);
         // The 0.5 tolerance matters because this runs on every LayoutUpdated, and setting the
         // property causes another layout pass. Without it, sub-pixel jitter could keep
         // re-triggering layout.
@@ -202,7 +202,7 @@ public partial class DeviceCardsCarousel : UserControl
             HeroHeight = hero;
 
         // CardHeight = the tallest card at rest plus the (just-computed) hero strip, hence the order.
-        double height = nearest + hero;
+        double height = tallest + hero;
         // The same 0.5 tolerance as HeroHeight keeps this write from re-triggering layout on every
         // pass.
         if (Math.Abs(height - CardHeight) > 0.5)
