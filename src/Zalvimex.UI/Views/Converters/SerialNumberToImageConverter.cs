@@ -95,7 +95,7 @@ namespace Zalvimex.Views.Converters
 
 
             // 3. Attempt: Basic ID (e.g. C103.png)
-            if (TestImageExists($"{deviceId}" ?? "", out string? deviceImagePath))
+            if (TestImageExists(deviceId, out string? deviceImagePath))
             {
                 return deviceImagePath;
             }
