@@ -236,7 +236,7 @@ public partial class ConnectedDevicesView : UserControl
         icon.BindClass("urgent", BindingTo(CalibrationStatusPath, EnumEqualsConverter.Instance, "Urgent"), null);
         icon.BindClass("expired", BindingTo(CalibrationStatusPath, EnumEqualsConverter.Instance, "Expired"), null);
 
-        // Hidden when there is no Calibration object or its status is None; FallbackValue keeps
+        // Hidden when there is no DeviceValidity object or its status is None; FallbackValue keeps
         // the icon hidden while the binding cannot resolve.
         icon.Bind(Visual.IsVisibleProperty, new MultiBinding
         {
@@ -468,7 +468,7 @@ public partial class ConnectedDevicesView : UserControl
         progressGrid.Bind(Visual.IsVisibleProperty, BindingTo(IsBusyPath));
         actions.Children.Add(progressGrid);
 
-        // The range 0–100 matches the percent text beside the bar, so ProgressValue is expected to
+        // The range 0–100 matches the percent text beside the bar, so BackgroundTask.Percent is expected to
         // be a percentage.
         var progressBar = new ProgressBar
         {

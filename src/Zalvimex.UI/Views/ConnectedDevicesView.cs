@@ -308,7 +308,7 @@ public partial class ConnectedDevicesView : UserControl
     private static void AddStyles(IServiceProvider serviceProvider, Styles styles)
     {
         // The style matches by name and only while the grid is visible, so the fade restarts each
-        // time NoDeviceConnected turns true. The grid is created with Opacity 0, so without this
+        // time IsConnectedDeviceListEmpty turns true. The grid is created with Opacity 0, so without this
         // animation it would never appear.
         var noDeviceFadeIn = new Style(x => x.OfType<Grid>().Name("noDeviceMessage").PropertyEquals(Visual.IsVisibleProperty, true));
         noDeviceFadeIn.Animations.Add(new Animation

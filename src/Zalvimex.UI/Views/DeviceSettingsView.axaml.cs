@@ -11,7 +11,7 @@ public partial class DeviceSettingsView : UserControl
     }
 
     /// <summary>
-    /// Runs from the save button's Click alongside its SaveChanges command; shows confirmation
+    /// Runs from the save button's Click alongside its SaveDeviceSettingsCommand; shows confirmation
     /// regardless of outcome.
     /// </summary>
     void Confirm_saved(object sender, RoutedEventArgs e) {

@@ -72,7 +72,7 @@ public partial class DeviceCard : UserControl
 
         var serialLink = new Button();
         serialLink.Classes.Add("serialLink");
-        // The serial link passes the same Port parameter as the action buttons, so its command
+        // The serial link passes the same ProtocolId parameter as the action buttons, so its command
         // targets the device this card shows.
         serialLink.Bind(Button.CommandProperty, ViewModelBinding("OpenMirelorSeriesCommand"));
         serialLink.Bind(Button.CommandParameterProperty, new ReflectionBinding("ProtocolId"));
@@ -265,7 +265,7 @@ public partial class DeviceCard : UserControl
         progressText.Bind(TextBlock.TextProperty, new ReflectionBinding("BackgroundTask.AdditionalData"));
         progressGrid.Children.Add(progressText);
 
-        // The range 0 to 100 means Operation.Progress is read as a percentage.
+        // The range 0 to 100 means BackgroundTask.Percent is read as a percentage.
         var progressBar = new ProgressBar
         {
             MinWidth = 0,
@@ -632,7 +632,7 @@ public partial class DeviceCard : UserControl
                 new ReflectionBinding("Value")
                 {
                     // The format text is read through the translated source's Value. FormatText
-                    // then gets the format as its first value and DaysLeft as its second.
+                    // then gets the format as its first value and DaysBeforeInvalidCalibration as its second.
                     Source = new TrSourceExtension("Card_calibration_days_left").ProvideValue(serviceProvider),
                 },
                 new ReflectionBinding("DeviceValidity.DaysBeforeInvalidCalibration") { Mode = BindingMode.OneWay },
@@ -709,7 +709,7 @@ public partial class DeviceCard : UserControl
     /// <summary>
     /// Commands live on the DataContext of the enclosing ConnectedDevicesView, not on the device
     /// the card is bound to. The card therefore has to sit inside that view, or every action button
-    /// and the serial link lose their command. The device's Port is passed as the parameter to say
+    /// and the serial link lose their command. The device's ProtocolId is passed as the parameter to say
     /// which device is meant.
     /// </summary>
     private static ReflectionBinding ViewModelBinding(string command) =>
