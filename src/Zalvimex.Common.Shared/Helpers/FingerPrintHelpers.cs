@@ -27,42 +27,39 @@ public static class FingerPrintHelpers {
 
     private static string GetHash(string s) {
 #pragma warning disable
-        MD5 sec = new MD5CryptoServiceProvider();
-        ASCIIEncoding enc = new ASCIIEncoding();
+        MD5 md5 = new MD5CryptoServiceProvider();
+        ASCIIEncoding ascii = new ASCIIEncoding();
 
         // ASCII encoding turns non-ASCII characters in host or user names into '?', so such names
         // can hash alike.
-        byte[] bt = enc.GetBytes(s);
+        byte[] bytes = ascii.GetBytes(s);
 
-        return GetHexString(sec.ComputeHash(bt));
+        return GetHexString(md5.ComputeHash(bytes));
     }
 
-    private static string GetHexString(byte[] bt) {
+    private static string GetHexString(byte[] bytes) {
         string s = string.Empty;
 
-        for (int i = 0; i < bt.Length; i++) {
-            byte b = bt[i];
-            int n = b;
-            // Low nibble; n2 below is the high nibble, written first, with uppercase letters for
-            // 10 to 15.
-            int n1 = n & 15;
-            int n2 = (n >> 4) & 15;
+        for (int i = 0; i < bytes.Length; i++) {
+            // The high nibble is written first, with uppercase letters for 10 to 15.
+            int lowNibble = bytes[i] & 15;
+            int highNibble = (bytes[i] >> 4) & 15;
 
-            if (n2 > 9) {
-                s += ((char)(n2 - 10 + 0x41)).ToString();
+            if (highNibble > 9) {
+                s += ((char)(highNibble - 10 + 'A')).ToString();
             } else {
-                s += n2.ToString();
+                s += highNibble.ToString();
             }
 
-            if (n1 > 9) {
-                s += ((char)(n1 - 10 + 0x41)).ToString();
+            if (lowNibble > 9) {
+                s += ((char)(lowNibble - 10 + 'A')).ToString();
             } else {
-                s += n1.ToString();
+                s += lowNibble.ToString();
             }
 
             // A dash after every second byte except the last: 16 MD5 bytes give eight groups of
             // four hex digits, e.g. "0A1B-2C3D-…".
-            if ((i + 1) != bt.Length && (i + 1) % 2 == 0) {
+            if ((i + 1) != bytes.Length && (i + 1) % 2 == 0) {
                 s += "-";
             }
         }
