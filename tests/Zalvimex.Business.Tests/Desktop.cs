@@ -41,9 +41,14 @@ public sealed class Desktop : IAsyncLifetime
     private readonly List<(string SerialNumber, BackgroundTaskType Type, string? Error, string? Success)> _tasks = [];
 
     private readonly string _root = Directory.CreateTempSubdirectory("zalvimex-business").FullName;
-    public StandInServer Server { get; } = new();
+    public StandInServer Server { get; }
     public ServiceProvider Services { get; private set; } = null!;
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    public Desktop() : this([]) { }
+
+    /// <param name="serverArguments">more stand-in server options, for a desktop of its own outside the collection</param>
+    internal Desktop(string[] serverArguments) => Server = new(arguments: serverArguments);
 
     public async Task InitializeAsync()
     {

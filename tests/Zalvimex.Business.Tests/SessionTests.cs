@@ -1,9 +1,12 @@
 using Microsoft.Extensions.Options;
+using Zalvimex.Authentication.Shared.Interfaces;
+using Zalvimex.Authentication.Shared.Models.Events;
 using Zalvimex.Business.Businesses;
 using Zalvimex.Business.Shared.Interfaces;
 using Zalvimex.Business.Shared.Models.Event;
 using Zalvimex.Common.Shared.Configuration;
 using Zalvimex.Common.Shared.Platform;
+using Zalvimex.Modbus.Shared.Models.Enums;
 
 namespace Zalvimex.Business.Tests;
 
@@ -54,6 +57,36 @@ public class SessionTests(Desktop desktop)
         finally
         {
             Directory.Delete(stored);
+        }
+    }
+}
+
+/// <summary>A session the server ended, found by a plugged device: a desktop of its own, whose access tokens live 20 s.</summary>
+public class EndedSessionTests
+{
+    [Fact]
+    public async Task DeviceSynchronisationAfterTheServerEndedTheSessionFailsAndLogsOut()
+    {
+        // Under the client's 30 s margin: the device's first gateway call refreshes the token, which the server refuses.
+        var desktop = new Desktop(["--access-token-seconds", "20"]);
+        try
+        {
+            await desktop.InitializeAsync();
+            var tokens = desktop.Get<ITokensManager>();
+            LogoutEventArgs? logout = null;
+            tokens.OnLogoutCompleted += (_, e) => logout = e;
+            await desktop.Server.OperatorAsync(HttpMethod.Post, "/operator/sessions/revoke");
+
+            using var device = desktop.Plug("DS02END00000001");
+
+            // An error left unhandled by the worker ends the process before its task completes.
+            Assert.Equal("Failed to create device configuration in database.", (await desktop.CompletedAsync("DS02END00000001", BackgroundTaskType.SynchronizeDevice)).Error);
+            Assert.True(logout!.SessionExpired);
+            Assert.False(tokens.HasSession());
+        }
+        finally
+        {
+            await desktop.DisposeAsync();
         }
     }
 }

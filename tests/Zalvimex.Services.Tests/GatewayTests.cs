@@ -22,7 +22,10 @@ public class GatewayTests
         using var server = new StandInServer();
         using var desktop = Desktop.Start(server);
 
-        await Assert.ThrowsAsync<SessionExpiredException>(() => desktop.GetRequiredService<IGatewayService>().GetUserConfigurationAsync());
+        var result = await desktop.GetRequiredService<IGatewayService>().GetUserConfigurationAsync();
+
+        Assert.False(result.IsSuccess());
+        Assert.IsType<SessionExpiredException>(result.ResponseStatus.Exception);
     }
 
     [Fact]

@@ -81,18 +81,13 @@ public class BaseService
     }
 
     /// <summary>
-    /// Never throws for send failures. A network error becomes 503 and any other exception becomes
-    /// 500, with the message as the body, so callers check the result rather than catch.
+    /// Never throws for send failures. A network error becomes 503 and any other exception, such as
+    /// a session that can no longer be refreshed, becomes 500, with the message as the body, so
+    /// callers check the result rather than catch.
     /// </summary>
     protected virtual async Task<GenericCallResult<T>> SendAsync<T>(HttpMethod method, Uri uri, HttpContent? payload, DeserializeObject<T> deserializer, bool mustBeAuthenticated = true) where T : new()
     {
         GenericCallResult<T> result = new GenericCallResult<T>();
-
-        string token = string.Empty;
-        if (mustBeAuthenticated)
-            token = await TokensManager.GetAccessTokenAsync();
-
-        using HttpRequestMessage message = GenerateMessageToSend(method, uri, token, payload);
 
         using HttpClient client = _proxyClient.CreateHttpClientArgs();
 
@@ -100,6 +95,12 @@ public class BaseService
 
         try
         {
+            string token = string.Empty;
+            if (mustBeAuthenticated)
+                token = await TokensManager.GetAccessTokenAsync();
+
+            using HttpRequestMessage message = GenerateMessageToSend(method, uri, token, payload);
+
             response = await client.SendAsync(message);
 
             // This body read is overwritten by HandleReceivedPayload, which reads the content
